@@ -1,0 +1,361 @@
+using App3.Domain.DB;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+
+namespace App3.DB
+{
+    /// <summary>
+    /// Static helpers that turn values into SQL literals and turn database cells back into CLR
+    /// values.
+    /// </summary>
+    public class DBUtility
+    {
+        private static readonly string Format_Date_Time = "yyyy/MM/dd HH:mm:ss";
+
+        /// <summary>
+        /// Lists the column names to read for T: properties carrying a DBAttribute marked as a
+        /// record or record-for-read, minus those flagged NotRead.
+        /// </summary>
+        public static List<string> GetDBReadableProperties<T>() where T : BaseModel
+        {
+            List<string> list = new List<string>();
+            Type typeFromHandle = typeof(T);
+            PropertyInfo[] properties = typeFromHandle.GetProperties();
+            PropertyInfo[] array = properties;
+            foreach (PropertyInfo propertyInfo in array)
+            {
+                object[] customAttributes = propertyInfo.GetCustomAttributes(typeof(DBAttribute), inherit: false);
+                if (customAttributes.Length != 0)
+                {
+                    // Single() throws when a property has more than one DBAttribute, so each
+                    // property may carry only one.
+                    DBAttribute dBAttribute = customAttributes.Cast<DBAttribute>().Single();
+                    if ((dBAttribute.IsADBRecord || dBAttribute.IsADBRecordForRead) && !dBAttribute.NotRead)
+                    {
+                        // An empty ColumnName means the column shares the property's name.
+                        if (dBAttribute.ColumnName != "")
+                        {
+                            list.Add(dBAttribute.ColumnName);
+                        }
+                        else
+                        {
+                            list.Add(propertyInfo.Name);
+                        }
+                    }
+                }
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Doubles single quotes so the text can sit inside a quoted SQL literal; for example
+        /// O'Neil becomes O''Neil. Null gives null.
+        /// </summary>
+        public static string CleanDataBaseString(string str)
+        {
+            return str?.Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Formats a value as SQL literal text. Null and DBNull give NULL, an empty string gives
+        /// null, and a type not listed here gives an empty string.
+        /// </summary>
+        public static string ObjectToString(object n)
+        {
+            if (n == null)
+			{
+                return "NULL";
+			}
+
+            string result = "";
+            Type typeFromHandle = DBNull.Value.GetType();
+            Type typeString = Type.GetType("System.String");
+            Type typeByte = Type.GetType("System.Byte");
+            Type typeInt32 = Type.GetType("System.Int32");
+            Type typeInt64 = Type.GetType("System.Int64");
+            Type typeInt16 = Type.GetType("System.Int16");
+            Type typeDateTime = Type.GetType("System.DateTime");
+            Type typeDouble = Type.GetType("System.Double");
+            Type typeDecimal = Type.GetType("System.Decimal");
+            if (n.GetType() == typeString)
+            {
+                if ((string)n == "")
+                {
+                    result = "null";
+                }
+                else
+                {
+                    result = "'" + CleanDataBaseString(n.ToString()) + "'";
+                }
+            }
+
+            if (n.GetType() == typeFromHandle)
+            {
+                result = "NULL";
+            }
+
+            if (n.GetType() == typeDateTime)
+            {
+                // Dates before 1900 are clamped to 1900-01-01 before formatting.
+                if (((DateTime)n).Year < 1900)
+                {
+                    n = new DateTime(1900, 1, 1, 0, 0, 0);
+                }
+
+                if (n.ToString() == "")
+                {
+                    result = "null";
+                }
+                else
+                {
+                    // The invariant culture keeps the separators fixed whatever the device
+                    // culture, for example '2024/03/05 14:07:09'.
+                    result = "'" + ((DateTime)n).ToString(Format_Date_Time, CultureInfo.InvariantCulture) + "'";
+                }
+
+                // Any dot left in the literal is turned into a colon.
+                result = result.Replace(".", ":");
+            }
+
+            // Booleans return at once as 1 or 0, so none of the checks below apply to them.
+            if (n.GetType() == typeof(bool))
+            {
+                if ((bool)n)
+                {
+                    return "1";
+                }
+
+                return "0";
+            }
+
+            if ((n.GetType() == typeInt32) || (n.GetType() == typeInt64) || (n.GetType() == typeInt16) || (n.GetType() == typeByte))
+            {
+                result = n.ToString();
+            }
+
+            if (n.GetType() == typeDouble || n.GetType() == typeDecimal)
+            {
+                // Uses the current culture and then swaps a comma for a dot, so 3,5 becomes 3.5.
+                result = n.ToString().Replace(',', '.');
+            }
+
+            return result;
+        }
+
+
+
+        /// <summary>
+        /// Converts a database cell to the CLR type given. For nullable int, double and DateTime,
+        /// DBNull gives null and any other value comes back unchanged. n must not be null, because
+        /// GetType is called on it.
+        /// </summary>
+        public static object checkType(object n, Type type)
+        {
+            if (type == typeof(int?))
+            {
+                if (n.GetType() == typeof(DBNull))
+                {
+                    return null;
+                }
+
+                return n;
+            }
+
+            if (type == typeof(double?))
+            {
+                if (n.GetType() == typeof(DBNull))
+                {
+                    return null;
+                }
+
+                return n;
+            }
+
+            if (type == typeof(DateTime?))
+            {
+                if (n.GetType() == typeof(DBNull))
+                {
+                    return null;
+                }
+
+                return n;
+            }
+
+
+            switch (type.ToString())
+            {
+                case "System.String":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return "";
+                    }
+
+                    return Convert.ToString(n);
+                case "System.Int32":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return null;
+                    }
+
+                    return Convert.ToInt32(n);
+                case "System.Int64":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return null;
+                    }
+
+                    return Convert.ToInt64(n);
+                case "System.Int16":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return null;
+                    }
+
+                    return Convert.ToInt16(n);
+                case "System.Decimal":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return null;
+                    }
+
+                    // A Decimal target yields a double, not a decimal.
+                    return Convert.ToDouble(n);
+                case "System.DateTime":
+                    if (n.GetType() == Type.GetType("System.DateTime"))
+                    {
+                        return (DateTime)n;
+                    }
+
+                    // Anything that is not already a DateTime, DBNull included, becomes
+                    // DateTime.MinValue.
+                    return DateTime.MinValue;
+                case "System.Boolean":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return false;
+                    }
+
+                    return Convert.ToBoolean(n);
+                case "System.Double":
+                    if (n.GetType() == DBNull.Value.GetType())
+                    {
+                        return null;
+                    }
+
+                    return Convert.ToDouble(n);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// DBNull maps to -1, so -1 cannot be told apart from a stored -1.
+        /// </summary>
+        public static int checkInt(object n)
+        {
+            if (n.GetType() == DBNull.Value.GetType())
+            {
+                return -1;
+            }
+
+            return Convert.ToInt32(n);
+        }
+
+        public static long checkLong(object n)
+        {
+            if (n.GetType() == DBNull.Value.GetType())
+            {
+                return -1L;
+            }
+
+            return Convert.ToInt64(n);
+        }
+
+        public static double? checkDouble(object n)
+        {
+            if (n.GetType() == DBNull.Value.GetType())
+            {
+                return null;
+            }
+
+            return Convert.ToDouble(n);
+        }
+
+        public static bool checkBool(object b)
+        {
+            if (b.GetType() == DBNull.Value.GetType())
+            {
+                return false;
+            }
+
+            return Convert.ToBoolean(b);
+        }
+
+        /// <summary>
+        /// A value that is not a DateTime becomes the current time; checkDateTime2 gives MinValue
+        /// instead.
+        /// </summary>
+        public static DateTime checkDateTime(object d)
+        {
+            if (d.GetType() == Type.GetType("System.DateTime"))
+            {
+                return (DateTime)d;
+            }
+
+            return DateTime.Now;
+        }
+
+        public static DateTime checkDateTime2(object d)
+        {
+            if (d.GetType() == Type.GetType("System.DateTime"))
+            {
+                return (DateTime)d;
+            }
+
+            return DateTime.MinValue;
+        }
+
+        public static string checkString(object s)
+        {
+            if (s.GetType() == DBNull.Value.GetType())
+            {
+                return "";
+            }
+
+            return Convert.ToString(s);
+        }
+
+        /// <summary>
+        /// Brackets each name, giving [table].[column]; names are inserted unescaped.
+        /// </summary>
+        public static string ParseDbColumn(string tablename, string columnname)
+        {
+            return "[" + tablename + "].[" + columnname + "]";
+        }
+
+        /// <summary>
+        /// Values are inserted as they are, so callers pass literals already built by
+        /// ObjectToString.
+        /// </summary>
+        public static string uguale(string key, string val)
+        {
+            return $" ({key} = {val}) ";
+        }
+
+        public static string ugualeIgnoreCase(string key, string val)
+        {
+            return $" (UPPER({key}) = UPPER({val})) ";
+        }
+
+        /// <summary>
+        /// Both bounds are exclusive: a value equal to min or max does not match.
+        /// </summary>
+        public static string compreso(string min, string max, string val)
+        {
+            return $"(({val} > {min}) AND ({val} < {max}))";
+        }
+    }
+}

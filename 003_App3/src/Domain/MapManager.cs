@@ -1,0 +1,23 @@
+using GLRendering.GLComponents.DataInfoSpace;
+using GLRendering.GLComponents;
+using App3.sqlite;
+using App3.DB;
+using App3.Domain.DB;
+using GLRendering.GLComponents.Interfaces;
+using GLRendering.GLComponents.OpenTK;
+using App3.Domain.render;
+using App3.Serializable;
+using App3.Domain.GLExtension;
+
+namespace App3.Domain
+{
+    /// <summary>
+    /// Slope and lift types; used as dictionary keys to share logo images.
+    /// </summary>
+    public enum Percorso { PISTANERA, PISTAROSSA, PISTABLUE, FUNIVIA, SEGGIOVIA, SKYLIFT, RACCORDO , USERPATH}
+    /// <summary>
+    /// The numeric values are stored in the database and sent in URLs, so reordering breaks them.
+    /// </summary>
+    public enum COUNTRY {ITALY,NEWZELAND, AUSTRALIA, SWISS,AUSTRIA,FRANCE,GERMANY,SPAIN,USA, ENGLAND,NORWAY,SWEDEN }
+
+}

@@ -1,0 +1,7 @@
+namespace App3
+{
+    /// <summary>
+    /// Whether monitoring is running.
+    /// </summary>
+    public enum MonitoringState {STANDBY,STARTED}
+}
