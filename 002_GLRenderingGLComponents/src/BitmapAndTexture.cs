@@ -18,12 +18,18 @@ namespace GLRendering.GLComponents
             /// Raw buffer passed to the constructor taking a byte array.
             /// </summary>
             _RAW,
-            _32BIT,
+            Raw = _RAW,
+            /// <summary>
+            /// Made from an IImage: the kind the platform uploads as an image.
+            /// </summary>
+            Image,
+            _32BIT = Image, ALLOCATED = Image, FONT = Image, TEXTURE = Image, Empty = Image, Small = Image, SHARED = Image, RECTANGULAR = Image,
             _24BIT,
             _16BIT,
             _8BIT,
             _PALETTEINTTORGB,
-            VOID
+            VOID,
+            Android
         }
 
         /// <summary>

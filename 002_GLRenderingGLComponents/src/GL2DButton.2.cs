@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using GLBase;
 using GLComponents.Interfaces;
 using GLRendering.GLComponents.Interfaces;
 using MvvmCross;
-using MvvmCross.Base;
 
 namespace GLRendering.GLComponents
 {

@@ -66,7 +66,7 @@ namespace GLRendering.GLComponents
             ld.gllevel.Destination = new System.Drawing.RectangleF(width_perc * ld.Index, 0, width_perc, (float)ld.Value);
         }
 
-        public GLLevels(GLRendering.GLComponents.Interfaces.IMultiRender multirender):base(multirender)
+        public GLLevels(IMultiRender multirender):base(multirender)
         {
 			PercentualProjection = 0f;
 

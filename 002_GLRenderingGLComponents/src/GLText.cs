@@ -5,7 +5,6 @@ using GLRendering.GLComponents.Interfaces;
 using System;
 using System.Drawing;
 using System.Linq;
-using Utility;
 using FontType = GLRendering.GLComponents.Interfaces.FontType;
 namespace GLRendering.GLComponents
 {

@@ -3,7 +3,6 @@ using GLComponents.Models;
 using GLRendering;
 using GLRendering.GLComponents.Interfaces;
 using System.Drawing;
-using Utility;
 using FontType = GLRendering.GLComponents.Interfaces.FontType;
 using Rectangle = System.Drawing.Rectangle;
 

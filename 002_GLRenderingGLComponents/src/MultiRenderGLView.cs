@@ -8,6 +8,7 @@ namespace GLRendering.GLComponents {
     public enum Orientation
     {
         PORTRAIT,
+        PORTAIT = PORTRAIT,
         LANDSCAPE_LEFT,
         LANDSCAPE_RIGHT
     }
@@ -18,19 +19,28 @@ namespace GLRendering.GLComponents {
         NONE,
         MOVING,
         ROTATE,
-        ZOOM_ROTATING
+        ZOOM_ROTATING,
+        STATUS_FREE = NONE,
+        STATUS_NEW,
+        ON_PROBLEM,
+        Loading
     }
 
     public enum PanMode
     {
         ROTATION,
-        TRANSLATION
+        TRANSLATION,
+        Translation = TRANSLATION,
+        PAN = TRANSLATION,
+        ROTATE = ROTATION
 
     }
 
     public enum UniformType
     {
-        FLOAT, VECTOR, VECTOR4, MATRIX4, MATRIX3
+        FLOAT, VECTOR, VECTOR4, MATRIX4, MATRIX3,
+        VECTOR3 = VECTOR,
+        NONE
     }
 
     /// <summary>
@@ -130,7 +140,13 @@ namespace GLRendering.GLComponents
         NONE,
         LEFT,
         CENTRAL,
-        RIGHT
+        RIGHT,
+        PercentualDestination,
+        PercentualInitialDestination,
+        Sustitute,
+        WIDTH_EQUAL_TEXTURE,
+        POSITIONREMAINWITHOUTSCALING,
+        JUSTAFTERIMAGE
     }
 
     public delegate void PanEventHandler(object sender, PanEventArgs e);

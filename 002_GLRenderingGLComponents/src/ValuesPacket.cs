@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Drawing.Imaging;
-using GLRendering.ESRIGenerationObjects;
 using GLComponents.Interfaces;
 
 namespace GLRendering.GLComponents

@@ -3,7 +3,9 @@ using GLComponents.Interfaces;
 
 namespace GLRendering.GLComponents.Interfaces {
     public enum FontType {
-        LIGHT, REGULAR, MEDIUM, ITALIC, BOLD
+        LIGHT, REGULAR, MEDIUM, ITALIC, BOLD,
+        LabelFontLight = LIGHT, LabelFontRegular = REGULAR, LabelFontMedium = MEDIUM, LabelFontItalic = ITALIC, LabelFontBold = BOLD,
+        HeveticaNeue, Normal, Monospace, Calibri_Regular_100, Calibri_Bold_100, SANS_SERIF_LARGE_BOLD, ARIAL, Arial = ARIAL
     }
 
     /// <summary>
