@@ -1,5 +1,5 @@
 using System;
-using Android.Graphics;
+
 using GLComponents.Models;
 using Matrix3 = OpenTK.Matrix3;
 using Matrix4 = OpenTK.Matrix4;
