@@ -1,0 +1,117 @@
+using System.Drawing;
+using System.Threading;
+using App3.GLModels;
+using GLComponents.Interfaces;
+using GLComponents.Models;
+using GLRendering.GLComponents;
+using Moq;
+using MvvmCross;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 002's touch, event and animation rules on GL2DButtons, with the app's OpenTK math and shaders.
+    /// </summary>
+    public class GLComponentsTests
+    {
+        static GLComponentsTests()
+        {
+            Mvx.IoCProvider.RegisterSingleton<IOTK>(new DroidOTK());
+            Mvx.IoCProvider.RegisterSingleton<IColorFactory>(new DroidColorFactory());
+            if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IGLShaderHelper>())
+                Mvx.IoCProvider.RegisterSingleton<GLRendering.GLComponents.Interfaces.IGLShaderHelper>(new App3.GLShaderHelper());
+        }
+
+        static IMultiRender Screen()
+        {
+            var screen = new Mock<IMultiRender>();
+            screen.SetupGet(m => m.ScreenWidth).Returns(800);
+            screen.SetupGet(m => m.ScreenHeight).Returns(600);
+            screen.SetupGet(m => m.WidthHeightRatio).Returns(800f / 600f);
+            screen.SetupProperty(m => m.LockDuringDraw, new object());
+            return screen.Object;
+        }
+
+        static GL2DButton Button(IMultiRender screen, RectangleF destination, GLBase father = null)
+        {
+            var button = new GL2DButton(screen);
+            button.Initialize(100, 100, 0);
+            father?.AddChild(button);
+            button.Destination = destination;
+            return button;
+        }
+
+        [Fact]
+        public void TouchHitsTheChildInsideItsFathersRectangle()
+        {
+            var screen = Screen();
+            var panel = Button(screen, new RectangleF(-0.5f, -0.5f, 1, 1));
+            var child = Button(screen, new RectangleF(0.5f, 0.5f, 0.5f, 0.5f), panel);
+            float x = 0, y = 0;
+
+            Assert.True(child.PointIsInside(new PointF(0.25f, 0.125f), ref x, ref y));
+            Assert.Equal(0.5f, x, 3);
+            Assert.Equal(0.25f, y, 3);
+            Assert.False(child.PointIsInside(new PointF(-0.25f, -0.25f), ref x, ref y));
+            Assert.True(panel.PointIsInside(new PointF(-0.25f, -0.25f), ref x, ref y));
+            Assert.False(panel.PointIsInside(new PointF(0.5f, 0f), ref x, ref y));
+        }
+
+        [Fact]
+        public void ClickOnlyWhenTheTouchEndsWhereItBegan()
+        {
+            var button = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            int clicks = 0, ups = 0;
+            button.TouchClick += (s, e) => clicks++;
+            button.TouchUp += (s, e) => ups++;
+
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            button.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+            Assert.Equal(1, clicks);
+
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            button.FireTouchOut(new TouchEventArgs(2f, 2f));
+            button.FireTouchUp(new TouchEventArgs(2f, 2f));
+            Assert.Equal(1, clicks);
+            Assert.Equal(2, ups);
+        }
+
+        [Fact]
+        public void FadeOutEndsHiddenAndRaisesFinished()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var fade = new GLAlphaAnimation(1, 0.1f) { StartAlpha = 1, FinalAlpha = 0 };
+            fade.AddGLBase(panel);
+            var finished = new ManualResetEventSlim();
+            fade.AnimationFinished += (s, e) => finished.Set();
+
+            fade.Start();
+
+            Assert.True(finished.Wait(5000));
+            Assert.Equal(0f, panel.Alpha);
+            Assert.False(panel.Visible);
+        }
+
+        [Fact]
+        public void RotoTranslationReachesItsFinalValues()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var move = new GLRotoTranslationAnimation(1, 0.1f);
+            double lastPercentual = -1;
+            bool increasing = true;
+            move.AnimationPercentual += (s, p) => { increasing &= p > lastPercentual; lastPercentual = p; };
+            move.AddGLBase(panel);
+            move.FinalTranslation = new DroidOTK().CreateVector3(0.5f, -0.25f, 0);
+            var finished = new ManualResetEventSlim();
+            move.AnimationFinished += (s, e) => finished.Set();
+
+            move.Start();
+
+            Assert.True(finished.Wait(5000));
+            Assert.True(increasing);
+            Assert.Equal(0.5f, panel.Translation.X, 4);
+            Assert.Equal(-0.25f, panel.Translation.Y, 4);
+        }
+    }
+}
