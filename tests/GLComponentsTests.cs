@@ -21,6 +21,8 @@ namespace Tests
             Mvx.IoCProvider.RegisterSingleton<IColorFactory>(new DroidColorFactory());
             if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IGLShaderHelper>())
                 Mvx.IoCProvider.RegisterSingleton<GLRendering.GLComponents.Interfaces.IGLShaderHelper>(new App3.GLShaderHelper());
+            if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>())
+                Mvx.IoCProvider.RegisterSingleton(Mock.Of<GLRendering.GLComponents.Interfaces.IUtilityDomain>());
         }
 
         static IMultiRender Screen()
