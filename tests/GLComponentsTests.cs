@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using App3.GLModels;
 using GLComponents.Interfaces;
@@ -22,7 +23,7 @@ namespace Tests
             if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IGLShaderHelper>())
                 Mvx.IoCProvider.RegisterSingleton<GLRendering.GLComponents.Interfaces.IGLShaderHelper>(new App3.GLShaderHelper());
             if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>())
-                Mvx.IoCProvider.RegisterSingleton(Mock.Of<GLRendering.GLComponents.Interfaces.IUtilityDomain>());
+                Mvx.IoCProvider.RegisterSingleton(new Mock<GLRendering.GLComponents.Interfaces.IUtilityDomain> { DefaultValue = DefaultValue.Mock }.Object);
         }
 
         static IMultiRender Screen()
@@ -114,6 +115,27 @@ namespace Tests
             Assert.True(increasing);
             Assert.Equal(0.5f, panel.Translation.X, 4);
             Assert.Equal(-0.25f, panel.Translation.Y, 4);
+        }
+    
+        [Fact]
+        public void ColorSliderHandleDraggedToTheMiddleReadsTheMiddleValue()
+        {
+            var bitmaps = new Mock<GLRendering.GLComponents.Interfaces.IColorSliderBitmapFactory> { DefaultValue = DefaultValue.Mock };
+            var slider = new GLColorSlider(bitmaps.Object, Screen()) { MinValue = 1000, MaxValue = 3000, Unitmeasure = "m" };
+            slider.Initialize(400, 100, 0);
+            slider.Destination = new RectangleF(-1, -1, 2, 0.5f);
+            var handles = slider.ChildTree.Where(g => g.GetType() == typeof(GL2DButton) && System.Math.Abs(g.Destination.Height - 1f / 3) < 0.001f).Cast<GL2DButton>().ToList();
+            var labels = slider.ChildTree.OfType<GLText2D>().ToList();
+            int changes = 0;
+            slider.ValuesChanged += (s, e) => changes++;
+
+            handles[2].FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            slider.FireTouchMove(new TouchEventArgs(0.5f, 0.5f));
+            slider.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+
+            Assert.True(changes > 0);
+            Assert.Equal("2000 m", labels[2].Text);
+            Assert.Equal("1000 m", labels[0].Text);
         }
     }
 }
