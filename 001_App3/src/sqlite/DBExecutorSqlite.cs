@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using Mono.Data.Sqlite;
 
@@ -48,6 +49,10 @@ namespace App3.sqlite
 		}
 		public DataTable FillTable(string connectionstring, string query)
 		{
+			return FillTable(connectionstring, query, null);
+		}
+		public DataTable FillTable(string connectionstring, string query, IDictionary<string, object> parameters)
+		{
 			DataTable dt = new DataTable();
 			using (var con = new SqliteConnection(connectionstring))
 			{
@@ -55,6 +60,9 @@ namespace App3.sqlite
 				using (SqliteCommand cmd = con.CreateCommand())
 				{
 					cmd.CommandText = query;
+					if (parameters != null)
+						foreach (var p in parameters)
+							cmd.Parameters.AddWithValue(p.Key, p.Value);
 					using (var dr = cmd.ExecuteReader())
 					{
 						// Load reads the whole result before the connection is closed, so the

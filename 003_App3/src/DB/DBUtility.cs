@@ -5,16 +5,14 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 
-namespace App3.DB
+namespace App3.sqlite
 {
     /// <summary>
     /// Static helpers that turn values into SQL literals and turn database cells back into CLR
     /// values.
     /// </summary>
-    public class DBUtility
+    public static partial class DBUtility
     {
-        private static readonly string Format_Date_Time = "yyyy/MM/dd HH:mm:ss";
-
         /// <summary>
         /// Lists the column names to read for T: properties carrying a DBAttribute marked as a
         /// record or record-for-read, minus those flagged NotRead.
@@ -136,7 +134,7 @@ namespace App3.DB
                 result = n.ToString();
             }
 
-            if (n.GetType() == typeDouble || n.GetType() == typeDecimal)
+            if (n.GetType() == typeDouble || n.GetType() == typeDecimal || n.GetType() == typeof(float))
             {
                 // Uses the current culture and then swaps a comma for a dot, so 3,5 becomes 3.5.
                 result = n.ToString().Replace(',', '.');
@@ -147,123 +145,6 @@ namespace App3.DB
 
 
 
-        /// <summary>
-        /// Converts a database cell to the CLR type given. For nullable int, double and DateTime,
-        /// DBNull gives null and any other value comes back unchanged. n must not be null, because
-        /// GetType is called on it.
-        /// </summary>
-        public static object checkType(object n, Type type)
-        {
-            if (type == typeof(int?))
-            {
-                if (n.GetType() == typeof(DBNull))
-                {
-                    return null;
-                }
-
-                return n;
-            }
-
-            if (type == typeof(double?))
-            {
-                if (n.GetType() == typeof(DBNull))
-                {
-                    return null;
-                }
-
-                return n;
-            }
-
-            if (type == typeof(DateTime?))
-            {
-                if (n.GetType() == typeof(DBNull))
-                {
-                    return null;
-                }
-
-                return n;
-            }
-
-
-            switch (type.ToString())
-            {
-                case "System.String":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return "";
-                    }
-
-                    return Convert.ToString(n);
-                case "System.Int32":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return null;
-                    }
-
-                    return Convert.ToInt32(n);
-                case "System.Int64":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return null;
-                    }
-
-                    return Convert.ToInt64(n);
-                case "System.Int16":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return null;
-                    }
-
-                    return Convert.ToInt16(n);
-                case "System.Decimal":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return null;
-                    }
-
-                    // A Decimal target yields a double, not a decimal.
-                    return Convert.ToDouble(n);
-                case "System.DateTime":
-                    if (n.GetType() == Type.GetType("System.DateTime"))
-                    {
-                        return (DateTime)n;
-                    }
-
-                    // Anything that is not already a DateTime, DBNull included, becomes
-                    // DateTime.MinValue.
-                    return DateTime.MinValue;
-                case "System.Boolean":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return false;
-                    }
-
-                    return Convert.ToBoolean(n);
-                case "System.Double":
-                    if (n.GetType() == DBNull.Value.GetType())
-                    {
-                        return null;
-                    }
-
-                    return Convert.ToDouble(n);
-                default:
-                    return null;
-            }
-        }
-
-        /// <summary>
-        /// DBNull maps to -1, so -1 cannot be told apart from a stored -1.
-        /// </summary>
-        public static int checkInt(object n)
-        {
-            if (n.GetType() == DBNull.Value.GetType())
-            {
-                return -1;
-            }
-
-            return Convert.ToInt32(n);
-        }
-
         public static long checkLong(object n)
         {
             if (n.GetType() == DBNull.Value.GetType())
@@ -272,60 +153,6 @@ namespace App3.DB
             }
 
             return Convert.ToInt64(n);
-        }
-
-        public static double? checkDouble(object n)
-        {
-            if (n.GetType() == DBNull.Value.GetType())
-            {
-                return null;
-            }
-
-            return Convert.ToDouble(n);
-        }
-
-        public static bool checkBool(object b)
-        {
-            if (b.GetType() == DBNull.Value.GetType())
-            {
-                return false;
-            }
-
-            return Convert.ToBoolean(b);
-        }
-
-        /// <summary>
-        /// A value that is not a DateTime becomes the current time; checkDateTime2 gives MinValue
-        /// instead.
-        /// </summary>
-        public static DateTime checkDateTime(object d)
-        {
-            if (d.GetType() == Type.GetType("System.DateTime"))
-            {
-                return (DateTime)d;
-            }
-
-            return DateTime.Now;
-        }
-
-        public static DateTime checkDateTime2(object d)
-        {
-            if (d.GetType() == Type.GetType("System.DateTime"))
-            {
-                return (DateTime)d;
-            }
-
-            return DateTime.MinValue;
-        }
-
-        public static string checkString(object s)
-        {
-            if (s.GetType() == DBNull.Value.GetType())
-            {
-                return "";
-            }
-
-            return Convert.ToString(s);
         }
 
         /// <summary>

@@ -1,13 +1,8 @@
-using GLRendering.GLComponents.DataInfoSpace;
 using GLRendering.GLComponents;
 using App3.sqlite;
-using App3.DB;
 using App3.Domain.DB;
 using GLRendering.GLComponents.Interfaces;
-using GLRendering.GLComponents.OpenTK;
-using App3.Domain.render;
 using App3.Serializable;
-using App3.Domain.GLExtension;
 
 namespace App3.Domain
 {

@@ -1,6 +1,4 @@
 using App3.Domain.Intefaces;
-using App3.Domain.Proxies;
-using App3._0.Drawing;
 using App3.Serializable;
 using App3.sqlite;
 using App3.Statistics;
@@ -8,7 +6,6 @@ using GLComponents.Interfaces;
 using GLComponents.Models;
 using GLRendering.GLComponents;
 using GLRendering.GLComponents.Interfaces;
-using HtmlAgilityPack;
 using MoreLinq;
 using Newtonsoft.Json;
 using System;
@@ -1052,7 +1049,7 @@ namespace App3.Domain
 		public static string GetUserTeamImageFilePath(int id)
 		{
 			string filenameGps = string.Format(@"profile{0}.jpg", id);
-			return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), filenameGps);
+			return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), filenameGps);
 		}
 
 		public static async Task<bool> SendActualExaggeration(float scale)

@@ -1,5 +1,4 @@
 using App3.Domain.Models;
-using App3.Game;
 using App3.Serializable;
 using System.Collections.Generic;
 

@@ -395,12 +395,12 @@ namespace App3.Serializable
 
 		public double[] GetSpeeds()
 		{
-			return listSP.Select(sp => sp.GetSpeed()).ToArray();
+			return listSP.Select(sp => (double)sp.GetSpeed()).ToArray();
 		}
 
 		public double[] GetAltitudes()
 		{
-			return listSP.Select(sp => sp.getAltitude()).ToArray();
+			return listSP.Select(sp => (double)sp.getAltitude()).ToArray();
 		}
 
 		public float GetDistanceTraveled()

@@ -1,5 +1,4 @@
 using App3.Domain;
-using App3.ObjectModel;
 using App3.sqlite;
 using GLRendering;
 using MoreLinq;

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace App3.sqlite
 {
-	public class DBUtility
+	public static partial class DBUtility
 	{
 		private static readonly string Format_Date_Time = "yyyy/MM/dd HH:mm:ss";
         //Come sono convertiti gli oggetti Dpxx in string :6.91 => 6.91
@@ -14,7 +14,7 @@ namespace App3.sqlite
         /// CHecka che il valore ritornato dal DB sia un valore convertibile in stringa
         /// </summary>
         /// <param name="type">Tipo di oggetto</param>
-        public static object checkType(object n , Type type)
+        public static object checkType(this object n , Type type)
         {
             if (type == typeof(int?))
             {
@@ -92,66 +92,6 @@ namespace App3.sqlite
             return null;
         }
         
-        /// <summary>
-        /// Converte in stringa una variabile 
-        /// </summary>
-        /// <param name="n">Stringa da convertire</param>
-        /// <returns></returns>
-	    public static string ObjectToString(object n)
-        {
-            string val = "";
-            Type tdbnull = DBNull.Value.GetType();
-            Type tstring = Type.GetType("System.String");
-            Type tbyte = Type.GetType("System.Byte");
-            Type tint64 = Type.GetType("System.Int64");
-            Type tint32 = Type.GetType("System.Int32");
-            Type tint16 = Type.GetType("System.Int16");
-            Type tdatetime = Type.GetType("System.DateTime");
-            Type tdouble = Type.GetType("System.Double");
-            Type tdecimal = Type.GetType("System.Decimal");
-
-            if (n.GetType() == tstring)
-            {
-                val = "'" + n.ToString().Replace("'" , "''") + "'";
-            }
-
-            if (n.GetType() == tdbnull)
-            {
-                val = "NULL";
-            }
-
-            if (n.GetType() == tdatetime)
-            {
-                if (((DateTime)n).Year < 1900)
-                    n = new DateTime(1900,1,1,0,0,0);
-                if (n.ToString() == "")
-                    val = "null";
-                else
-                    val = "'" + ((DateTime)n).ToString(Format_Date_Time, CultureInfo.InvariantCulture) + "'";
-                val = val.Replace(".", ":");
-            }
-
-            if (n.GetType() == typeof(bool))
-            {
-                if ((bool)n )
-                    return "1";
-                else
-                    return "0"; 
-            }
-
-            if ((n.GetType() == tint32) || (n.GetType() == tint16) || (n.GetType() == tint64) || (n.GetType() == tbyte))
-            {
-                val = n.ToString();
-            }
-
-            if ((n.GetType() == tdouble) || (n.GetType() == tdecimal))
-            {
-                val = n.ToString().Replace(',', '.');
-            }
-
-            return val;
-        }
-
         public static DbType GetTypeFromObj(object n)
         {
             Type tstring = Type.GetType("System.String");
@@ -182,7 +122,7 @@ namespace App3.sqlite
         /// Converte in Interi
         /// </summary>
         /// <param name="n">oggetto da convertire</param>
-        public static int checkInt(object n)
+        public static int checkInt(this object n)
         {
             if (n.GetType() == DBNull.Value.GetType())
                 return -1;
@@ -210,7 +150,7 @@ namespace App3.sqlite
         /// Converte in Double 
         /// </summary>
         /// <param name="n">oggetto da convertire</param>
-        public static double checkDouble(object n)
+        public static double checkDouble(this object n)
         {
             if (n.GetType() == DBNull.Value.GetType())
                 return -1;
@@ -256,7 +196,7 @@ namespace App3.sqlite
         /// Converte in Stringa
         /// </summary>
         /// <param name="s">oggetto da convertire</param>
-        public static string checkString(object s)
+        public static string checkString(this object s)
         {
             if (s.GetType() == DBNull.Value.GetType())
                 return "";

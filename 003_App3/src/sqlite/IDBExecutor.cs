@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 
 
@@ -18,5 +19,10 @@ namespace App3.sqlite
         void CreateFile(string pathToDatabase);
 
         DataTable FillTable(string connectionstring, string query);
+
+        /// <summary>
+        /// The query names its values as parameters (@name), given here by name.
+        /// </summary>
+        DataTable FillTable(string connectionstring, string query, IDictionary<string, object> parameters);
     }
 }

@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using App3.Team;
-using App3.Views;
 using GLRendering.GLComponents.Interfaces;
 
 namespace App3.Domain.Intefaces
