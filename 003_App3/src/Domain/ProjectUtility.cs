@@ -27,7 +27,13 @@ namespace App3.Domain
 		static IColorFactory _ColorFactory;
 		static IOTK _OTK;
 		static IEncryption _Encryption;
-		public static string Domain = "https://www.alpinemaps.example/";
+		/// <summary>
+		/// The app's server: the APP3_SERVER environment variable (e.g. http://127.0.0.1:8080/) when
+		/// it is set, else the product's own. Every server address below is derived from it.
+		/// </summary>
+		static readonly string Server = Environment.GetEnvironmentVariable("APP3_SERVER")?.TrimEnd('/');
+		public static string Domain = Server == null ? "https://www.alpinemaps.example/" : Server + "/";
+		public static string LoginURL = Server == null ? "https://www.slopelog.example/login.aspx" : Server + "/login.aspx";
 
         public static string PostMapBought = Domain + "Account/MapBought";
         public static string GetUserPhoto = Domain + "Account/Photo";
@@ -88,6 +94,14 @@ namespace App3.Domain
 
 
 		public static COUNTRY AppBuilded = COUNTRY.AUSTRIA;
+
+		/// <summary>
+		/// Builds that are not a country's edition; AppBuilded holds a COUNTRY or one of these.
+		/// </summary>
+		public static class APPBUILD
+		{
+			public const COUNTRY KIDS_APP = (COUNTRY)(-1);
+		}
 
 		public static IImage LoadImageFromBundle(string name)
 		{
@@ -669,7 +683,7 @@ namespace App3.Domain
 		{
 			get
 			{
-				return @"https://www.alpinemaps.example/MapsNew/";
+				return Domain + "MapsNew/";
 			}
 		}
 
@@ -677,7 +691,7 @@ namespace App3.Domain
 		{
 			get
 			{
-				return @"https://www.alpinemaps.example/Maps/MapsTable2_e.txt";
+				return Domain + "Maps/MapsTable2_e.txt";
 			}
 		}
 
@@ -697,8 +711,9 @@ namespace App3.Domain
 		public static void RemoveConfig(string key)
 		{
 			// The key goes through DBUtility.ObjectToString before it is joined into the WHERE
-			// text.
-			DBConfigWrapper.Instance.DeleteWhere(" WHERE " + DBConfigHelper.COLUMN_NAME_KEY + " = " + DBUtility.ObjectToString(key));
+			// text. Stored keys carry their type's suffix (see DBConfigWrapper), so each is removed.
+			foreach (var suffix in new[] { "_int", "_float", "_bool", "_string" })
+				DBConfigWrapper.Instance.DeleteWhere(" WHERE " + DBConfigHelper.COLUMN_NAME_KEY + " = " + DBUtility.ObjectToString(key + suffix));
 		}
 
 		public static string GetConfigString(string key)

@@ -421,7 +421,7 @@ namespace App3.NET
             ProjectUtility.RemoveConfig(SESSION_PREFS);
             ProjectUtility.RemoveConfig(NAME_PREFS);
         }
-        private static string urlST = "https://www.slopelog.example/login.aspx";
+        private static string urlST = ProjectUtility.LoginURL;
     }
     public class keyvalue
     {

@@ -366,10 +366,7 @@ namespace App3.Serializable
 			_pathNameAssociated = pathName;
 		}
 
-		public string get_pathName()
-		{
-			return _pathNameAssociated;
-		}
+		public string pathName => _pathNameAssociated;
 
 		/// <summary>
 		/// Adds the points without updating distance, sums or extremes; AddRecordedPathinQueue is

@@ -10,6 +10,7 @@ namespace App3.Domain.Intefaces
         NOK,
         YES,
         NO,
-        CANCEL
+        CANCEL,
+        Yes = YES
     }
 }

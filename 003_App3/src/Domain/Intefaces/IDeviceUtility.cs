@@ -77,7 +77,7 @@ namespace App3.Domain.Intefaces
 
         Task<AlertDialogResult> DisplayYESNODialog(object context, string dialogTitle, string dialogMessage,
             string dialogPositiveBtnLabel, string dialogNegativeBtnLabel);
-        void DisplayMessageDialog(object context, string dialogTitle, string dialogMessage, System.Action dismissedAction);
+        void DisplayMessageDialog(object context, string dialogTitle, string dialogMessage, System.Action dismissedAction = null);
 
         void ShowImagePreview(object context, string Title, string filepath);
 

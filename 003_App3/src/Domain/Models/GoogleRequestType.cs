@@ -10,5 +10,6 @@ namespace App3.Domain.Models
         Restaurant,
         Hotel,
         BandB,
+        Rest = Restaurant,
     }
 }
