@@ -374,8 +374,8 @@ namespace App3.Serializable
                         DBSubRecordedPathHelper.COLUMN_NAME_FILEPOS,
                         DBSubRecordedPathHelper.COLUMN_NAME_PATHID,
                         DBSubRecordedPathHelper.COLUMN_NAME_RUNID,
-                        DBSubRecordedPathHelper.COLUMN_NAME_TIME_ELAPSED,
-                        DBSubRecordedPathHelper.COLUMN_NAME_TIME_START
+                        DBSubRecordedPathHelper.COLUMN_NAME_TIME_START,
+                        DBSubRecordedPathHelper.COLUMN_NAME_TIME_ELAPSED
                     },
                     new object[] 
                     { 
