@@ -1,6 +1,4 @@
 using App3.Domain.Intefaces;
-using App3.Domain.Proxies;
-using App3._0.Drawing;
 using App3.Serializable;
 using App3.sqlite;
 using App3.Statistics;
@@ -8,7 +6,6 @@ using GLComponents.Interfaces;
 using GLComponents.Models;
 using GLRendering.GLComponents;
 using GLRendering.GLComponents.Interfaces;
-using HtmlAgilityPack;
 using MoreLinq;
 using Newtonsoft.Json;
 using System;
@@ -30,7 +27,13 @@ namespace App3.Domain
 		static IColorFactory _ColorFactory;
 		static IOTK _OTK;
 		static IEncryption _Encryption;
-		public static string Domain = "https://www.alpinemaps.example/";
+		/// <summary>
+		/// The app's server: the APP3_SERVER environment variable (e.g. http://127.0.0.1:8080/) when
+		/// it is set, else the product's own. Every server address below is derived from it.
+		/// </summary>
+		static readonly string Server = Environment.GetEnvironmentVariable("APP3_SERVER")?.TrimEnd('/');
+		public static string Domain = Server == null ? "https://www.alpinemaps.example/" : Server + "/";
+		public static string LoginURL = Server == null ? "https://www.slopelog.example/login.aspx" : Server + "/login.aspx";
 
         public static string PostMapBought = Domain + "Account/MapBought";
         public static string GetUserPhoto = Domain + "Account/Photo";
@@ -91,6 +94,14 @@ namespace App3.Domain
 
 
 		public static COUNTRY AppBuilded = COUNTRY.AUSTRIA;
+
+		/// <summary>
+		/// Builds that are not a country's edition; AppBuilded holds a COUNTRY or one of these.
+		/// </summary>
+		public static class APPBUILD
+		{
+			public const COUNTRY KIDS_APP = (COUNTRY)(-1);
+		}
 
 		public static IImage LoadImageFromBundle(string name)
 		{
@@ -672,7 +683,7 @@ namespace App3.Domain
 		{
 			get
 			{
-				return @"https://www.alpinemaps.example/MapsNew/";
+				return Domain + "MapsNew/";
 			}
 		}
 
@@ -680,7 +691,7 @@ namespace App3.Domain
 		{
 			get
 			{
-				return @"https://www.alpinemaps.example/Maps/MapsTable2_e.txt";
+				return Domain + "Maps/MapsTable2_e.txt";
 			}
 		}
 
@@ -700,8 +711,9 @@ namespace App3.Domain
 		public static void RemoveConfig(string key)
 		{
 			// The key goes through DBUtility.ObjectToString before it is joined into the WHERE
-			// text.
-			DBConfigWrapper.Instance.DeleteWhere(" WHERE " + DBConfigHelper.COLUMN_NAME_KEY + " = " + DBUtility.ObjectToString(key));
+			// text. Stored keys carry their type's suffix (see DBConfigWrapper), so each is removed.
+			foreach (var suffix in new[] { "_int", "_float", "_bool", "_string" })
+				DBConfigWrapper.Instance.DeleteWhere(" WHERE " + DBConfigHelper.COLUMN_NAME_KEY + " = " + DBUtility.ObjectToString(key + suffix));
 		}
 
 		public static string GetConfigString(string key)
@@ -1052,7 +1064,7 @@ namespace App3.Domain
 		public static string GetUserTeamImageFilePath(int id)
 		{
 			string filenameGps = string.Format(@"profile{0}.jpg", id);
-			return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), filenameGps);
+			return System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), filenameGps);
 		}
 
 		public static async Task<bool> SendActualExaggeration(float scale)
