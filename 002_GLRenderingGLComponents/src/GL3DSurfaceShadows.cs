@@ -52,8 +52,8 @@ namespace GLRendering.GLComponents
         /// Running count and sum of every height added by AddCouplePoints, used to keep Z at the
         /// mean height; neither is reset between surfaces.
         /// </summary>
-        private int points;
-        private float zz;
+        protected int points;
+        protected float zz;
         private int sub = 500;
 
         public GL3DSurfaceShadows(IMultiRender multirender) : base(GLShadersType.GLTextureShaderShadow,multirender)

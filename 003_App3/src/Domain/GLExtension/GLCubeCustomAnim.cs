@@ -1,7 +1,6 @@
 using GLComponents.Models;
 using GLRendering.GLComponents;
-using GLRendering.GLComponents.GLRotoTranslationAnimation;
-using MvvmCross.Plugins.Messenger;
+using static GLRendering.GLComponents.GLRotoTranslationAnimation;
 
 namespace App3.Domain.GLExtension
 {

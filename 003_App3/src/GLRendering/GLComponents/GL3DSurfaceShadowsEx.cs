@@ -55,7 +55,7 @@ namespace GLRendering.GLComponents
             PixelInfoList = new List<Tuple<PixelInfo, PixelInfo>>();
             this.batBuffers.Add(new GLBatBufferManager(this.Multirender) { NBatToRetain = 1 });
 
-            this.shader = this.GLBase.Shaderhelper.ShadersRegister[GLShadersType.Map3DShadow];
+            this.shader = Shaderhelper.ShadersRegister[GLShadersType.Map3DShadow];
 
             TextureChoiseBuffer = new GLBuffer(1, GLParameterHelper.TEXTURE_CHOISE_POSREF);
 
@@ -242,7 +242,7 @@ namespace GLRendering.GLComponents
         List<Tuple<PixelInfo, PixelInfo>> PixelInfoList;
 
 
-        IVectorSource surface;
+        IVectorSource surfaceSource;
 
         float[] slopemap;
 
@@ -254,7 +254,7 @@ namespace GLRendering.GLComponents
             PixelInfoList.Clear();
 
             this.slopemap = ProjectUtility.GetSlopeMap();
-            this.surface = surface;
+            this.surfaceSource = surface;
 
             ElaborateSurface();
 
@@ -484,8 +484,6 @@ namespace GLRendering.GLComponents
         }
 
 
-        int points;
-        float zz;
 
 
 
@@ -570,12 +568,12 @@ namespace GLRendering.GLComponents
 
             // Any index past the end is clamped to the last sample. Outside the map the slope is
             // always 0.
-            if (index >= surface.Length)
-                index = surface.Length - 1;
+            if (index >= surfaceSource.Length)
+                index = surfaceSource.Length - 1;
 
 
             slope = 0;
-            return surface.GetFloatValueFromIndex(index);
+            return surfaceSource.GetFloatValueFromIndex(index);
 
         }
 
