@@ -1,7 +1,5 @@
-using App3.Domain.Map;
 using GLComponents.Models;
 using GLRendering.GLComponents;
-using ProjectUtility;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

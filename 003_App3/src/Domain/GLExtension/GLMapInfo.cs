@@ -1,7 +1,6 @@
 using App3.Domain.sqlite;
 using GLComponents.Interfaces;
 using GLRendering.GLComponents;
-using GLRendering.GLComponents.Generics;
 using GLRendering.GLComponents.Interfaces;
 using System.Drawing;
 

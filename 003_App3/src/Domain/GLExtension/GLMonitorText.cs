@@ -1,12 +1,10 @@
 using System;
 using System.Drawing;
 using System.Threading.Tasks;
-using App3.Domain.SpatialDB;
 using App3.Domain.Views.interfaces;
 using GLRendering.GLComponents;
 using GLRendering.GLComponents.Interfaces;
 using MvvmCross;
-using WSAlerter;
 using static GLRendering.GLComponents.PositionAfterDraw;
 using App3.Domain.Intefaces;
 

@@ -4,11 +4,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using App3.Domain.Intefaces;
 using GLRendering.GLComponents;
-using ProjectBase;
-using ProjectUtility;
+using static App3.Domain.ProjectUtility;
 using App3.Domain.Views.interfaces;
 using GLRendering.GLComponents.Interfaces;
-using GLRendering.GLComponents.Models;
+using GLComponents.Models;
 using App3.Domain.sqlite;
 
 namespace App3.Domain.GLExtension

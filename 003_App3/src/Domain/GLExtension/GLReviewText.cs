@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using BradeRo.Xamarin.Forms.Domain.ViewManaged;
 using GLRendering.GLComponents.Interfaces;
 using GLRendering.GLComponents;
-using GLRendering.GLComponents.Statics;
 using App3.Statistics;
 using App3.Domain;
 using System.Linq;
 using App3.Domain.sqlite;
 using App3.Serializable;
-using static App3.ProjectUtility;
+using static App3.Domain.ProjectUtility;
 using App3.Domain.Views.interfaces;
-using App3.Domain.DTO;
 
 namespace App3.Domain.GLExtension
 {

@@ -207,13 +207,13 @@ namespace App3.Domain.GLExtension
                 // maximum. For a minimum of 100 and a maximum of 500, the top is 600.
                 var rpmaxelevation = rpmaxalt + (rpmaxalt - rpmaxminaltitude) / 4;
                 recelements[i] = new GLRecordPathViewerElement() { rp = rp,
-                    valuesPacketAltitude = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.pathName, sqlite.DBLanguageWrapper.Translate("Altitude")), "", "m", "m",
+                    valuesPacketAltitude = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.get_pathName(), sqlite.DBLanguageWrapper.Translate("Altitude")), "", "m", "m",
                         ProjectUtility.GetBlueGraphColor(),
                         new List<double>(elevations), new List<double> { 0, rp.GetDistanceTraveled() }, null, rpmaxelevation,recpathlist.GetTotalMinAltitude()),
-                    valuesPacketSpeed = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.pathName, sqlite.DBLanguageWrapper.Translate("Speed")), "", "km/h", "m",
+                    valuesPacketSpeed = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.get_pathName(), sqlite.DBLanguageWrapper.Translate("Speed")), "", "km/h", "m",
                         ProjectUtility.GetRedGraphColor(),
                         new List<double>(rp.GetSpeeds()), new List<double> { 0, rp.GetDistanceTraveled() }, null, (recpathlist.GetTotalMaxSpeed())*3/2, recpathlist.GetTotalMinSpeed()),
-                    valuesPacketPendence = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.pathName, sqlite.DBLanguageWrapper.Translate("Slope")), "", "%", "m",
+                    valuesPacketPendence = new ValuesPacket(string.Format((i + 1).ToString() + "th " + sqlite.DBLanguageWrapper.Translate("Track") + ": {0}, {1}", rp.get_pathName(), sqlite.DBLanguageWrapper.Translate("Slope")), "", "%", "m",
                         ProjectUtility.GetGreenGraphColor(),
                         pendencelist, new List<double> { 0, rp.GetDistanceTraveled() }, null, 100.0, 0) };
             }

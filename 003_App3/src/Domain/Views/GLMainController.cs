@@ -364,7 +364,7 @@ namespace App3.Domain.Views
             if (l != null)
             {
                 foreach (var ex in l)
-                    sqlite.DBMapWrapper.Instance.InsertOrUpdateDB2(ex);
+                    App3.sqlite.DBMapWrapper.Instance.InsertOrUpdateDB2(ex);
             }
             if (!idMap.HasValue)
             {
@@ -380,7 +380,7 @@ namespace App3.Domain.Views
             string strMap = "";
             if (idMap!=null)
             {
-                strMap =sqlite.DBMapWrapper.Instance.GetMapNameToDislpayFromID(idMap.Value);
+                strMap =App3.sqlite.DBMapWrapper.Instance.GetMapNameToDislpayFromID(idMap.Value);
                 var loadmap = false;
                 // The map is built again only when none is loaded or the loaded one differs from
                 // the configured id; reopening the menu on the same map keeps the existing
@@ -405,7 +405,7 @@ namespace App3.Domain.Views
         /// </summary>
         public async void CheckFreeMap()
         {
-            if (sqlite.DBMapWrapper.Instance.GetNRecords() > 0)
+            if (App3.sqlite.DBMapWrapper.Instance.GetNRecords() > 0)
             {
                 freemapid = await ProjectUtility.GetFreeMap();
                 if (freemapid == null) return;

@@ -14,7 +14,6 @@ using App3.Domain.Intefaces;
 using GLRendering.GLComponents.Animation;
 using App3.Models;
 using App3.Domain.Models.DB;
-using App3.Services;
 using System.IO;
 using App3.sqlite;
 using App3.Domain.Team;
@@ -722,7 +721,7 @@ namespace App3.Domain.Views
             {
 
                 GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), ref bb, ref cc);
+                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
 
                 GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(racc.GetLngLat());
 
@@ -850,7 +849,7 @@ namespace App3.Domain.Views
             }
 
             GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), ref bb, ref cc);
+            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
 
             PointF mediumpoint = path.GetMediumScreenPoint();
 
@@ -881,7 +880,7 @@ namespace App3.Domain.Views
             pathsAdded.Add(path);
            
         }
-        public void StartInvisThread(bool bforce=false)
+        public void StartInvisThread(bool selected=false)
         {
    
 
@@ -2415,7 +2414,7 @@ namespace App3.Domain.Views
                     string restname = result.name.Length < 12 ? result.name : result.name.Substring(0, 12) + "...";
 
 
-                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), ref bb, ref cc);
+                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
                     GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(new LngLat(result.geometry.location.lng, result.geometry.location.lat));
 
                     BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
