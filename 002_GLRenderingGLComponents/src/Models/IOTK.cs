@@ -29,6 +29,7 @@ namespace GLComponents.Models
         float Y { get; set; }
         float Z { get; set; }
         float W { get; set; }
+        IVector4 Sub(IVector4 vec);
     }
 
     public interface IMatrix3

@@ -366,10 +366,7 @@ namespace App3.Serializable
 			_pathNameAssociated = pathName;
 		}
 
-		public string get_pathName()
-		{
-			return _pathNameAssociated;
-		}
+		public string pathName => _pathNameAssociated;
 
 		/// <summary>
 		/// Adds the points without updating distance, sums or extremes; AddRecordedPathinQueue is
@@ -395,12 +392,12 @@ namespace App3.Serializable
 
 		public double[] GetSpeeds()
 		{
-			return listSP.Select(sp => sp.GetSpeed()).ToArray();
+			return listSP.Select(sp => (double)sp.GetSpeed()).ToArray();
 		}
 
 		public double[] GetAltitudes()
 		{
-			return listSP.Select(sp => sp.getAltitude()).ToArray();
+			return listSP.Select(sp => (double)sp.getAltitude()).ToArray();
 		}
 
 		public float GetDistanceTraveled()

@@ -1,5 +1,5 @@
 using App3.Domain;
-using App3.Domain.background.services;
+using App3.Serializable;
 using App3.Domain.Controllers.Interfaces;
 using App3.Domain.DB;
 using App3.Domain.Intefaces;

@@ -1,5 +1,4 @@
 using App3.Domain.Models.DB;
-using App3.Domain.Models.FirestoreModel;
 using App3.Domain.sqlite;
 using App3.Domain.Team;
 using GLRendering.GLComponents;

@@ -633,8 +633,8 @@ namespace App3.Domain.Views
             // Both distances are taken along the NO edges: dist1 north–south, dist2 east–west.
             // scalex stretches X by their ratio so the terrain keeps its real aspect ratio
             // whatever the pixel size.
-            double dist1 = Geolocation.GeoCalculator.GetDistance(_NO.Latitude, _NO.Longitude, _SE.Latitude, _NO.Longitude, 1, Geolocation.DistanceUnit.Miles);
-            double dist2 = Geolocation.GeoCalculator.GetDistance(_NO.Latitude, _NO.Longitude, _NO.Latitude, _SE.Longitude, 1, Geolocation.DistanceUnit.Miles);
+            double dist1 = Xamarin.Essentials.Location.CalculateDistance(_NO.Latitude, _NO.Longitude, _SE.Latitude, _NO.Longitude, Xamarin.Essentials.DistanceUnits.Miles);
+            double dist2 = Xamarin.Essentials.Location.CalculateDistance(_NO.Latitude, _NO.Longitude, _NO.Latitude, _SE.Longitude, Xamarin.Essentials.DistanceUnits.Miles);
 
             float scalex = (float)((percamplMap * dist2) / dist1);
 
