@@ -92,7 +92,7 @@ namespace App3.Domain.Views
             catch
             {
                 this.SelectMapView.ErrorDownloadingMap();
-                ProjectUtility.DeviceUtility.DisplayMessageDialog(this, "Warning", "Check your intenet connection please.", null);
+                ProjectUtility.DeviceUtility.DisplayMessageDialog(SelectMapView, "Warning", "Check your intenet connection please.", null);
             }
             ProjectUtility.DeviceUtility.HideSpinner(SelectMapView);
             LoadAvailableMaps();
