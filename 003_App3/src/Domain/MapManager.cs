@@ -1,20 +1,19 @@
-using GLRendering.GLComponents.DataInfoSpace;
 using GLRendering.GLComponents;
 using App3.sqlite;
-using App3.DB;
 using App3.Domain.DB;
 using GLRendering.GLComponents.Interfaces;
-using GLRendering.GLComponents.OpenTK;
-using App3.Domain.render;
 using App3.Serializable;
-using App3.Domain.GLExtension;
 
 namespace App3.Domain
 {
     /// <summary>
     /// Slope and lift types; used as dictionary keys to share logo images.
     /// </summary>
-    public enum Percorso { PISTANERA, PISTAROSSA, PISTABLUE, FUNIVIA, SEGGIOVIA, SKYLIFT, RACCORDO , USERPATH}
+    public enum Percorso { PISTANERA, PISTAROSSA, PISTABLUE, FUNIVIA, SEGGIOVIA, SKYLIFT, RACCORDO , USERPATH,
+        // Kinds of path the map data may also give: lift, race course, slope, lift outside races,
+        // lookout, elevator.
+        Risalita, Agonistica, Pista, Risalitanonagonistica, Avvistamento, Ascensore,
+        Blu = PISTABLUE, Rosso = PISTAROSSA, Nero = PISTANERA, Funivia = FUNIVIA, Seggiovia = SEGGIOVIA, Skilift = SKYLIFT }
     /// <summary>
     /// The numeric values are stored in the database and sent in URLs, so reordering breaks them.
     /// </summary>

@@ -1,4 +1,3 @@
-using App3.Domain.background.services;
 using App3.Domain.JSONCommunication;
 using App3.Domain.sqlite;
 using App3.Domain.Team;
@@ -7,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using App3.Domain.Models.DB;
-using App3.DB;
+using App3.sqlite;
 using App3.Domain.Models;
 using App3.Domain.Intefaces;
 

@@ -37,7 +37,7 @@ namespace App3.Domain.GLExtension
 
             glorderArrow = new GL2DButton(multirender);
             glorderArrow.Initialize(background.width, background.height,0);
-            GLText2D title = new GLText2D((int)WFromPerc(1), (int)HFromPerc(hmenupanel*2), GLComponents.Interfaces.FontType.ARIAL, ProjectUtility.GetBlueGraphColor(), ProjectUtility.GetTransparentColor(), Multirender, null);
+            GLText2D title = new GLText2D((int)WFromPerc(1), (int)HFromPerc(hmenupanel*2), GLRendering.GLComponents.Interfaces.FontType.ARIAL, ProjectUtility.GetBlueGraphColor(), ProjectUtility.GetTransparentColor(), Multirender, null);
             AddChild(title);
 			float delta = 0.05f;
             title.InitialDestination = new RectangleF(delta, 1f, 0.5f, hmenupanel);
@@ -57,7 +57,7 @@ namespace App3.Domain.GLExtension
             // pixels for a 200-pixel image.
             int deltax = widths[1] / 10;
             // Font size is fitted so ten wide characters fill the first column's cell.
-            fontsize = UtilityDomain.GetLabelFontSize(widths[0], heights[0], "XXXXXXXXXX", 2, GLComponents.Interfaces.FontType.ARIAL, heights[0]);
+            fontsize = UtilityDomain.GetLabelFontSize(widths[0], heights[0], "XXXXXXXXXX", 2, GLRendering.GLComponents.Interfaces.FontType.ARIAL, heights[0]);
             // The last entry of the incoming list is taken as the user's own result; this holds
             // only before any sort, since sorting reorders listPerformances. On an empty list the
             // previous value is kept.
@@ -129,10 +129,10 @@ namespace App3.Domain.GLExtension
                 // but an equal copy would not match.
                 if (myPerformances == listPerformances[row - 1])
                     text_color = GLBase.ColorFactory.FromColor(Color.Red);
-				GLComponents.Interfaces.ILabel label_title = UtilityDomain.GetLabelWithFontSize(stringtodisplay, 2, GLComponents.Interfaces.FontType.ARIAL, fontsize, text_color, GLBase.ColorFactory.FromRGBA(0, 0, 0, 0));		
-				GLComponents.Interfaces.IImage labelimage = UtilityDomain.GetImageFromLabel(label_title);
-                GLComponents.Interfaces.IImage image_back = UtilityDomain.GetFilledImage(new Size((int)imagesize.Width, (int)imagesize.Height), GLBase.ColorFactory.FromColor(Color.Black));				
-				GLComponents.Interfaces.IImage back_label = UtilityDomain.DrawCGImageInsideAnother(image_back, labelimage, new RectangleF(new PointF((image_back.Size.Width - labelimage.Size.Width) / 2f, (image_back.Size.Height - labelimage.Size.Height) / 2f), new SizeF(labelimage.Size.Width, labelimage.Size.Height)),false);
+				GLRendering.GLComponents.Interfaces.ILabel label_title = UtilityDomain.GetLabelWithFontSize(stringtodisplay, 2, GLRendering.GLComponents.Interfaces.FontType.ARIAL, fontsize, text_color, GLBase.ColorFactory.FromRGBA(0, 0, 0, 0));		
+				GLRendering.GLComponents.Interfaces.IImage labelimage = UtilityDomain.GetImageFromLabel(label_title);
+                GLRendering.GLComponents.Interfaces.IImage image_back = UtilityDomain.GetFilledImage(new Size((int)imagesize.Width, (int)imagesize.Height), GLBase.ColorFactory.FromColor(Color.Black));				
+				GLRendering.GLComponents.Interfaces.IImage back_label = UtilityDomain.DrawCGImageInsideAnother(image_back, labelimage, new RectangleF(new PointF((image_back.Size.Width - labelimage.Size.Width) / 2f, (image_back.Size.Height - labelimage.Size.Height) / 2f), new SizeF(labelimage.Size.Width, labelimage.Size.Height)),false);
                 // The intermediate images are released once composited; only the combined image is
                 // kept in the returned texture.
                 labelimage.Dispose();
