@@ -272,9 +272,9 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
-        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
+        public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
 
-        public void SetContentView(View view)
+        public virtual void SetContentView(View view)
         {
             content = view;
             if (IsResumed)
@@ -472,6 +472,7 @@ namespace Android.App
         internal readonly List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>> Buttons = new List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
         internal IDialogInterfaceOnDismissListener DismissListener;
         internal bool Cancelable = true;
+        internal View View;
 
         public Dialog(Context context) { }
 
@@ -483,6 +484,7 @@ namespace Android.App
         {
             Device.Dialogs.Add(this);
             Device.Print("dialog: " + Title + (string.IsNullOrEmpty(Message) ? "" : " - " + Message) +
+                (View is ImageView image && image.Bitmap != null ? " (image " + image.Bitmap.Width + "x" + image.Bitmap.Height + ")" : "") +
                 string.Concat(Buttons.Select((b, i) => "  [" + (i + 1) + "] " + b.Key)));
         });
 
@@ -522,6 +524,7 @@ namespace Android.App
             public Builder SetMessage(string message) => Set(() => dialog.Message = message);
             public Builder SetCancelable(bool cancelable) => Set(() => dialog.Cancelable = cancelable);
             public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => Set(() => dialog.DismissListener = listener);
+            public Builder SetView(View view) => Set(() => dialog.View = view);
 
             // Buttons show in the order positive, negative.
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) =>
@@ -551,7 +554,7 @@ namespace Android.App
     {
         public ProgressDialog(Context context) : base(context) { }
 
-        public static ProgressDialog Show(Context context, string title, string message)
+        public static ProgressDialog Show(Context context, string title, string message, bool indeterminate)
         {
             var dialog = new ProgressDialog(context) { Title = title, Message = message };
             dialog.Show();

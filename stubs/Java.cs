@@ -141,6 +141,18 @@ namespace Java.IO
 
 namespace Java.Util
 {
+    /// <summary>The device's language: the host's culture, written as Java writes it (en_US).</summary>
+    public sealed class Locale : Java.Lang.Object
+    {
+        readonly string name;
+
+        Locale(string name) { this.name = name; }
+
+        public static Locale Default => new Locale(System.Globalization.CultureInfo.CurrentCulture.Name is var n && n.Length > 0 ? n.Replace('-', '_') : "en_US");
+
+        public override string ToString() => name;
+    }
+
     public interface IEnumeration : Android.Runtime.IJavaObject
     {
         bool HasMoreElements { get; }

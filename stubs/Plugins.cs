@@ -1,8 +1,6 @@
 // Stand-ins for the Xamarin plug-ins the app uses: Plugin.Connectivity (the device's network, switched from the
 // console), Plugin.CurrentActivity, Plugin.InAppBilling (the store answers "not purchased"; only a test may make it
-// pay), ZXing.Mobile's camera scanner (the console names an image file, ZXing.Net decodes it), and the members of
-// Xamarin.Essentials the app calls (its netstandard build only throws for Share and DeviceDisplay, so the whole
-// called surface is here and the real package is not referenced).
+// pay), and ZXing.Mobile's camera scanner (the console names an image file, ZXing.Net decodes it).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -165,50 +163,5 @@ namespace ZXing.Mobile
             pending?.SetResult(result);
             return true;
         }
-    }
-}
-
-namespace Xamarin.Essentials
-{
-    public class Location { }
-
-    public class ShareRequestBase
-    {
-        public string Title { get; set; }
-    }
-
-    public class ShareTextRequest : ShareRequestBase
-    {
-        public string Text { get; set; }
-        public string Uri { get; set; }
-    }
-
-    public static class Share
-    {
-        /// <summary>The system share sheet: printed.</summary>
-        public static Task RequestAsync(ShareTextRequest request)
-        {
-            Device.Print("share: " + request.Title + " - " + request.Text + (request.Uri == null ? "" : " " + request.Uri));
-            return Task.CompletedTask;
-        }
-    }
-
-    public struct DisplayInfo
-    {
-        public DisplayInfo(double width, double height, double density)
-        {
-            Width = width;
-            Height = height;
-            Density = density;
-        }
-
-        public double Width { get; }
-        public double Height { get; }
-        public double Density { get; }
-    }
-
-    public static class DeviceDisplay
-    {
-        public static DisplayInfo MainDisplayInfo => new DisplayInfo(Device.ScreenWidth, Device.ScreenHeight, Device.Density);
     }
 }
