@@ -198,16 +198,21 @@ namespace Android.Graphics
     public class Typeface : Java.Lang.Object
     {
         static readonly Dictionary<string, Typeface> assets = new Dictionary<string, Typeface>();
+        static readonly List<PrivateFontCollection> collections = new List<PrivateFontCollection>();
         internal static readonly Typeface Default = new Typeface(SD.FontFamily.GenericSansSerif);
 
         internal readonly SD.FontFamily Family;
         internal readonly SD.FontStyle Style;
 
-        Typeface(SD.FontFamily family)
+        Typeface(SD.FontFamily family) : this(family, family) { }
+
+        // libgdiplus measures and draws only installed families, so a font file is used through the installed
+        // family of its name (the app's fonts are copies of installed ones), in the first style the file has.
+        Typeface(SD.FontFamily file, SD.FontFamily installed)
         {
-            Family = family;
+            Family = installed;
             Style = new[] { SD.FontStyle.Regular, SD.FontStyle.Bold, SD.FontStyle.Italic, SD.FontStyle.Bold | SD.FontStyle.Italic }
-                .FirstOrDefault(family.IsStyleAvailable);
+                .FirstOrDefault(file.IsStyleAvailable);
         }
 
         /// <summary>A font file of the app's Assets folder.</summary>
@@ -222,7 +227,11 @@ namespace Android.Graphics
                         throw new FileNotFoundException("native typeface cannot be made: " + path);
                     var fonts = new PrivateFontCollection();
                     fonts.AddFontFile(file);
-                    assets[path] = typeface = new Typeface(fonts.Families[0]);
+                    collections.Add(fonts);
+                    SD.FontFamily installed;
+                    try { installed = new SD.FontFamily(fonts.Families[0].Name); }
+                    catch (ArgumentException) { installed = SD.FontFamily.GenericSansSerif; }
+                    assets[path] = typeface = new Typeface(fonts.Families[0], installed);
                 }
                 return typeface;
             }

@@ -153,12 +153,13 @@ namespace Stubs
                     dir = dir.Parent;
                 AppDir = dir?.FullName ?? Path.GetDirectoryName(app.Location);
             }
-            Invoke(() =>
+            Post(() =>
             {
                 var type = app.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.IsDefined(typeof(ApplicationAttribute), false));
                 App = type == null ? new Application() : (Application)Create(type);
                 App.OnCreate();
             });
+            WaitIdle();
         }
 
         /// <summary>The activity marked [Activity(MainLauncher = true)].</summary>

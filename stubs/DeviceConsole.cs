@@ -83,7 +83,7 @@ namespace Stubs
             if (launcher == null)
                 Device.Print("(the app has no [Activity(MainLauncher = true)])");
             else
-                Device.Invoke(() => Device.Launch(Device.App, new Intent(Device.App, launcher), -1));
+                Device.Post(() => Device.Launch(Device.App, new Intent(Device.App, launcher), -1));
             Device.WaitIdle();
         }
 
@@ -95,9 +95,13 @@ namespace Stubs
             {
                 Run(Tokens(command));
             }
+            catch (TargetInvocationException e)
+            {
+                Device.Fatal(e.InnerException);
+            }
             catch (Exception e)
             {
-                Device.Print("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
+                Device.Print("error: " + e.Message);
             }
             Device.WaitIdle();
             return Lines.Skip(before).ToList();

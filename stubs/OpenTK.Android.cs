@@ -93,7 +93,6 @@ namespace OpenTK.Platform.Android
                 double last = 0;
                 while (running)
                 {
-                    window.ProcessEvents();
                     double now = clock.Elapsed.TotalSeconds;
                     UpdateFrame?.Invoke(this, new FrameEventArgs(now - last));
                     RenderFrame?.Invoke(this, new FrameEventArgs(now - last));
@@ -102,6 +101,9 @@ namespace OpenTK.Platform.Android
                     if (wait > 0)
                         Thread.Sleep(wait);
                 }
+            }
+            catch (ThreadAbortException)
+            {
             }
             catch (Exception e)
             {
@@ -120,6 +122,8 @@ namespace OpenTK.Platform.Android
             OnSizeChanged(Device.ScreenWidth, Device.ScreenHeight, 0, 0);
             OnResize(EventArgs.Empty);
             OnLoad(EventArgs.Empty);
+            // Window events are read on the thread that made the window; nobody acts on the window under Xvfb.
+            window.ProcessEvents();
             Device.Print("  [GL view " + Device.ScreenWidth + "x" + Device.ScreenHeight + (running ? ", rendering" : "") + "]");
         }
 

@@ -153,8 +153,15 @@ namespace ZXing.Mobile
         internal static bool Decode(string file)
         {
             ZXing.Result result;
-            using (var bitmap = (System.Drawing.Bitmap)System.Drawing.Image.FromFile(file))
-                result = new ZXing.BarcodeReader().Decode(bitmap);
+            try
+            {
+                using (var bitmap = new System.Drawing.Bitmap(file))
+                    result = new ZXing.BarcodeReader().Decode(bitmap);
+            }
+            catch (ArgumentException)
+            {
+                result = null;
+            }
             if (result == null)
                 return false;
             var pending = Pending;
