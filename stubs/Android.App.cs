@@ -329,13 +329,11 @@ namespace Android.App
             OnResume();
             state = State.Resumed;
             if (Parent == null)
-            {
                 Device.Print("== " + Label + " (" + GetType().Name + ")" + (Intent.Extras.Count > 0 ? " " + Intent : "") + " ==");
-                if (Menu == null)
-                {
-                    Menu = new Menu();
-                    OnCreateOptionsMenu(Menu);
-                }
+            if (Menu == null)
+            {
+                Menu = new Menu();
+                OnCreateOptionsMenu(Menu);
             }
             Show();
         }
@@ -443,7 +441,7 @@ namespace Android.App
         internal override void Show()
         {
             base.Show();
-            host?.PrintTabs();
+            host?.Show();
         }
     }
 

@@ -133,13 +133,11 @@ namespace Android.Views
                 Device.Print("  menu (menu ID): " + string.Join(", ", shown));
         }
 
-        internal void Click(string idOrName)
+        internal bool Click(string idOrName)
         {
             var item = Items.FirstOrDefault(i => i.Visible && (i.Name == idOrName || i.ItemId.ToString() == idOrName));
-            if (item == null)
-                Device.Print("(no menu item " + idOrName + ")");
-            else
-                item.Listener?.OnMenuItemClick(item);
+            item?.Listener?.OnMenuItemClick(item);
+            return item != null;
         }
     }
 
@@ -320,11 +318,18 @@ namespace Android.Widget
         public void AddTab(TabSpec tabSpec) => Device.RunOnUi(() =>
         {
             tabs.Add(tabSpec);
-            if (current < 0)
+            if (((Activity)Context).IsResumed)
+                Show();
+        });
+
+        // The first tab shows when the activity shows.
+        internal void Show()
+        {
+            if (current < 0 && tabs.Count > 0)
                 CurrentTab = 0;
             else
                 PrintTabs();
-        });
+        }
 
         public int CurrentTab
         {

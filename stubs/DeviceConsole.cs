@@ -128,7 +128,7 @@ namespace Stubs
                 case "js": Js(a[0], a.Skip(1).ToList()); break;
                 case "item": Device.Invoke(() => ((Device.Focused as ListActivity) ?? throw new InvalidOperationException("the screen has no list")).Click(int.Parse(a[0]))); break;
                 case "tab": Device.Invoke(() => ((Device.Top as TabActivity) ?? throw new InvalidOperationException("the screen has no tabs")).TabHost.CurrentTab = int.Parse(a[0])); break;
-                case "menu": Device.Invoke(() => ((Device.Focused?.Menu ?? Device.Top?.Menu) ?? throw new InvalidOperationException("the screen has no menu")).Click(a[0])); break;
+                case "menu": Device.Invoke(() => Menu(a[0])); break;
                 case "dialog": Device.Invoke(() => (Device.Dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is shown")).Press(int.Parse(a[0]))); break;
                 case "permission": Device.Invoke(() => Device.AnswerPermission(a[0] == "grant")); break;
                 case "gps": Gps(a); break;
@@ -154,6 +154,12 @@ namespace Stubs
                 intent.PutExtra(extra.Substring(0, eq), extra.Substring(eq + 1));
             }
             Device.Invoke(() => Device.Launch(Device.App, intent, -1));
+        }
+
+        static void Menu(string item)
+        {
+            if (!new[] { Device.Focused?.Menu, Device.Top?.Menu }.Where(m => m != null).Distinct().Any(m => m.Click(item)))
+                Device.Print("(the screen's menu has no item " + item + ")");
         }
 
         static void Back()
