@@ -34,9 +34,9 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1 }
+    public enum LaunchMode { SingleTop = 1 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
 }
 
 namespace Android.Content.Res
@@ -182,11 +182,7 @@ namespace Android.Content
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BroadcastReceiverAttribute : Attribute
-    {
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
-    }
+    public sealed class BroadcastReceiverAttribute : Attribute { }
 }
 
 namespace Android.App
@@ -194,10 +190,7 @@ namespace Android.App
     public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-    }
+    public sealed class ApplicationAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -214,10 +207,7 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ServiceAttribute : Attribute
-    {
-        public bool Exported { get; set; }
-    }
+    public sealed class ServiceAttribute : Attribute { }
 
     public class Application : ContextWrapper
     {
@@ -247,8 +237,8 @@ namespace Android.App
         public Application Application => (Application)global::Android.App.Application.Context;
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         public MenuInflater MenuInflater => new MenuInflater();
-        public bool IsFinishing { get; private set; }
-        public string Label => GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? GetType().Name;
+        internal bool IsFinishing { get; private set; }
+        internal string Label => GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? GetType().Name;
         internal bool IsResumed => state == State.Resumed;
         internal View ContentView => content;
 
@@ -282,8 +272,6 @@ namespace Android.App
         }
 
         public T FindViewById<T>(int id) where T : View => content?.FindViewById<T>(id);
-
-        public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action) => Device.RunOnUi(action);
 
@@ -474,8 +462,6 @@ namespace Android.App
 
         public Dialog(Context context) { }
 
-        public void SetTitle(string title) => Title = title;
-        public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => DismissListener = listener;
 
         public virtual void Show() => Device.RunOnUi(() =>
@@ -509,8 +495,6 @@ namespace Android.App
     public class AlertDialog : Dialog
     {
         public AlertDialog(Context context) : base(context) { }
-
-        public void SetMessage(string message) => Message = message;
 
         public class Builder : Java.Lang.Object
         {

@@ -18,7 +18,7 @@ namespace Android.Graphics
     [Flags]
     public enum PaintFlags { AntiAlias = 1 }
 
-    public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+    public enum TypefaceStyle { Normal = 0 }
 
     public struct Color
     {
@@ -28,7 +28,6 @@ namespace Android.Graphics
 
         public Color(int r, int g, int b, int a) { argb = (a & 255) << 24 | (r & 255) << 16 | (g & 255) << 8 | (b & 255); }
 
-        public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
@@ -92,7 +91,7 @@ namespace Android.Graphics
 
         public enum Config { Argb8888 }
 
-        public enum CompressFormat { Jpeg, Png }
+        public enum CompressFormat { Png }
 
         public int Width => Image.Width;
         public int Height => Image.Height;
@@ -139,7 +138,7 @@ namespace Android.Graphics
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             lock (Canvas.Gdi)
-                Image.Save(stream, format == CompressFormat.Png ? ImageFormat.Png : ImageFormat.Jpeg);
+                Image.Save(stream, ImageFormat.Png);
             return true;
         }
 

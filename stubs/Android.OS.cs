@@ -161,7 +161,7 @@ namespace Android.Support.V4.Content
 
 namespace Android.Locations
 {
-    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+    public enum Availability { }
 
     public interface ILocationListener : Android.Runtime.IJavaObject
     {
@@ -241,9 +241,9 @@ namespace Android.Hardware
 {
     public enum SensorType { Accelerometer = 1, MagneticField = 2 }
 
-    public enum SensorDelay { Fastest = 0, Game = 1, Ui = 2, Normal = 3 }
+    public enum SensorDelay { Normal = 3 }
 
-    public enum SensorStatus { Unreliable = 0, AccuracyLow = 1, AccuracyMedium = 2, AccuracyHigh = 3 }
+    public enum SensorStatus { }
 
     public interface ISensorEventListener : Android.Runtime.IJavaObject
     {

@@ -26,7 +26,7 @@ namespace Android.Views
         public View(Context context) { Context = context; }
 
         public Context Context { get; }
-        public int Id { get; set; }
+        internal int Id { get; set; }
         public ViewStates Visibility { get; set; }
 
         public T FindViewById<T>(int id) where T : View => (T)Find(id);
@@ -51,7 +51,7 @@ namespace Android.Views
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
 
-        public void AddView(View child) => children.Add(child);
+        internal void AddView(View child) => children.Add(child);
 
         internal override View Find(int id) => base.Find(id) ?? children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
 
@@ -189,18 +189,13 @@ namespace Android.Views
 
     public enum Keycode { Back = 4 }
 
-    public enum KeyEventActions { Down = 0, Up = 1 }
+    public enum KeyEventActions { Down = 0 }
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
+        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; }
 
         public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
     }
 
     public enum MotionEventActions
@@ -221,7 +216,6 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
-        public int PointerCount => xs.Length;
 
         public float GetX() => xs[0];
         public float GetY() => ys[0];
@@ -237,7 +231,7 @@ namespace Android.Widget
         public TextView(Context context) : base(context) { }
 
         public string Text { get; set; } = "";
-        public Typeface Typeface { get; private set; }
+        internal Typeface Typeface { get; private set; }
 
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
 
@@ -267,7 +261,7 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
 
-        public Bitmap Bitmap { get; private set; }
+        internal Bitmap Bitmap { get; private set; }
 
         public void SetImageBitmap(Bitmap bm) => Bitmap = bm;
     }
@@ -331,7 +325,7 @@ namespace Android.Widget
                 PrintTabs();
         }
 
-        public int CurrentTab
+        internal int CurrentTab
         {
             get => current;
             set
@@ -367,9 +361,7 @@ namespace Android.Widget
             internal Intent Content;
             internal Activity Activity;
 
-            internal TabSpec(string tag) { Tag = tag; Label = tag; }
-
-            public string Tag { get; }
+            internal TabSpec(string tag) { Label = tag; }
 
             public TabSpec SetIndicator(string label, Drawable icon)
             {
@@ -420,10 +412,7 @@ namespace Android.Webkit
         public virtual void OnPageFinished(WebView view, string url) { }
     }
 
-    public class WebChromeClient : Java.Lang.Object
-    {
-        public virtual void OnProgressChanged(WebView view, int newProgress) { }
-    }
+    public class WebChromeClient : Java.Lang.Object { }
 
     // Loads pages over HTTP (one cookie jar for the device), prints what they show and the bridge calls they
     // offer; the console's "js METHOD ARGS" calls the page's bridge objects.
@@ -435,7 +424,6 @@ namespace Android.Webkit
 
         readonly List<string> history = new List<string>();
         WebViewClient client;
-        WebChromeClient chrome;
 
         public WebView(Context context) : base(context)
         {
@@ -444,13 +432,13 @@ namespace Android.Webkit
         }
 
         public WebSettings Settings { get; } = new WebSettings();
-        public string Url { get; private set; }
+        internal string Url { get; private set; }
         internal string Page { get; private set; }
         internal readonly Dictionary<string, Java.Lang.Object> Bridges = new Dictionary<string, Java.Lang.Object>();
 
         public void SetWebViewClient(WebViewClient client) => this.client = client;
 
-        public void SetWebChromeClient(WebChromeClient client) => chrome = client;
+        public void SetWebChromeClient(WebChromeClient client) { }
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => Bridges[interfaceName] = obj;
 
@@ -507,7 +495,6 @@ namespace Android.Webkit
                 Device.Post(() =>
                 {
                     Device.Print(shown);
-                    chrome?.OnProgressChanged(this, 100);
                     client?.OnPageFinished(this, url);
                 });
                 Device.EndWork();

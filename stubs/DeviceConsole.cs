@@ -65,9 +65,11 @@ namespace Stubs
             return 0;
         }
 
-        /// <summary>Boots the app and starts its launcher activity.</summary>
+        /// <summary>Boots the app and starts its launcher activity (once per process, as on a phone).</summary>
         public static void Start(Assembly app)
         {
+            if (Device.AppAssembly == app)
+                return;
             AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
             {
                 var name = new AssemblyName(e.Name).Name;

@@ -40,17 +40,12 @@ namespace Java.Lang
 
         public static Runtime GetRuntime() => runtime;
 
-        // "logcat" reads the device log (Android.Util.Log); other commands run in the host's shell.
+        /// <summary>The device has one program the app runs: logcat, which reads the device log (Android.Util.Log).</summary>
         public Process Exec(string command)
         {
-            if (command.StartsWith("logcat"))
-                return new Process(Android.Util.Log.Open());
-            var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/bin/sh", "-c \"" + command.Replace("\"", "\\\"") + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            });
-            return new Process(p.StandardOutput.BaseStream);
+            if (!command.StartsWith("logcat"))
+                throw new IOException("Cannot run program \"" + command + "\"");
+            return new Process(Android.Util.Log.Open());
         }
     }
 
@@ -67,9 +62,6 @@ namespace Java.Interop
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
     public sealed class ExportAttribute : Attribute
     {
-        public ExportAttribute() { }
-        public ExportAttribute(string name) { Name = name; }
-        public string Name { get; }
     }
 }
 
@@ -122,8 +114,6 @@ namespace Java.IO
     public class Reader : Java.Lang.Object
     {
         internal TextReader Inner;
-
-        public virtual void Close() => Inner.Dispose();
     }
 
     public class InputStreamReader : Reader
@@ -180,8 +170,6 @@ namespace Java.Util.Zip
         public IEnumeration Entries() => new Enumeration(archive.Entries.Select(e => (Java.Lang.Object)new ZipEntry(e.FullName) { Size = e.Length }).ToList());
 
         public Stream GetInputStream(ZipEntry entry) => archive.GetEntry(entry.Name)?.Open();
-
-        public void Close() => archive.Dispose();
 
         protected override void Dispose(bool disposing) => archive.Dispose();
 

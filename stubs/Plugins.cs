@@ -55,9 +55,9 @@ namespace Plugin.CurrentActivity
 
 namespace Plugin.InAppBilling.Abstractions
 {
-    public enum ItemType { InAppPurchase, Subscription }
+    public enum ItemType { InAppPurchase }
 
-    public enum PurchaseState { Purchased, Canceled }
+    public enum PurchaseState { Purchased }
 
     public class InAppBillingPurchase
     {

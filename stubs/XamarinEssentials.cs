@@ -7,7 +7,7 @@ using Stubs;
 
 namespace Xamarin.Essentials
 {
-    public enum DistanceUnits { Kilometers, Miles }
+    public enum DistanceUnits { Miles = 1 }
 
     public class Location
     {
@@ -18,7 +18,7 @@ namespace Xamarin.Essentials
             double dLat = (latitudeEnd - latitudeStart) * k, dLng = (longitudeEnd - longitudeStart) * k;
             double h = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(latitudeStart * k) * Math.Cos(latitudeEnd * k) * Math.Sin(dLng / 2) * Math.Sin(dLng / 2);
             double km = 2 * 6371 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
-            return units == DistanceUnits.Miles ? km / 1.609344 : km;
+            return km / 1.609344;
         }
     }
 
