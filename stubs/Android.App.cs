@@ -367,6 +367,7 @@ namespace Android.App
     {
         IListAdapter adapter;
         ListView list;
+        readonly List<View> rows = new List<View>();
 
         public IListAdapter ListAdapter
         {
@@ -402,9 +403,32 @@ namespace Android.App
         {
             if (adapter == null)
                 return;
-            Device.Print("  list (" + adapter.Count + " rows, item N):");
+            Device.Print("  list (" + adapter.Count + " rows, item N, check N):");
+            // Row views are kept and handed back to the adapter, as a ListView recycles them.
             for (int i = 0; i < adapter.Count; i++)
-                Device.Print("  [" + i + "] " + string.Join(" | ", adapter.GetView(i, null, ListView).Describe()));
+            {
+                var row = adapter.GetView(i, i < rows.Count ? rows[i] : null, ListView);
+                if (i < rows.Count)
+                    rows[i] = row;
+                else
+                    rows.Add(row);
+                Device.Print("  [" + i + "] " + string.Join(" | ", row.Describe()));
+            }
+            rows.RemoveRange(adapter.Count, rows.Count - adapter.Count);
+        }
+
+        /// <summary>Ticks or unticks the shown check box of a row.</summary>
+        internal void Check(int position)
+        {
+            var box = position >= 0 && position < rows.Count
+                ? rows[position].Tree().OfType<CompoundButton>().FirstOrDefault(b => b.Visibility == ViewStates.Visible) : null;
+            if (box == null)
+            {
+                Device.Print("(row " + position + " shows no check box)");
+                return;
+            }
+            box.Checked = !box.Checked;
+            Device.Print("  [" + position + "] " + string.Join(" | ", rows[position].Describe()));
         }
 
         internal void Click(int position)
@@ -414,7 +438,7 @@ namespace Android.App
                 Device.Print("(no list row " + position + ")");
                 return;
             }
-            OnListItemClick(ListView, adapter.GetView(position, null, ListView), position, adapter.GetItemId(position));
+            OnListItemClick(ListView, position < rows.Count ? rows[position] : adapter.GetView(position, null, ListView), position, adapter.GetItemId(position));
         }
     }
 

@@ -37,6 +37,8 @@ namespace Android.Views
 
         internal virtual View Find(int id) => Id == id ? this : null;
 
+        internal virtual IEnumerable<View> Tree() => new[] { this };
+
         /// <summary>The text the user reads in this view.</summary>
         internal virtual IEnumerable<string> Describe() => Enumerable.Empty<string>();
     }
@@ -54,6 +56,8 @@ namespace Android.Views
         internal void AddView(View child) => children.Add(child);
 
         internal override View Find(int id) => base.Find(id) ?? children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
+
+        internal override IEnumerable<View> Tree() => base.Tree().Concat(children.SelectMany(c => c.Tree()));
 
         internal override IEnumerable<string> Describe() => Visibility == ViewStates.Visible ? children.SelectMany(c => c.Describe()) : Enumerable.Empty<string>();
     }

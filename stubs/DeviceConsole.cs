@@ -26,7 +26,7 @@ namespace Stubs
   tap X Y | drag X1 Y1 X2 Y2      touch the GL view (pixels)
   pinch X Y FROM TO               two fingers around X,Y, from FROM to TO pixels apart
   rotate X Y DEGREES              two fingers around X,Y, turning by DEGREES
-  back | item N | tab N | menu ID | dialog N
+  back | item N | check N | tab N | menu ID | dialog N
   js METHOD ARGS                  call the page's JS bridge object
   permission grant|deny | net on|off
   gps LAT LNG [SPEED] | sensor accel|mag X Y Z | sensor heading DEGREES
@@ -128,10 +128,11 @@ namespace Stubs
                 case "rotate": TwoFingers(F(a[0]), F(a[1]), 100, 100, 0, F(a[2])); break;
                 case "back": Device.Invoke(Back); break;
                 case "js": Js(a[0], a.Skip(1).ToList()); break;
-                case "item": Device.Invoke(() => ((Device.Focused as ListActivity) ?? throw new InvalidOperationException("the screen has no list")).Click(int.Parse(a[0]))); break;
-                case "tab": Device.Invoke(() => ((Device.Top as TabActivity) ?? throw new InvalidOperationException("the screen has no tabs")).TabHost.CurrentTab = int.Parse(a[0])); break;
+                case "item": var list = Screen<ListActivity>(Device.Focused, "no list"); Device.Invoke(() => list.Click(int.Parse(a[0]))); break;
+                case "check": var rows = Screen<ListActivity>(Device.Focused, "no list"); Device.Invoke(() => rows.Check(int.Parse(a[0]))); break;
+                case "tab": var tabs = Screen<TabActivity>(Device.Top, "no tabs"); Device.Invoke(() => tabs.TabHost.CurrentTab = int.Parse(a[0])); break;
                 case "menu": Device.Invoke(() => Menu(a[0])); break;
-                case "dialog": Device.Invoke(() => (Device.Dialogs.LastOrDefault() ?? throw new InvalidOperationException("no dialog is shown")).Press(int.Parse(a[0]))); break;
+                case "dialog": var dialog = Screen<Dialog>(Device.Dialogs.LastOrDefault(), "no dialog"); Device.Invoke(() => dialog.Press(int.Parse(a[0]))); break;
                 case "permission": Device.Invoke(() => Device.AnswerPermission(a[0] == "grant")); break;
                 case "gps": Gps(a); break;
                 case "sensor": Sensor(a); break;
@@ -144,6 +145,9 @@ namespace Stubs
                 default: Device.Print("unknown command " + t[0] + " (help lists them)"); break;
             }
         }
+
+        static T Screen<T>(object shown, string what) where T : class =>
+            shown as T ?? throw new InvalidOperationException("(the screen shows " + what + ")");
 
         static void StartActivity(string name, IEnumerable<string> extras)
         {
