@@ -16,7 +16,6 @@ using App3.Droid.Activities;
 using App3.Droid.GLViews;
 
 using App3.Domain.sqlite;
-using App3.Domain.utility;
 using App3.Domain.Views;
 using App3.Domain.Views.interfaces;
 using App3.Domain;
@@ -87,11 +86,11 @@ namespace App3.Droid
         static int LoadRaw(byte[] imageData, int width, int height, int bpp) {
 			// Reading the error code clears any pending GL error so earlier failures are not
 			// attributed to this upload.
-			GL.GetErrorCode();
+			GL.GetError();
             GL.GenTextures(1, out int ib);
-            GL.GetErrorCode();
+            GL.GetError();
             GL.BindTexture(TextureTarget.Texture2D, ib);
-            GL.GetErrorCode();
+            GL.GetError();
 
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.Repeat);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.Repeat);
@@ -101,7 +100,7 @@ namespace App3.Droid
             // always ends up clamped; change these lines, not the Repeat ones, to alter wrapping.
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.ClampToEdge);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.ClampToEdge);
-			GL.GetErrorCode();
+			GL.GetError();
 
 
             // Any bpp other than 4 is uploaded as tightly packed RGB, so the buffer must hold
@@ -109,28 +108,28 @@ namespace App3.Droid
             if (bpp == 4)
             {
                 // passing rgba.
-                 GL.TexImage2D(All.Texture2D, 0, (int)All.Rgba, width, height, 0, All.Rgba, All.UnsignedByte, imageData);
+                 GL.TexImage2D(All.Texture2D, 0, All.Rgba, width, height, 0, All.Rgba, All.UnsignedByte, imageData);
             }
             else
             {
                 // passing rgb
-                GL.TexImage2D(All.Texture2D, 0, (int)All.Rgb, width, height, 0, All.Rgb, All.UnsignedByte, imageData);
+                GL.TexImage2D(All.Texture2D, 0, All.Rgb, width, height, 0, All.Rgb, All.UnsignedByte, imageData);
             }
 
 			// Mipmaps are generated after the upload even though the min filter is Linear, which
 			// never samples them.
 			GL.GenerateMipmap(TextureTarget.Texture2D);
-			GL.GetErrorCode();
+			GL.GetError();
 
 			return ib;
         }
 
         static int LoadT32(IImage image) {
-            GL.GetErrorCode();
+            GL.GetError();
             GL.GenTextures(1, out int ib);
-            GL.GetErrorCode();
+            GL.GetError();
             GL.BindTexture(TextureTarget.Texture2D, ib);
-            GL.GetErrorCode();
+            GL.GetError();
 
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.Repeat);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.Repeat);
@@ -138,7 +137,7 @@ namespace App3.Droid
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)ExtOes.Linear);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.ClampToEdge);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.ClampToEdge);
-            GL.GetErrorCode();
+            GL.GetError();
 
             // Android bitmaps store the top row first while GL texture coordinates start at the
             // bottom, so the image is flipped vertically before upload to appear the right way up.

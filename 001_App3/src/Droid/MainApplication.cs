@@ -1,9 +1,12 @@
+global using Bitmap = Android.Graphics.Bitmap;
 using System;
 using Android.App;
 using Android.Runtime;
 using App3.Domain;
 using App3.Domain.Intefaces;
 using App3.Droid.Background;
+using App3.Droid.Background.TeamLocation;
+using App3.Domain.Team;
 using App3.Droid.GLExtension;
 using App3.Droid.ProductsManager;
 using App3.GLModels;
@@ -37,12 +40,13 @@ namespace App3.Droid
             ioc.LazyConstructAndRegisterSingleton<IGLGraphDomain, GLGraphDomain>();
             ioc.LazyConstructAndRegisterSingleton<IColorSliderBitmapFactory, ColorSliderBitmapFactory>();
             ioc.LazyConstructAndRegisterSingleton<IPathTextureCreator, PathTextureCreator>();
-            ioc.LazyConstructAndRegisterSingleton<IDeviceUtility, DeviceUtility>();
+            ioc.LazyConstructAndRegisterSingleton<IDeviceUtility, DroidDeviceUtility>();
             ioc.LazyConstructAndRegisterSingleton<IDBExecutor, DBExecutorSqlite>();
             ioc.LazyConstructAndRegisterSingleton<IEncryption, Encryption>();
             ioc.LazyConstructAndRegisterSingleton<ILocationManager, DroidLocationManager>();
             ioc.LazyConstructAndRegisterSingleton<IProductManager, DroidProductManager>();
             ioc.LazyConstructAndRegisterSingleton<IRouteMonitoring, RouteMonitoringClient>();
+            ioc.LazyConstructAndRegisterSingleton<ITeamLocationService, TeamLocationService>();
         }
     }
 }

@@ -9,7 +9,6 @@ using Android.Widget;
 using App3.Droid.Activities;
 using App3.Domain;
 using Java.Interop;
-using App3.Droid.Dialogs;
 
 namespace App3.Droid.Activities
 {

@@ -12,7 +12,6 @@ using App3.Domain.Intefaces;
 using App3.Domain.Models;
 using App3.Serializable;
 using OpenTK;
-using App3.DependencyInjection;
 using Android.Hardware;
 using Android.Support.V4.Content;
 using Android.OS;

@@ -9,7 +9,6 @@ using Android.Widget;
 
 using Newtonsoft.Json;
 
-using App3.DependencyInjection;
 using App3.Domain;
 using App3.Domain.Intefaces;
 

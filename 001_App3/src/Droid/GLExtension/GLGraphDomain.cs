@@ -4,7 +4,6 @@ using App3.GLModels;
 using GLComponents.Interfaces;
 using GLRendering.GLComponents;
 using GLRendering.GLComponents.Interfaces;
-using GLRenfering.GLModels;
 using System.Drawing;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Graphics;
 using App3.Domain;
-using App3.Domain.ServerMessages;
 using App3.GLModels;
 using GLRendering.GLComponents.Interfaces;
 

@@ -14,19 +14,15 @@ using OpenTK.Graphics.ES20;
 using Android.OS;
 using GLRendering.GLComponents;
 using App3.Domain.GLExtension;
-using App3.Domain.BIM;
 using System.Drawing;
-using App3.DBModel;
 using GLComponents.Models;
 using App3.GLModels;
 using OpenTK;
 using GLRendering.GLComponents.Interfaces;
 using GLComponents.Interfaces;
-using App3.FileProcessing;
 using static Android.Graphics.Bitmap;
 using System.Collections.Concurrent;
 using Android.Hardware;
-using GLRendering.GLComponents.GLObjects;
 using MvvmCross;
 using App3.OTKModels;
 using Android.Util;
@@ -321,7 +317,7 @@ namespace App3.Droid.GLViews
         /// </summary>
         private void TransformAndRenderGBList(List<IGLBase> list, Matrix4 Projection, Matrix4 View, ObjectToRender Render)
         {
-            var Error = GL.GetErrorCode();
+            var Error = GL.GetError();
             if (list != null)
             {
                 for (int i = 0; i < list.Count; i++)
@@ -471,16 +467,12 @@ namespace App3.Droid.GLViews
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)TextureWrapMode.ClampToEdge);
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)TextureWrapMode.ClampToEdge);
 
-            // Depth comparison is set on the texture so that shaders sampling it get a comparison
-            // result instead of raw depth.
-            GL.TexParameter(All.Texture2D, (All)0x884D, (int)All.Lequal);      // GL_TEXTURE_COMPARE_FUNC
-            GL.TexParameter(All.Texture2D, (All)0x884C, 0x884E);               // GL_TEXTURE_COMPARE_MODE, GL_COMPARE_REF_TO_TEXTURE
 
             //bind fbo
             GL.BindFramebuffer(FramebufferTarget.Framebuffer, fboId[0]);
             //create 2d texture
             GL.TexImage2D(All.Texture2D, 0
-                , (int)All.DepthComponent, (int)ScreenWidth, (int)screenHeight, 0, All.DepthComponent, All.UnsignedInt, IntPtr.Zero);
+                , All.DepthComponent, (int)ScreenWidth, (int)screenHeight, 0, All.DepthComponent, All.UnsignedInt, IntPtr.Zero);
 
             GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferSlot.DepthAttachment, TextureTarget.Texture2D, renderTextureId[0], 0);
 
@@ -582,7 +574,7 @@ namespace App3.Droid.GLViews
         /// </summary>
         private void RenderForDisplay(IGLBase gb, Matrix4 MVP)
         {
-            GL.GetErrorCode();
+            GL.GetError();
             GL.Enable(EnableCap.Blend);                         // GL_BLEND
             GL.UseProgram(gb.ShProgram.GLID);
             if (gb.EnableCulling)
@@ -609,7 +601,7 @@ namespace App3.Droid.GLViews
             {
                 GL.Uniform1(actindex, gb.Alpha);
             }
-            GL.GetErrorCode();
+            GL.GetError();
 
             for (int i = 0; i < gb.ExtraUniforms.Count; i++)
             {
@@ -644,7 +636,7 @@ namespace App3.Droid.GLViews
             {
                 if (gb.IsTexturePresent(idtext))
                 {
-                    GL.GetErrorCode();
+                    GL.GetError();
 
                     // Texture index n uses unit n up to 3. Every index of 4 or more shares
                     // Texture4, and the sampler uniform is set to the index.
@@ -673,7 +665,7 @@ namespace App3.Droid.GLViews
                     GL.BindTexture(TextureTarget.Texture2D, progtexid.Second.TextureID);
                     GL.Uniform1(gb.ShProgram.GetUniformIndex(progtexid.First), idtext);
 
-                    GL.GetErrorCode();
+                    GL.GetError();
                 }
             }
 

@@ -15,7 +15,7 @@ namespace App3
     /// The device's services behind IDeviceUtility: files, zips and images through DroidUtilityStatic,
     /// dialogs, spinner and the UI thread through the Activity that is the given context.
     /// </summary>
-    class DeviceUtility : IDeviceUtility
+    class DroidDeviceUtility : IDeviceUtility
     {
         readonly Dictionary<object, ProgressDialog> spinners = new Dictionary<object, ProgressDialog>();
 
