@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using App3.GLModels;
-using GLComponents.Interfaces;
 using GLComponents.Models;
 using GLRendering.GLComponents;
 using Moq;
@@ -12,18 +11,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 002's touch, event and animation rules on GL2DButtons, with the app's OpenTK math and shaders.
+    /// 002's touch, event and animation rules, on the services the app registers.
     /// </summary>
     public class GLComponentsTests
     {
         static GLComponentsTests()
         {
-            Mvx.IoCProvider.RegisterSingleton<IOTK>(new DroidOTK());
-            Mvx.IoCProvider.RegisterSingleton<IColorFactory>(new DroidColorFactory());
-            if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IGLShaderHelper>())
-                Mvx.IoCProvider.RegisterSingleton<GLRendering.GLComponents.Interfaces.IGLShaderHelper>(new App3.GLShaderHelper());
-            if (!Mvx.IoCProvider.CanResolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>())
-                Mvx.IoCProvider.RegisterSingleton(new Mock<GLRendering.GLComponents.Interfaces.IUtilityDomain> { DefaultValue = DefaultValue.Mock }.Object);
+            TheApp.Start();
         }
 
         static IMultiRender Screen()
@@ -120,8 +114,8 @@ namespace Tests
         [Fact]
         public void ColorSliderHandleDraggedToTheMiddleReadsTheMiddleValue()
         {
-            var bitmaps = new Mock<GLRendering.GLComponents.Interfaces.IColorSliderBitmapFactory> { DefaultValue = DefaultValue.Mock };
-            var slider = new GLColorSlider(bitmaps.Object, Screen()) { MinValue = 1000, MaxValue = 3000, Unitmeasure = "m" };
+            var bitmaps = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IColorSliderBitmapFactory>();
+            var slider = new GLColorSlider(bitmaps, Screen()) { MinValue = 1000, MaxValue = 3000, Unitmeasure = "m" };
             slider.Initialize(400, 100, 0);
             slider.Destination = new RectangleF(-1, -1, 2, 0.5f);
             var handles = slider.ChildTree.Where(g => g.GetType() == typeof(GL2DButton) && System.Math.Abs(g.Destination.Height - 1f / 3) < 0.001f).Cast<GL2DButton>().ToList();
