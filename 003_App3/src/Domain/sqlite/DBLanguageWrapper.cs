@@ -42,16 +42,16 @@ namespace App3.Domain.sqlite
         {
             if (str == null)
                 return null;
-            var text = translated.GetOrAdd(str, s => Instance.Find(s) ?? s);
+            // "de-AT" and "de_AT" are looked up as "de".
+            var language = ProjectUtility.DeviceUtility.GetLanguage().Split('-', '_')[0].ToLowerInvariant();
+            var text = translated.GetOrAdd(language + "|" + str, s => Instance.Find(language, str) ?? str);
             return text.Length > maxlength ? text.Substring(0, maxlength) : text;
         }
 
-        private string Find(string str)
+        private string Find(string language, string str)
         {
             try
             {
-                // "de-AT" and "de_AT" are looked up as "de".
-                var language = ProjectUtility.DeviceUtility.GetLanguage().Split('-', '_')[0].ToLowerInvariant();
                 DataTable dt;
                 lock (DBbaseHelper.LockObj)
                 {
