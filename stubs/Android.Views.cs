@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Views, Android.Widget and Android.Webkit: a view tree built from the app's
 // layout XML (Resources/layout), menus from its menu XML, list adapters, tabs, toasts, key and touch events, and a
-// WebView that fetches pages over HTTP and exposes the page's JS bridge objects to the device console.
+// WebView that fetches pages over HTTP (posting their forms from the console), keeps their cookies (CookieManager) and
+// exposes the page's JS bridge objects to the device console.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -418,6 +419,18 @@ namespace Android.Webkit
 
     public class WebChromeClient : Java.Lang.Object { }
 
+    // The WebView's cookie jar as Android shares it with the app.
+    public class CookieManager : Java.Lang.Object
+    {
+        public static CookieManager Instance { get; } = new CookieManager();
+
+        public string GetCookie(string url)
+        {
+            var header = WebView.Cookies.GetCookieHeader(new Uri(url));
+            return header.Length == 0 ? null : header;
+        }
+    }
+
     // Loads pages over HTTP (one cookie jar for the device), prints what they show and the bridge calls they
     // offer; the console's "js METHOD ARGS" calls the page's bridge objects.
     public class WebView : ViewGroup
@@ -436,7 +449,7 @@ namespace Android.Webkit
         }
 
         public WebSettings Settings { get; } = new WebSettings();
-        internal string Url { get; private set; }
+        public string Url { get; private set; }
         internal string Page { get; private set; }
         internal readonly Dictionary<string, Java.Lang.Object> Bridges = new Dictionary<string, Java.Lang.Object>();
 
@@ -473,7 +486,22 @@ namespace Android.Webkit
             yield return "web page: " + Url;
         }
 
-        void Load(string url)
+        // The console's "submit": posts the page's form, its fields' values with the given ones put in, as a browser does.
+        internal void Submit(IEnumerable<KeyValuePair<string, string>> given)
+        {
+            var form = Regex.Match(Page ?? "", "<form[^>]*action=\"([^\"]*)\"[^>]*>(.*?)</form>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            if (!form.Success)
+                throw new InvalidOperationException("the page has no form");
+            var fields = Regex.Matches(form.Groups[2].Value, "<input[^>]*name=\"([^\"]*)\"[^>]*>", RegexOptions.IgnoreCase).Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value));
+            foreach (var field in given)
+                fields[field.Key] = field.Value;
+            var action = new Uri(new Uri(Url), WebUtility.HtmlDecode(form.Groups[1].Value)).ToString();
+            history.Add(action);
+            Load(action, new FormUrlEncodedContent(fields));
+        }
+
+        void Load(string url, HttpContent form = null)
         {
             Url = url;
             Device.BeginWork();
@@ -485,9 +513,10 @@ namespace Android.Webkit
                 {
                     if (!Device.Connected)
                         throw new HttpRequestException("net::ERR_INTERNET_DISCONNECTED");
-                    using (var response = await http.GetAsync(url))
+                    using (var response = await (form == null ? http.GetAsync(url) : http.PostAsync(url, form)))
                     {
                         Page = await response.Content.ReadAsStringAsync();
+                        Url = url = response.RequestMessage.RequestUri.ToString();
                         shown = "page: " + url + " (" + (int)response.StatusCode + ")" + Summary(Page);
                     }
                 }
@@ -505,7 +534,7 @@ namespace Android.Webkit
             });
         }
 
-        // The title, the start of the text, and the bridge calls (NAME.METHOD(...)) the page's controls make.
+        // The title, the start of the text, the bridge calls (NAME.METHOD(...)) the page's controls make, its form's fields.
         string Summary(string html)
         {
             var title = Regex.Match(html, "<title>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value.Trim();
@@ -514,8 +543,10 @@ namespace Android.Webkit
             if (text.Length > 300)
                 text = text.Substring(0, 300) + "...";
             var calls = Bridges.Keys.SelectMany(name => Regex.Matches(html, Regex.Escape(name) + "\\.(\\w+)\\(([^)]*)\\)").Cast<Match>().Select(m => m.Value)).Distinct().ToList();
+            var fields = Regex.Matches(html, "<input[^>]*name=\"([^\"]*)\"", RegexOptions.IgnoreCase).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
             return (title.Length > 0 ? " \"" + title + "\"" : "") + (text.Length > 0 ? "\n  text: " + text : "") +
-                (calls.Count > 0 ? "\n  bridge (js METHOD ARGS): " + string.Join(", ", calls) : "");
+                (calls.Count > 0 ? "\n  bridge (js METHOD ARGS): " + string.Join(", ", calls) : "") +
+                (fields.Count > 0 ? "\n  form (submit NAME=VALUE ...): " + string.Join(", ", fields) : "");
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Stubs
   rotate X Y DEGREES              two fingers around X,Y, turning by DEGREES
   back | item N | check N | tab N | menu ID | dialog N
   js METHOD ARGS                  call the page's JS bridge object
+  submit [NAME=VALUE ...]         fill in the page's form and send it
   permission grant|deny | net on|off
   gps LAT LNG [SPEED] | sensor accel|mag X Y Z | sensor heading DEGREES
   scan FILE                       show the camera an image
@@ -128,6 +129,7 @@ namespace Stubs
                 case "rotate": TwoFingers(F(a[0]), F(a[1]), 100, 100, 0, F(a[2])); break;
                 case "back": Device.Invoke(Back); break;
                 case "js": Js(a[0], a.Skip(1).ToList()); break;
+                case "submit": Submit(a); break;
                 case "item": var list = Screen<ListActivity>(Device.Focused, "no list"); Device.Invoke(() => list.Click(int.Parse(a[0]))); break;
                 case "check": var rows = Screen<ListActivity>(Device.Focused, "no list"); Device.Invoke(() => rows.Check(int.Parse(a[0]))); break;
                 case "tab": var tabs = Screen<TabActivity>(Device.Top, "no tabs"); Device.Invoke(() => tabs.TabHost.CurrentTab = int.Parse(a[0])); break;
@@ -257,6 +259,15 @@ namespace Stubs
             }) { Name = "JavaBridge" };
             thread.Start();
             thread.Join();
+        }
+
+        static void Submit(List<string> fields)
+        {
+            List<WebView> views;
+            lock (WebView.All)
+                views = WebView.All.ToList();
+            var view = views.LastOrDefault(v => v.Context == Device.Focused) ?? throw new InvalidOperationException("the screen has no page");
+            Device.Invoke(() => view.Submit(fields.Select(f => f.Split(new[] { '=' }, 2)).Select(f => new KeyValuePair<string, string>(f[0], f[1]))));
         }
 
         // ---- sensors, camera, screen ----

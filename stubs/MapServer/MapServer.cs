@@ -33,7 +33,7 @@ namespace Stubs
             => JsonConvert.DeserializeObject<Catalogue>(File.ReadAllText(Path.Combine(dataDir, "maps.json")));
     }
 
-    public sealed class MapServer
+    public sealed partial class MapServer
     {
         readonly HttpListener listener = new HttpListener();
         readonly string dataDir;
@@ -109,6 +109,10 @@ namespace Stubs
                     Reply(response, "text/html", File.ReadAllText(Path.Combine(dataDir, "TermsOfuse.html")));
                 else if (route == "team/accessroomrequest")
                     Reply(response, "application/json", "false");
+                else if (route == "account/login") Login(context);
+                else if (route == "") Home(context);
+                else if (route == "account/getuserinfo") UserInfo(context);
+                else if (route == "account/photo") Photo(context);
                 else
                 {
                     response.StatusCode = 404;
