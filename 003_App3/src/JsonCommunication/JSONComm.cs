@@ -101,7 +101,7 @@ namespace App3.JsonCommunication
                 request.Method = "GET";
                 // Thirteen-second timeout for the request.
                 request.Timeout = 13000;
-                WebResponse response = await request.GetResponseAsync();
+                using WebResponse response = await request.GetResponseAsync();
                 System.IO.Stream dataStream = response.GetResponseStream();
 
                 System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
@@ -179,7 +179,7 @@ namespace App3.JsonCommunication
                 (request as HttpWebRequest).CookieContainer = JSAuthenticator.CookiesContainer;
                 request.Method = "GET";
                 request.Timeout = 13000;
-                WebResponse response = await request.GetResponseAsync();
+                using WebResponse response = await request.GetResponseAsync();
                 System.IO.Stream dataStream = response.GetResponseStream();
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -222,7 +222,7 @@ namespace App3.JsonCommunication
                 (request as HttpWebRequest).CookieContainer = JSAuthenticator.CookiesContainer;
                 request.Method = "GET";
                 request.Timeout = 13000;
-                WebResponse response = await request.GetResponseAsync();
+                using WebResponse response = await request.GetResponseAsync();
                 System.IO.Stream dataStream = response.GetResponseStream();
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
