@@ -38,9 +38,8 @@ namespace GLRendering.GLComponents {
 
     public enum UniformType
     {
-        FLOAT, VECTOR, VECTOR4, MATRIX4, MATRIX3,
-        VECTOR3 = VECTOR,
-        NONE
+        FLOAT, VECTOR, VECTOR4, MATRIX4, MATRIX3, NONE,
+        VECTOR3 = VECTOR
     }
 
     /// <summary>
