@@ -537,9 +537,8 @@ namespace GLRendering.GLComponents
 
                 }
 
-                // The row stride is this.Width even though xm and ym are map texel coordinates;
-                // the index is clamped to the array end but is not otherwise checked.
-                index = xm + (ym * this.Width);
+                // The index is clamped to the array end but is not otherwise checked.
+                index = xm + (ym * MapSize.Width);
 
 
                 if (index >= SurfaceMap.Length)
