@@ -22,6 +22,7 @@ namespace Tests
         public void TheMenuDrawsItsButtonsAndTheSelectedMap()
         {
             var file = Path.Combine(Path.GetTempPath(), "app3-menu.png");
+            TheApp.Do("wait 2000");
             TheApp.Do("shot " + file);
 
             Assert.Equal("GLMainActivity", TheApp.Screen);

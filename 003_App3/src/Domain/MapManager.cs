@@ -10,9 +10,8 @@ namespace App3.Domain
     /// Slope and lift types; used as dictionary keys to share logo images.
     /// </summary>
     public enum Percorso { PISTANERA, PISTAROSSA, PISTABLUE, FUNIVIA, SEGGIOVIA, SKYLIFT, RACCORDO , USERPATH,
-        // Kinds of path the map data may also give: lift, race course, slope, lift outside races,
-        // lookout, elevator.
-        Risalita, Agonistica, Pista, Risalitanonagonistica, Avvistamento, Ascensore,
+        // The same kinds under the names the device code uses: lifts (left out of the piste texture) and pistes.
+        Risalita = FUNIVIA, Agonistica = PISTANERA, Pista = PISTAROSSA, Risalitanonagonistica = SEGGIOVIA, Avvistamento = SKYLIFT, Ascensore = FUNIVIA,
         Blu = PISTABLUE, Rosso = PISTAROSSA, Nero = PISTANERA, Funivia = FUNIVIA, Seggiovia = SEGGIOVIA, Skilift = SKYLIFT }
     /// <summary>
     /// The numeric values are stored in the database and sent in URLs, so reordering breaks them.
