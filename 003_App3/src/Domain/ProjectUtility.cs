@@ -83,6 +83,8 @@ namespace App3.Domain
 
 		public static string ListUserFriends = Domain + "Team/ListUserFriends?MapID={0}&checkedUsers={1}&selectedRoomID={2}&sharepos={3}&prouctmappartyID={4}";
 
+		public static string TeamPositionURL = Domain + "Team/Position?RoomID={0}";
+
 		public static string WeatherURL = Domain + "Weather/index?MapID={0}";
 
 		public static string GetProductCount = Domain + "Products/CheckProduct?productName={0}";

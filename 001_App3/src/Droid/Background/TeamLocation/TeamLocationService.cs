@@ -1,14 +1,23 @@
 using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using App3.Domain;
+using App3.Domain.Intefaces;
+using App3.Domain.JSONCommunication;
 using App3.Domain.Models;
+using App3.Domain.sqlite;
 using App3.Domain.Team;
+using MvvmCross;
 
 namespace App3.Droid.Background.TeamLocation
 {
     /// <summary>
-    /// Shares this device's position with the team and raises NewLocation for the others'.
+    /// Shares this device's position with the team's room (SELECTEDROOMID) and raises NewLocation
+    /// for the positions of the others shown on the map, asked of the server every two seconds.
     /// DISCONNECT (sent by the notification's stop action through STOPSERVICE) stops both.
     /// </summary>
     [Service]
@@ -19,6 +28,11 @@ namespace App3.Droid.Background.TeamLocation
 
         public event EventHandler<TeamUserLocationUpdatedEventArgs> NewLocation;
 
+        ILocationManager locationManager;
+        CancellationTokenSource receiving;
+
+        static string RoomID => ProjectUtility.GetConfigString(ConfigurationHelper.SELECTEDROOMID) ?? "0";
+
         public override IBinder OnBind(Intent intent)
         {
             return null;
@@ -28,7 +42,8 @@ namespace App3.Droid.Background.TeamLocation
         {
             if (intent.Action == DISCONNECT)
             {
-                Disconnect();
+                // The app's client is the registered instance, not the one Android made for this intent.
+                Mvx.IoCProvider.Resolve<ITeamLocationService>().Disconnect();
                 StopSelf();
             }
             return StartCommandResult.NotSticky;
@@ -36,18 +51,50 @@ namespace App3.Droid.Background.TeamLocation
 
         public void ConnectToSend()
         {
+            locationManager = Mvx.IoCProvider.Resolve<ILocationManager>();
+            locationManager.LocationUpdated -= SendLocation;
+            locationManager.LocationUpdated += SendLocation;
+        }
+
+        void SendLocation(object sender, LocationUpdatedEventArgs e)
+        {
+            TeamLocationRequest.SendAsync(RoomID, e.Location);
         }
 
         public void ConnectToReceiveAsync()
         {
+            if (receiving != null)
+                return;
+            receiving = new CancellationTokenSource();
+            var token = receiving.Token;
+            Task.Run(async () =>
+            {
+                while (!token.IsCancellationRequested)
+                {
+                    var users = DBTeamUserWrapper.GetVisibleUsers().ToList();
+                    foreach (var location in await TeamLocationRequest.GetAsync(RoomID))
+                    {
+                        // The user as this device keeps it (its row ID names the photo file).
+                        location.User = users.FirstOrDefault(u => u.TeamUserID == location.User?.TeamUserID);
+                        if (location.User != null && !token.IsCancellationRequested)
+                            NewLocation?.Invoke(this, location);
+                    }
+                    await Task.Delay(2000);
+                }
+            });
         }
 
         public void DisconnectToSend()
         {
+            if (locationManager != null)
+                locationManager.LocationUpdated -= SendLocation;
         }
 
         public void Disconnect()
         {
+            DisconnectToSend();
+            receiving?.Cancel();
+            receiving = null;
         }
     }
 }
