@@ -8,7 +8,6 @@ using App3.Droid.Background;
 using App3.Serializable;
 using MvvmCross;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
@@ -17,8 +16,7 @@ namespace Tests
     /// </summary>
     public class RunsAndTeamTests
     {
-        readonly ITestOutputHelper output;
-        public RunsAndTeamTests(ITestOutputHelper output) { this.output = output; TheApp.Start(); }
+        public RunsAndTeamTests() { TheApp.Start(); }
 
         // A point of the bundled map 59 (Arabba), as a fraction of it: x to the east, y to the south.
         static LngLat At(double x, double y) => new LngLat(11.84 + x * 0.07, 46.52 - y * 0.05);
@@ -63,14 +61,14 @@ namespace Tests
             Assert.InRange(detector.runningTime.TotalMilliseconds, 190, 1000);
         }
 
-        static int SaveRun(DateTime start)
+        static void SaveRun(DateTime start, out int id)
         {
             var part = new RecordedPath { StartTime = start };
             foreach (var p in LiftThenRun.Take(5))
                 part.AddSpeedAndPos(new SpeedAndPosition(p.Longitude, p.Latitude, 10, start, 2000));
             var run = new RecordedPathList(Map.ActualMap);
             run.AddRP(part);
-            return run.SaveOnFile(ProjectUtility.DeviceUtility.GetNewRecordPathFile());
+            id = run.SaveOnFile(ProjectUtility.DeviceUtility.GetNewRecordPathFile());
         }
 
         static bool Kept(int run) => App3.sqlite.DBRecordedPathWrapper.Instance.GetSomeDataFromID(new[] { App3.sqlite.DBbaseHelper._ID }, run).Rows.Count == 1;
@@ -78,7 +76,8 @@ namespace Tests
         [Fact]
         public void DeleteRemovesOnlyTheCheckedRunsAfterYes()
         {
-            int first = SaveRun(new DateTime(2001, 2, 3, 4, 5, 6)), second = SaveRun(new DateTime(2001, 2, 3, 4, 5, 7));
+            SaveRun(new DateTime(2001, 2, 3, 4, 5, 6), out int first);
+            SaveRun(new DateTime(2001, 2, 3, 4, 5, 7), out int second);
             var rows = TheApp.Do("start SelectRecordedPathActivity");
             var row = rows.First(l => l.Contains("03/02/01 04:05:06"));
             TheApp.Do("menu qrcode");

@@ -113,6 +113,12 @@ namespace Stubs
                 else if (route == "") Home(context);
                 else if (route == "account/getuserinfo") UserInfo(context);
                 else if (route == "account/photo") Photo(context);
+                else if (route == "performance/addperformance") AddPerformance(context);
+                else if (route == "performance/showperformancelite") ShowPerformance(context, query["PerformanceID"]);
+                else if (route == "performance/showperformances") ShowRoomPerformances(context, query["RoomID"]);
+                else if (route == "team/listuserfriends") ListUserFriends(context);
+                else if (route == "team/userfriendphoto") UserFriendPhoto(context, query["userid"]);
+                else if (route == "team/position") Position(context, query["RoomID"]);
                 else
                 {
                     response.StatusCode = 404;
