@@ -39,7 +39,7 @@ namespace App3.GoogleSearch
                 }
                 // Only the response is awaited; GetRequestStream and ReadToEnd block the calling
                 // thread.
-                var response = await request.GetResponseAsync();
+                using var response = await request.GetResponseAsync();
                 Stream newStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(newStream);
                 string result = sr.ReadToEnd();
@@ -71,7 +71,7 @@ namespace App3.GoogleSearch
                 {
                     streamw.Write(data, 0, data.Length);
                 }
-                var response = await request.GetResponseAsync();
+                using var response = await request.GetResponseAsync();
                 Stream newStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(newStream);
                 string result = sr.ReadToEnd();

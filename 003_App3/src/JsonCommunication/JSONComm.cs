@@ -115,7 +115,7 @@ namespace App3.JsonCommunication
             {
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse response = ex.Response as HttpWebResponse;
+                    using HttpWebResponse response = ex.Response as HttpWebResponse;
                     if (response != null)
                     {
                         var allowedHttpStatusCodes = new[]
@@ -192,7 +192,7 @@ namespace App3.JsonCommunication
             {
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse response = ex.Response as HttpWebResponse;
+                    using HttpWebResponse response = ex.Response as HttpWebResponse;
                     if (response != null)
                     {
                         var allowedHttpStatusCodes = new[]
@@ -235,7 +235,7 @@ namespace App3.JsonCommunication
             {
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    HttpWebResponse response = ex.Response as HttpWebResponse;
+                    using HttpWebResponse response = ex.Response as HttpWebResponse;
                     if (response != null)
                     {
                         var allowedHttpStatusCodes = new[]

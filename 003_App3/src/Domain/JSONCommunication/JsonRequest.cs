@@ -35,8 +35,9 @@ namespace App3.Domain.JSONCommunication
                 using (var reader = new StreamReader(response.GetResponseStream()))
                     return reader.ReadToEnd();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Dispose();
                 return null;
             }
         }
