@@ -35,9 +35,14 @@ namespace Tests
             {
                 if (server != null)
                     return;
+                // The app's own files (Personal: HOME under Mono, "home" by tests.runsettings), emptied: a new phone.
+                var home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                if (home == "home" && Directory.Exists(home))
+                    Directory.Delete(home, true);
+                Directory.CreateDirectory(home);
                 server = MapServer.Start(0);
                 Environment.SetEnvironmentVariable("APP3_SERVER", server.Url);
-                Device.AppDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_App3"));
+                Device.AppDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TheApp).Assembly.Location), "../../../../001_App3"));
                 Device.DataDir = Path.Combine(Path.GetTempPath(), "app3-tests-" + Guid.NewGuid().ToString("N"));
                 DeviceConsole.Start(typeof(App3.Droid.MainApplication).Assembly);
                 DeviceConsole.Execute("wait 3000");
