@@ -899,7 +899,7 @@ namespace App3.Domain
 				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(GetMaps);
 				request.Method = "GET";
 				request.Timeout = 13000;
-				var response = await request.GetResponseAsync();
+				using var response = await request.GetResponseAsync();
 				Stream newStream = response.GetResponseStream();
 				StreamReader sr = new StreamReader(newStream);
 				var result = sr.ReadToEnd();
@@ -1106,7 +1106,7 @@ namespace App3.Domain
 
 				var webRequest = WebRequest.Create(url);
 
-				var response = await webRequest.GetResponseAsync();
+				using var response = await webRequest.GetResponseAsync();
 				var max = response.ContentLength;
 				var bytes = new byte[BUFFER_SIZE];
 				var stream = response.GetResponseStream();
