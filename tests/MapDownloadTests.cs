@@ -44,12 +44,12 @@ namespace Tests
             return Until(() => DeviceConsole.Lines.Skip(before).Any(l => l.Contains(text)));
         }
 
-        /// <summary>Back on the menu, its map loaded (its spinner hidden since it showed), showing the map's name.</summary>
+        /// <summary>Back on the menu (the last screen shown), its map loaded (the spinner hidden), showing the map's name.</summary>
         static bool OnMenuWith(string map) => Until(() =>
         {
-            var lines = DeviceConsole.Lines.ToList();
-            int shown = lines.FindLastIndex(l => l.StartsWith("== "));
-            return lines[shown].EndsWith("(GLMainActivity) ==") && lines.IndexOf("spinner: hidden", shown) > shown && Menu.MapName == map;
+            var lines = DeviceConsole.Lines;
+            return lines.Last(l => l.StartsWith("== ")).EndsWith("(GLMainActivity) ==") && lines.Last(l => l.StartsWith("spinner:")) == "spinner: hidden"
+                && Menu.MapName == map;
         });
 
         static bool MapZip(string name) => File.Exists(ProjectUtility.DeviceUtility.GetMapZipFile(name));
@@ -113,7 +113,7 @@ namespace Tests
         public void TheFreeMapButtonDownloadsTheFreeMapWithoutCharge()
         {
             Assert.True(OnMenuWith("Arabba"));
-            Assert.True(Prints("tap 240 553", "== Free Map (FreeMapActivity) FreeMapActivity {FREEMAP_ID=60} =="));
+            Assert.True(Prints("tap 240 553", "spinner:  Hochalm"));
             Assert.True(OnMenuWith("Hochalm"));
             Assert.True(MapZip("Hochalm"));
             Assert.Equal(60, ProjectUtility.GetConfigActualMap());
@@ -143,7 +143,7 @@ namespace Tests
         {
             Assert.True(OnMenuWith("Arabba"));
             Assert.True(Prints("start ShowMapsWebActivity", "page: " + TheApp.Server.Url + "/Map/ShowLiteDroid?idcountry=4 (200)"));
-            Assert.True(Prints("js Download 61", "FreeMapActivity {FREEMAP_ID=61} =="));
+            Assert.True(Prints("js Download 61", "spinner:  Sonnberg"));
             Assert.True(OnMenuWith("Sonnberg"));
             Assert.True(MapZip("Sonnberg"));
             BackToArabba();
