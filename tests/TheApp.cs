@@ -35,6 +35,11 @@ namespace Tests
             {
                 if (server != null)
                     return;
+                // The app's own files (Personal: HOME under Mono, "home" by tests.runsettings), emptied: a new phone.
+                var home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                if (home == "home" && Directory.Exists(home))
+                    Directory.Delete(home, true);
+                Directory.CreateDirectory(home);
                 server = MapServer.Start(0);
                 Environment.SetEnvironmentVariable("APP3_SERVER", server.Url);
                 Device.AppDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TheApp).Assembly.Location), "../../../../001_App3"));

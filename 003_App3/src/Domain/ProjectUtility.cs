@@ -1108,7 +1108,7 @@ namespace App3.Domain
 
 				var webRequest = WebRequest.Create(url);
 
-				var response = await webRequest.GetResponseAsync();
+				using var response = await webRequest.GetResponseAsync();
 				var max = response.ContentLength;
 				var bytes = new byte[BUFFER_SIZE];
 				var stream = response.GetResponseStream();
