@@ -15,6 +15,7 @@ namespace Tests
     /// The account: "Account" (its label at 120,385) opens the server's login page, whose form the console submits;
     /// back on the menu the badge (bottom left) shows the user's round photo and nickname.
     /// </summary>
+    [AtTheMenu]
     public class AccountTests
     {
         static AccountTests()

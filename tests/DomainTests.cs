@@ -19,6 +19,7 @@ namespace Tests
     /// 003's data and services on the registrations the app's Application class makes, after the
     /// main menu has stored the server's catalogue and opened the bundled map.
     /// </summary>
+    [AtTheMenu]
     public class DomainTests
     {
         static DomainTests()

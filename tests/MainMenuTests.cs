@@ -9,6 +9,7 @@ namespace Tests
     /// The main menu (GLMainActivity) as the app starts it, used through the device console. The
     /// buttons' labels start at x 72: To the Map at y 265, Select resort 325, Account 385, Terms of use 445.
     /// </summary>
+    [AtTheMenu]
     public class MainMenuTests
     {
         static MainMenuTests()

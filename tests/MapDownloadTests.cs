@@ -19,6 +19,7 @@ namespace Tests
     /// <summary>
     /// Issue 6: choosing, buying and downloading a map, against the server stand-in.
     /// </summary>
+    [AtTheMenu]
     public class MapDownloadTests
     {
         static MapDownloadTests()

@@ -20,6 +20,7 @@ namespace Tests
     /// The 3D map screen (GLMapActivity and its GLMapController) on the bundled map, opened from the menu;
     /// what is on screen is read from the renderer's objects.
     /// </summary>
+    [AtTheMenu]
     public class MapScreenTests
     {
         GLMapController map;
@@ -206,6 +207,7 @@ namespace Tests
             Assert.True(locations.IsMocking);
 
             locations.StartLocationUpdate();
+            TheApp.Do("wait 1000");
             var fix = Map.ActualMap.GetLngLat(new PointF(0.5f, 0.3f));
             TheApp.Do(FormattableString.Invariant($"gps {fix.Latitude} {fix.Longitude}"));
             var marker = Of<GLBase>("glLocation").Destination;

@@ -14,6 +14,7 @@ namespace Tests
     /// <summary>
     /// Issue 9: recording a run, the completed runs, their performance pages, and the team.
     /// </summary>
+    [AtTheMenu]
     public class RunsAndTeamTests
     {
         public RunsAndTeamTests() { TheApp.Start(); }

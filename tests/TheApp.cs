@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using Android;
 using Stubs;
+using System.Reflection;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -35,9 +37,9 @@ namespace Tests
             {
                 if (server != null)
                     return;
-                // The app's own files (Personal: HOME under Mono, "home" by tests.runsettings), emptied: a new phone.
+                // The app's own files (Personal: HOME under Mono, set by tests.runsettings), emptied: a new phone.
                 var home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                if (home == "home" && Directory.Exists(home))
+                if (Path.GetFileName(home) == "app3-tests-home" && Directory.Exists(home))
                     Directory.Delete(home, true);
                 Directory.CreateDirectory(home);
                 server = MapServer.Start(0);
@@ -59,5 +61,19 @@ namespace Tests
         }
 
         public static string Screen => DeviceConsole.CurrentActivity?.GetType().Name;
+    }
+
+    /// <summary>
+    /// Before each test, the user goes back to the main menu from wherever an earlier test left the app.
+    /// </summary>
+    public class AtTheMenuAttribute : BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest)
+        {
+            TheApp.Start();
+            for (int i = 0; i < 8 && TheApp.Screen != "GLMainActivity"; i++)
+                if (TheApp.Do("back").Any(l => l.StartsWith("dialog:")))
+                    TheApp.Do("dialog 1");
+        }
     }
 }
