@@ -161,7 +161,7 @@ namespace Tests
                 Assert.True(Prints("js Buy1Map", "Credits=1;BuyMapController.MapBought=false;"));
                 TheApp.Do("js DownloadMap");
                 Assert.True(OnMenuWith("Arabba"));
-                Assert.Equal(0, ProjectUtility.GetCredits());
+                Assert.True(Until(() => ProjectUtility.GetCredits() == 0));
                 Assert.True(ProjectUtility.GetMapIsBought(59));
 
                 File.Delete(ProjectUtility.DeviceUtility.GetMapZipFile("Arabba"));
