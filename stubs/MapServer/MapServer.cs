@@ -33,7 +33,7 @@ namespace Stubs
             => JsonConvert.DeserializeObject<Catalogue>(File.ReadAllText(Path.Combine(dataDir, "maps.json")));
     }
 
-    public sealed class MapServer
+    public sealed partial class MapServer
     {
         readonly HttpListener listener = new HttpListener();
         readonly string dataDir;
@@ -109,6 +109,8 @@ namespace Stubs
                     Reply(response, "text/html", File.ReadAllText(Path.Combine(dataDir, "TermsOfuse.html")));
                 else if (route == "team/accessroomrequest")
                     Reply(response, "application/json", "false");
+                else if (route.StartsWith("gsearch/") || route == "weather/index")
+                    PlacesAndWeather(route, context.Request, response);
                 else
                 {
                     response.StatusCode = 404;

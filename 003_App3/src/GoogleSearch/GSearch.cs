@@ -43,6 +43,7 @@ namespace App3.GoogleSearch
                 Stream newStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(newStream);
                 string result = sr.ReadToEnd();
+                response.Close();
                 PlacesRootObject placesroot = Newtonsoft.Json.JsonConvert.DeserializeObject<PlacesRootObject>(result);
                 return placesroot;
 
@@ -75,6 +76,7 @@ namespace App3.GoogleSearch
                 Stream newStream = response.GetResponseStream();
                 StreamReader sr = new StreamReader(newStream);
                 string result = sr.ReadToEnd();
+                response.Close();
                 PlacesRootObject placesroot = Newtonsoft.Json.JsonConvert.DeserializeObject<PlacesRootObject>(result);
                 return placesroot;
 
