@@ -149,6 +149,7 @@ namespace Android.Content
         public Intent PutExtra(string name, string value) => Put(name, value);
         public Intent PutExtra(string name, int value) => Put(name, value);
         public Intent PutExtra(string name, bool value) => Put(name, value);
+        public Intent PutExtra(string name, int[] value) => Put(name, value);
 
         Intent Put(string name, object value)
         {
@@ -161,6 +162,8 @@ namespace Android.Content
 
         public int GetIntExtra(string name, int defaultValue) =>
             Extras.TryGetValue(name, out var v) && (v is int || v is string s && int.TryParse(s, out _)) ? Convert.ToInt32(v) : defaultValue;
+
+        public int[] GetIntArrayExtra(string name) => Extras.TryGetValue(name, out var v) ? v as int[] : null;
 
         public bool GetBooleanExtra(string name, bool defaultValue) =>
             Extras.TryGetValue(name, out var v) && (v is bool || v is string s && bool.TryParse(s, out _)) ? Convert.ToBoolean(v) : defaultValue;

@@ -18,7 +18,7 @@ namespace App3.Models
         public List<object> html_attributions { get; set; }
         public string next_page_token { get; set; }
         public List<Result> results { get; set; }
-        public BaseResult result { get; set; }
+        public Result result { get; set; }
         public string status { get; set; }
     }
 }
