@@ -1,6 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using App3;
+using App3.Domain.GLExtension;
+using App3.Domain.Views;
+using App3.Droid;
+using App3.Droid.GLViews;
+using GLRendering.GLComponents;
+using Stubs;
 using Xunit;
 using Level = App3.ItineraryMaker.DIFFICULTY_LEVEL;
 
@@ -8,20 +17,212 @@ namespace Tests
 {
     /// <summary>
     /// Issue 8, on the map of Arabba (the bundled map the app opens with): track graph, fly on a track, points of
-    /// interest, itineraries, weather.
+    /// interest, itineraries, weather. What the GL view shows is read from the controller's objects.
     /// </summary>
     public class OnTheMapTests
     {
+        GLMapController map;
+        MapMultirenderSurfaceView view;
+
         static OnTheMapTests()
         {
             TheApp.Start();
-            for (int i = 0; i < 600 && Map.ActualMap == null; i++)
-                Thread.Sleep(100);
+            Until(() => Map.ActualMap != null, 60000);
         }
 
-        static Path FirstFrom(string junction) => Map.ActualMap == null ? throw new System.Exception(string.Join("\n", Stubs.DeviceConsole.Lines)) : Map.ActualMap.GetRaccs().First(r => r.Name == junction).StartingPaths[0];
+        static object Get(object o, string name)
+        {
+            for (var t = o.GetType(); ; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) is FieldInfo f)
+                    return f.GetValue(o);
+        }
 
-        static string[] Names(System.Collections.Generic.List<Path> paths) => paths?.Select(p => p.GetNameComplete()).ToArray();
+        T Of<T>(string name) => (T)Get(map, name);
+
+        string State => Of<object>("actualgraphicState").ToString();
+
+        static bool Until(Func<bool> done, int ms = 8000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); !done(); Thread.Sleep(100))
+                if (DateTime.Now > end)
+                    return false;
+            return true;
+        }
+
+        static void Tap(GLBase button)
+        {
+            var r = button.Outsidedestination;
+            TheApp.Do("wait 500");
+            TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Device.ScreenHeight}"));
+        }
+
+        void OpenMap()
+        {
+            TheApp.Do("tap 150 265");
+            Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity) && ((GLMapController)Get(DeviceConsole.CurrentActivity, "mapController")).Loaded));
+            map = (GLMapController)Get(DeviceConsole.CurrentActivity, "mapController");
+            view = (MapMultirenderSurfaceView)Get(DeviceConsole.CurrentActivity, "mGLView");
+            TheApp.Do("wait 1000");
+            TheApp.Do("dialog 1");
+            TheApp.Do("permission deny");
+            TheApp.Do("dialog 1");
+        }
+
+        void TapOnMap(System.Drawing.PointF mapPoint)
+        {
+            var d = Of<GL3DSurfaceShadowsEx>("gls").DestinationMap;
+            var p = view.GetScreenCoordinatesFrom3DPosition(App3.Domain.ProjectUtility.OTK.CreateVector4(d.Left + mapPoint.X * d.Width, d.Top + mapPoint.Y * d.Height, 0, 1), Of<GLBase>("gls"));
+            TheApp.Do(FormattableString.Invariant($"tap {(p.X + 1) / 2 * Device.ScreenWidth} {(1 - p.Y) / 2 * Device.ScreenHeight}"));
+        }
+
+        void Menu(string item)
+        {
+            var menu = Of<GLMenu>("glMenu");
+            Tap((GLBase)menu.MainButton);
+            TheApp.Do("wait 800");
+            Tap(((GLMenuItem[])Get(menu, "listMenu")).Single(m => m.text.StartsWith(item)).GlBackground);
+            TheApp.Do("wait 500");
+        }
+
+        void Exit()
+        {
+            while (!TheApp.Do("back").Any(l => l.Contains("Do you want to exit")))
+                TheApp.Do("wait 300");
+            TheApp.Do("dialog 1");
+            TheApp.Do("wait 2000"); // the menu's own requests
+            Assert.Equal(nameof(GLMainActivity), TheApp.Screen);
+        }
+
+        [Fact]
+        public void TrackGraphShowsThePickedTrackAndClosesOnATouchOutside()
+        {
+            OpenMap();
+            Menu("Track Graph");
+            Assert.Equal("SelectPathActivity", TheApp.Screen);
+            TheApp.Do("item 1");
+            var fodom = Map.ActualMap.GetPaths()[1];
+            Assert.True(Until(() => State == "GRAPHPATH"));
+            Assert.Same(fodom, Of<Path>("_selectedPath"));
+
+            // The graph's values: 100 altitudes from the track's start to its end, the axis a quarter above the
+            // range; slopes in 0..100 %; the distance axis from 0 to the track's length.
+            var graphs = (List<ValuesPacket>)Get(Of<GLGraph>("glgraph"), "Graphs");
+            var alt = graphs[0]._ListVvalues;
+            double[] heights = fodom.getPathAltitudes();
+            Assert.Equal(100, alt.Count);
+            Assert.Equal(heights.First(), alt.First(), 3);
+            Assert.Equal(heights.Last(), alt.Last(), 3);
+            Assert.Equal(alt.Max() + (alt.Max() - alt.Min()) / 4, graphs[0].MaxValue, 3);
+            Assert.All(graphs[1]._ListVvalues, s => Assert.InRange(s, 0, 100));
+            Assert.Equal(0, graphs[0]._ListHvalues.First());
+            Assert.Equal(fodom.GetLenghtInMeters(), graphs[0]._ListHvalues.Last(), 1);
+
+            TheApp.Do("dialog 1"); // "You can zoom and pan the graph"
+            TheApp.Do("tap 240 100");
+            Assert.True(Until(() => State != "GRAPHPATH"));
+            Exit();
+        }
+
+        [Fact]
+        public void FlyOnTrackPlaysTheMarkerAlongItAndExitsToTheMap()
+        {
+            OpenMap();
+            Menu("Fly on Track");
+            TheApp.Do("item 1");
+            Assert.True(Until(() => State == "FLY_MODE"));
+            var player = Of<GLSliderPlayerEx>("glsliderplayer");
+            var marker = Of<GLBase>("glmarkerpositionflymode");
+            var start = marker.Destination;
+            Tap((GLBase)Get(player, "playbutton"));
+            Assert.True(Until(() => player.Progress > 0.3));
+            Assert.NotEqual(start, marker.Destination);
+            Assert.Matches("^Altitude: [0-9]+ m$", ((GLText2D)Get(player, "altitudeText")).Text);
+            Assert.Matches("^Slope: [0-9]+ %$", ((GLText2D)Get(player, "slopeText")).Text);
+            Tap((GLBase)Get(player, "playbutton"));
+            Assert.True(Until(() => player.Progress < 0.05));
+            Tap(Of<GLBase>("glbuttonexituserPath"));
+            Assert.True(Until(() => State == "NONE"));
+            Exit();
+        }
+
+        [Fact]
+        public void PointsOfInterestNearTheMapShowOnItAndOneOpensItsPageAndIsShownFromThere()
+        {
+            OpenMap();
+            Menu("Points of");
+            Assert.True(Until(() => TheApp.Screen == "PoiListActivity"));
+            var hotels = TheApp.Do("tab 1");
+            Assert.Equal(new[] { "Hotel Mesdì", "Garni Boè" }, hotels.Where(l => l.StartsWith("  [")).Select(l => l.Split('|')[0].Substring(6).Trim()));
+            TheApp.Do("menu createpoi");
+            Assert.True(Until(() => State == "POI_VIEW"));
+
+            // The places the screen kept in the settings are what the map reads back and labels.
+            var mapView = (App3.Domain.Views.interfaces.IMapView)DeviceConsole.CurrentActivity;
+            Assert.Equal(new[] { "Rifugio Porta Vescovo", "Baita Burz", "Baita Campolongo" }, mapView.PlacesRootObjectRestaurants.results.Select(r => r.name));
+            var hotel = mapView.PlacesRootObjectHotels.results[1];
+            Assert.Equal("Garni Boè", hotel.name);
+            Assert.Equal(10, Of<List<IGLBase>>("_listGLPOIS").Count);
+
+            TheApp.Do("wait 1000");
+            TapOnMap(hotel.GetMediumScreenPoint());
+            Assert.Same(hotel, Of<App3.Models.Result>("_selectedPoi"));
+            TheApp.Do("wait 1500");
+            var camera = view._CameraView;
+            var at = camera.TranslationView;
+            Tap((GLBase)Get(Of<GLPathButtons>("GLPathButtons"), "buttongraph"));
+            Assert.True(Until(() => TheApp.Screen == "PlaceDetailActivity"));
+            TheApp.Do("wait 500");
+            Assert.Contains(DeviceConsole.Lines, l => l.Contains("Via Boè 5, Arabba"));
+            TheApp.Do("js ShowDetailOnMap");
+            Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity)));
+            Assert.True(Until(() => !camera.TranslationView.Equals(at)));
+            Exit();
+        }
+
+        [Fact]
+        public void CreateItineraryFromJunctionsAndLevelSaysWhenThereIsNoRouteAndShowsItsFlags()
+        {
+            OpenMap();
+            Menu("Create Itinerary");
+            Assert.Equal("SelectItineraryActivity", TheApp.Screen);
+            TheApp.Do("item 1");
+            TheApp.Do("item 0");
+            Assert.Contains(TheApp.Do("item 0"), l => l.Contains("No itinerary from Porta Vescovo to Arabba"));
+            TheApp.Do("dialog 1");
+            TheApp.Do("item 1");
+            TheApp.Do("item 0");
+            TheApp.Do("item 1");
+            Assert.True(Until(() => State == "ITINERARY_MAIN"));
+            var viewer = Of<GLItineraryViewer>("glItineraryViewer");
+            Assert.Equal(new[] { "2 Arabba Sud", "3 Pradat" }, Names(viewer.GetItinerary()));
+
+            var buttons = ((List<GLBase>)Get(viewer, "childs")).Skip(4).ToArray(); // close, back to the screen, show on map
+            Tap(buttons[2]);
+            Assert.True(Until(() => State == "ITINERARY"));
+            Assert.Equal(2, Of<List<GLFlag>>("itineraryflags").Count);
+            Tap(Of<GLBase>("glbuttonexituserPath"));
+            Assert.True(Until(() => State == "ITINERARY_MAIN"));
+            Tap(buttons[0]);
+            Assert.True(Until(() => State == "NONE"));
+            Exit();
+        }
+
+        [Fact]
+        public void WeatherOfTheMapShowsUnderTheMenu()
+        {
+            OpenMap();
+            var weather = Of<GLWeatherInfo>("weatherinfo");
+            string Text(string cell) => ((GLText2DWithImage)Get(weather, cell)).Text;
+            Assert.True(Until(() => Text("iconAndTemperature") == "-4 C°"));
+            Assert.Equal("07:48 AM", Text("iconAndSunRise"));
+            Assert.Equal("04:51 PM", Text("iconAndSunSet"));
+            Assert.Contains(weather, view.ListGLBases);
+            Exit();
+        }
+
+        static Path FirstFrom(string junction) => Map.ActualMap.GetRaccs().First(r => r.Name == junction).StartingPaths[0];
+
+        static string[] Names(List<Path> paths) => paths?.Select(p => p.GetNameComplete()).ToArray();
 
         [Fact]
         public void ItineraryByDifficulty()

@@ -903,6 +903,7 @@ namespace App3.Domain
 				Stream newStream = response.GetResponseStream();
 				StreamReader sr = new StreamReader(newStream);
 				var result = sr.ReadToEnd();
+				response.Close();
 				var listrequest = JsonConvert.DeserializeObject<List<DB.MapModel>>(result);
 				return listrequest;
 

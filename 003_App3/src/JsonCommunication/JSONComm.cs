@@ -106,6 +106,7 @@ namespace App3.JsonCommunication
 
                 System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
                 string result = reader.ReadToEnd();
+                response.Close();
 
                 var user = JsonConvert.DeserializeObject<UserInfoViewModel>(result);
                 StoredUserInfo = user;
@@ -124,6 +125,7 @@ namespace App3.JsonCommunication
                         };
                         if (allowedHttpStatusCodes.Contains(response.StatusCode))
                         {
+                            response.Close();
                             // StoredUserInfo is never null: with no saved config it yields a new,
                             // empty model.
                             var user = StoredUserInfo;
@@ -184,6 +186,7 @@ namespace App3.JsonCommunication
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 dataStream.CopyTo(ms);
+                response.Close();
 
                 var toret = ms.ToArray();
                 return toret;
@@ -201,6 +204,7 @@ namespace App3.JsonCommunication
                         };
                         if (allowedHttpStatusCodes.Contains(response.StatusCode))
                         {
+                            response.Close();
                             return null;
                         }
                     }
@@ -227,6 +231,7 @@ namespace App3.JsonCommunication
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 dataStream.CopyTo(ms);
+                response.Close();
 
                 var toret = ms.ToArray();
                 return toret;
@@ -242,6 +247,7 @@ namespace App3.JsonCommunication
                             {HttpStatusCode.NotFound, HttpStatusCode.Unauthorized};
                         if (allowedHttpStatusCodes.Contains(response.StatusCode))
                         {
+                            response.Close();
                             return null;
                         }
                     }
