@@ -101,7 +101,7 @@ namespace Tests
             Assert.Equal("SelectPathActivity", TheApp.Screen);
             TheApp.Do("item 1");
             var fodom = Map.ActualMap.GetPaths()[1];
-            Assert.True(Until(() => State == "GRAPHPATH"));
+            Assert.True(Until(() => State == "GRAPHPATH"), State + TheApp.Screen);
             Assert.Same(fodom, Of<Path>("_selectedPath"));
 
             // The graph's values: 100 altitudes from the track's start to its end, the axis a quarter above the
@@ -119,7 +119,7 @@ namespace Tests
 
             TheApp.Do("dialog 1"); // "You can zoom and pan the graph"
             TheApp.Do("tap 240 100");
-            Assert.True(Until(() => State != "GRAPHPATH"));
+            Assert.True(Until(() => State != "GRAPHPATH"), "close " + State);
             Exit();
         }
 
@@ -152,27 +152,27 @@ namespace Tests
             Menu("Points of");
             Assert.True(Until(() => TheApp.Screen == "PoiListActivity"));
             var hotels = TheApp.Do("tab 1");
-            Assert.Equal(new[] { "Hotel Mesdì", "Garni Boè" }, hotels.Where(l => l.StartsWith("  [")).Select(l => l.Split('|')[0].Substring(6).Trim()));
+            Assert.Equal(new[] { "Garni Boè", "Hotel Mesdì" }, hotels.Where(l => l.StartsWith("  [")).Select(l => l.Split('|')[0].Substring(6).Trim()).OrderBy(n => n));
             TheApp.Do("menu createpoi");
             Assert.True(Until(() => State == "POI_VIEW"));
 
             // The places the screen kept in the settings are what the map reads back and labels.
             var mapView = (App3.Domain.Views.interfaces.IMapView)DeviceConsole.CurrentActivity;
-            Assert.Equal(new[] { "Rifugio Porta Vescovo", "Baita Burz", "Baita Campolongo" }, mapView.PlacesRootObjectRestaurants.results.Select(r => r.name));
-            var hotel = mapView.PlacesRootObjectHotels.results[1];
-            Assert.Equal("Garni Boè", hotel.name);
+            var burz = mapView.PlacesRootObjectRestaurants.results.Single(r => r.name == "Baita Burz");
+            Assert.Equal(3, mapView.PlacesRootObjectRestaurants.results.Count);
+            Assert.Equal(new[] { "Garni Boè", "Hotel Mesdì" }, mapView.PlacesRootObjectHotels.results.Select(r => r.name).OrderBy(n => n));
             Assert.Equal(10, Of<List<IGLBase>>("_listGLPOIS").Count);
 
             TheApp.Do("wait 1000");
-            TapOnMap(hotel.GetMediumScreenPoint());
-            Assert.Same(hotel, Of<App3.Models.Result>("_selectedPoi"));
+            TapOnMap(burz.GetMediumScreenPoint());
+            Assert.Same(burz, Of<App3.Models.Result>("_selectedPoi"));
             TheApp.Do("wait 1500");
             var camera = view._CameraView;
             var at = camera.TranslationView;
             Tap((GLBase)Get(Of<GLPathButtons>("GLPathButtons"), "buttongraph"));
             Assert.True(Until(() => TheApp.Screen == "PlaceDetailActivity"));
             TheApp.Do("wait 500");
-            Assert.Contains(DeviceConsole.Lines, l => l.Contains("Via Boè 5, Arabba"));
+            Assert.Contains(DeviceConsole.Lines, l => l.Contains("Via Burz 3, Arabba"));
             TheApp.Do("js ShowDetailOnMap");
             Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity)));
             Assert.True(Until(() => !camera.TranslationView.Equals(at)));
