@@ -98,10 +98,10 @@ namespace Tests
         {
             OpenMap();
             Menu("Track Graph");
-            Assert.Equal("SelectPathActivity", TheApp.Screen);
+            Assert.True(Until(() => TheApp.Screen == "SelectPathActivity"));
             TheApp.Do("item 1");
             var fodom = Map.ActualMap.GetPaths()[1];
-            Assert.True(Until(() => State == "GRAPHPATH"), State + TheApp.Screen);
+            Assert.True(Until(() => State == "GRAPHPATH"));
             Assert.Same(fodom, Of<Path>("_selectedPath"));
 
             // The graph's values: 100 altitudes from the track's start to its end, the axis a quarter above the
@@ -118,8 +118,9 @@ namespace Tests
             Assert.Equal(fodom.GetLenghtInMeters(), graphs[0]._ListHvalues.Last(), 1);
 
             TheApp.Do("dialog 1"); // "You can zoom and pan the graph"
+            TheApp.Do("wait 500");
             TheApp.Do("tap 240 100");
-            Assert.True(Until(() => State != "GRAPHPATH"), "close " + State);
+            Assert.True(Until(() => State != "GRAPHPATH"));
             Exit();
         }
 
@@ -128,6 +129,7 @@ namespace Tests
         {
             OpenMap();
             Menu("Fly on Track");
+            Assert.True(Until(() => TheApp.Screen == "SelectPathActivity"));
             TheApp.Do("item 1");
             Assert.True(Until(() => State == "FLY_MODE"));
             var player = Of<GLSliderPlayerEx>("glsliderplayer");
@@ -184,7 +186,7 @@ namespace Tests
         {
             OpenMap();
             Menu("Create Itinerary");
-            Assert.Equal("SelectItineraryActivity", TheApp.Screen);
+            Assert.True(Until(() => TheApp.Screen == "SelectItineraryActivity"));
             TheApp.Do("item 1");
             TheApp.Do("item 0");
             Assert.Contains(TheApp.Do("item 0"), l => l.Contains("No itinerary from Porta Vescovo to Arabba"));
