@@ -119,6 +119,8 @@ namespace Stubs
                 else if (route == "team/listuserfriends") ListUserFriends(context);
                 else if (route == "team/userfriendphoto") UserFriendPhoto(context, query["userid"]);
                 else if (route == "team/position") Position(context, query["RoomID"]);
+                else if (route.StartsWith("gsearch/") || route == "weather/index")
+                    PlacesAndWeather(route, context.Request, response);
                 else
                 {
                     response.StatusCode = 404;
