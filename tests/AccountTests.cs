@@ -34,7 +34,7 @@ namespace Tests
         static bool Badge()
         {
             TheApp.Do("wait 2000");
-            var file = Path.Combine(Path.GetTempPath(), "app3-badge.png");
+            var file = Path.Combine(Path.GetTempPath(), "app3-badge-" + Guid.NewGuid() + ".png");
             TheApp.Do("shot " + file);
             using (var shot = new Bitmap(file))
             {

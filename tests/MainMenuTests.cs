@@ -22,7 +22,7 @@ namespace Tests
         [Fact]
         public void TheMenuDrawsItsButtonsAndTheSelectedMap()
         {
-            var file = Path.Combine(Path.GetTempPath(), "app3-menu.png");
+            var file = Path.Combine(Path.GetTempPath(), "app3-menu-" + System.Guid.NewGuid() + ".png");
             TheApp.Do("wait 2000");
             TheApp.Do("shot " + file);
 
