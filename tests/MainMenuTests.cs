@@ -23,7 +23,11 @@ namespace Tests
         public void TheMenuDrawsItsButtonsAndTheSelectedMap()
         {
             var file = Path.Combine(Path.GetTempPath(), "app3-menu-" + System.Guid.NewGuid() + ".png");
-            TheApp.Do("wait 2000");
+            // Once the buttons have faded in and the map's name has slid in.
+            var menu = ((App3.Droid.GLMainActivity)Stubs.DeviceConsole.CurrentActivity)._MainController;
+            object Field(string name) => typeof(App3.Domain.Views.GLMainController).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+            Assert.True(TheApp.Until(() => !((GLRendering.GLComponents.GLAnimationBase)Field("glAlpha")).Working && !((GLRendering.GLComponents.GLAnimationBase)Field("glTranslation")).Working
+                && ((GLRendering.GLComponents.GLBase[])Field("vectbutton")).All(b => b.Alpha >= 1) && ((GLRendering.GLComponents.GLBase)Field("glSelectedMap")).Translation.X == 0));
             TheApp.Do("shot " + file);
 
             Assert.Equal("GLMainActivity", TheApp.Screen);

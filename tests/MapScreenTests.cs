@@ -43,17 +43,29 @@ namespace Tests
             return true;
         }
 
-        IReadOnlyList<string> OpenMap(bool grant = false)
+        static bool Said(int from, string text) => Until(() => DeviceConsole.Lines.Skip(from).Any(l => l.Contains(text)));
+
+        /// <summary>"To the map" on the actual map, neither bought nor the location granted whatever earlier tests did:
+        /// the warning, the location asked, then the demo version told; what the answer made the device print.</summary>
+        IReadOnlyList<string> OpenMap(bool grant = false, int runsWithHelp = 0)
         {
             TheApp.Start();
+            ProjectUtility.SetConfigInt("NRun", runsWithHelp);     // the gesture help over the screen takes the taps
+            Device.Granted.Remove("android.permission.ACCESS_FINE_LOCATION");
+            App3.sqlite.DBMapWrapper.Instance.UpdateWhereID(Map.ActualMap.IdMap, new[] { App3.sqlite.DbMapHelper.COLUMN_NAME_COMPRVERIFICA }, new object[] { "" });
+            int from = DeviceConsole.Lines.Count;
             TheApp.Do("tap 150 265");
             Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity) && ((GLMapController)Get(DeviceConsole.CurrentActivity, "mapController")).Loaded));
             map = (GLMapController)Get(DeviceConsole.CurrentActivity, "mapController");
             view = (MapMultirenderSurfaceView)Get(DeviceConsole.CurrentActivity, "mGLView");
-            TheApp.Do("wait 1000");
+            Assert.True(Said(from, "dialog: Warning"));
             TheApp.Do("dialog 1");
-            var said = TheApp.Do(grant ? "permission grant" : "permission deny").ToList();
-            said.AddRange(TheApp.Do("dialog 1"));
+            Assert.True(Said(from, "permission asked: android.permission.ACCESS_FINE_LOCATION"));
+            from = DeviceConsole.Lines.Count;
+            TheApp.Do(grant ? "permission grant" : "permission deny");
+            Assert.True(Said(from, "dialog: Info - This Map is a demo version"));
+            var said = DeviceConsole.Lines.Skip(from).ToList();
+            TheApp.Do("dialog 1");
             return said;
         }
 
@@ -88,8 +100,7 @@ namespace Tests
         public void ToTheMapShowsTerrainPathsLabelsAndControlsAndStepsThroughTheGestureHelp()
         {
             TheApp.Start();
-            ProjectUtility.SetConfigInt("NRun", 3);
-            OpenMap();
+            OpenMap(runsWithHelp: 3);
             var shown = view.ListGLBases.Where(g => g.Visible).ToList();
             Assert.Contains(shown, g => g is GL3DSurfaceShadowsEx);
             var lifts = Map.ActualMap.GetPaths().Count(p => p.GLPath != null);
@@ -150,8 +161,7 @@ namespace Tests
 
             var ratio = Of<float>("_ratiofieldofview");
             TheApp.Do("pinch 240 400 100 400");
-            TheApp.Do("wait 300");
-            Assert.True(Of<float>("_ratiofieldofview") < ratio);
+            Assert.True(Until(() => Of<float>("_ratiofieldofview") < ratio));
             for (int i = 0; i < 4; i++)
                 TheApp.Do("pinch 240 400 100 600");
             var eye = camera.EyeTranslated;
@@ -163,6 +173,14 @@ namespace Tests
             Exit();
         }
 
+        /// <summary>The main button once the menu has ended hiding, then its items once they have grown.</summary>
+        static void OpenMenu(GLMenu menu)
+        {
+            Assert.True(Until(() => !((GLAnimationBase)Get(menu, "animHide")).Working));
+            Tap((GLBase)menu.MainButton);
+            Assert.True(Until(() => (bool)Get(menu, "bshown") && !((GLAnimationBase)Get(menu, "animShow")).Working));
+        }
+
         [Fact]
         public void ViewModeCyclesSatelliteSnowAltitudeSlopeAndIsKeptTagsAndShadowFromTheMenu()
         {
@@ -171,28 +189,28 @@ namespace Tests
             OpenMap();
             var gls = Of<GL3DSurfaceShadowsEx>("gls");
             var modes = new List<string>();
+            var button = Of<GLBase>("gbViewMode2");
             for (int i = 0; i < 4; i++)
             {
-                Tap(Of<GLBase>("gbViewMode2"));
+                // Each flip's tap once the one before has ended: the button ignores taps while it turns.
+                Assert.True(Until(() => typeof(GLBase).GetField("TouchClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button) != null));
+                Tap(button);
                 Assert.True(Until(() => Of<object>("ActualViewMode").ToString() != (modes.LastOrDefault() ?? "DEFAULT")));
                 modes.Add(Of<object>("ActualViewMode").ToString());
                 Assert.Equal((int)Of<object>("ActualViewMode"), ProjectUtility.GetConfigInt("viewmode"));
                 Assert.Equal(modes.Last() == "SNOW", Of<GLConi>("glconi").Visible);
                 Assert.Equal(modes.Last() == "PALETTE" || modes.Last() == "PALETTE_SLOPES", Of<GLBase>("colorslider").Visible);
-                TheApp.Do("wait 1000");
             }
             Assert.Equal(new[] { "SNOW", "PALETTE", "PALETTE_SLOPES", "DEFAULT" }, modes);
 
             var menu = Of<GLMenu>("glMenu");
             var label = Of<App3.Path>("_selectedPath").GLTag;
-            Tap((GLBase)menu.MainButton);
-            TheApp.Do("wait 800");
+            OpenMenu(menu);
             Tap(((GLMenuItem[])Get(menu, "listMenu")).Single(m => m.text == "Tags").GlBackground);
             Assert.False(label.Visible);
 
             var shadow = gls.LightFollowingCamera;
-            Tap((GLBase)menu.MainButton);
-            TheApp.Do("wait 800");
+            OpenMenu(menu);
             Tap(((GLMenuItem[])Get(menu, "listMenu")).Single(m => m.text == "Toggle Shadow").GlBackground);
             Assert.Equal(!shadow, gls.LightFollowingCamera);
             Assert.Equal(!shadow, ProjectUtility.GetConfigBool("ShadowEnabled", true));
@@ -207,7 +225,7 @@ namespace Tests
             Assert.True(locations.IsMocking);
 
             locations.StartLocationUpdate();
-            TheApp.Do("wait 1000");
+            Assert.True(Until(() => ((System.Threading.Tasks.Task)Get(locations, "MockingTask"))?.IsCompleted != false), "simulation stopped");
             var fix = Map.ActualMap.GetLngLat(new PointF(0.5f, 0.3f));
             TheApp.Do(FormattableString.Invariant($"gps {fix.Latitude} {fix.Longitude}"));
             var marker = Of<GLBase>("glLocation").Destination;

@@ -61,6 +61,15 @@ namespace Tests
         }
 
         public static string Screen => DeviceConsole.CurrentActivity?.GetType().Name;
+
+        /// <summary>Polls until the state is reached, false after the time.</summary>
+        public static bool Until(Func<bool> done, int ms = 15000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); !done(); System.Threading.Thread.Sleep(50))
+                if (DateTime.Now > end)
+                    return false;
+            return true;
+        }
     }
 
     /// <summary>
@@ -74,6 +83,12 @@ namespace Tests
             for (int i = 0; i < 8 && TheApp.Screen != "GLMainActivity"; i++)
                 if (TheApp.Do("back").Any(l => l.StartsWith("dialog:")))
                     TheApp.Do("dialog 1");
+            // The menu shown last, its map loaded (the spinner hidden).
+            TheApp.Until(() =>
+            {
+                var lines = DeviceConsole.Lines;
+                return lines.Last(l => l.StartsWith("== ")).EndsWith("(GLMainActivity) ==") && (lines.LastOrDefault(l => l.StartsWith("spinner:")) ?? "spinner: hidden") == "spinner: hidden";
+            });
         }
     }
 }
