@@ -81,7 +81,7 @@ namespace App3.NET
                         {
                             stream.Write(bytepar, 0, bytepar.Length);
                         }
-                        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                        using var response = (HttpWebResponse)request.GetResponse();   // closed: it held one of the two connections to the host
                         var streamResponse = new StreamReader(response.GetResponseStream());
                         var reader = new BinaryReader(streamResponse.BaseStream);
                         int length = ProjectUtility.ReverseInt(reader.ReadInt32());
