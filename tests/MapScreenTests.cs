@@ -58,6 +58,9 @@ namespace Tests
             Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity) && ((GLMapController)Get(DeviceConsole.CurrentActivity, "mapController")).Loaded));
             map = (GLMapController)Get(DeviceConsole.CurrentActivity, "mapController");
             view = (MapMultirenderSurfaceView)Get(DeviceConsole.CurrentActivity, "mGLView");
+            // The camera at rest once frames are drawn: the map's middle stays at one pixel.
+            var last = PointF.Empty;
+            Assert.True(Until(() => last == (last = OnScreen(new PointF(0.5f, 0.5f))) && DeviceConsole.Lines.Skip(from).Any(l => l.Contains(", rendering]"))));
             Assert.True(Said(from, "dialog: Warning"));
             TheApp.Do("dialog 1");
             Assert.True(Said(from, "permission asked: android.permission.ACCESS_FINE_LOCATION"));
