@@ -43,32 +43,11 @@ namespace Tests
             return true;
         }
 
-        static bool Said(int from, string text) => Until(() => DeviceConsole.Lines.Skip(from).Any(l => l.Contains(text)));
-
-        /// <summary>"To the map" on the actual map, neither bought nor the location granted whatever earlier tests did:
-        /// the warning, the location asked, then the demo version told; what the answer made the device print.</summary>
         IReadOnlyList<string> OpenMap(bool grant = false, int runsWithHelp = 0)
         {
-            TheApp.Start();
-            ProjectUtility.SetConfigInt("NRun", runsWithHelp);     // the gesture help over the screen takes the taps
-            Device.Granted.Remove("android.permission.ACCESS_FINE_LOCATION");
-            App3.sqlite.DBMapWrapper.Instance.UpdateWhereID(Map.ActualMap.IdMap, new[] { App3.sqlite.DbMapHelper.COLUMN_NAME_COMPRVERIFICA }, new object[] { "" });
-            int from = DeviceConsole.Lines.Count;
-            TheApp.Do("tap 150 265");
-            Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity) && ((GLMapController)Get(DeviceConsole.CurrentActivity, "mapController")).Loaded));
+            var said = TheApp.OpenMap(grant, runsWithHelp);
             map = (GLMapController)Get(DeviceConsole.CurrentActivity, "mapController");
             view = (MapMultirenderSurfaceView)Get(DeviceConsole.CurrentActivity, "mGLView");
-            // The camera at rest once frames are drawn: the map's middle stays at one pixel.
-            var last = PointF.Empty;
-            Assert.True(Until(() => last == (last = OnScreen(new PointF(0.5f, 0.5f))) && DeviceConsole.Lines.Skip(from).Any(l => l.Contains(", rendering]"))));
-            Assert.True(Said(from, "dialog: Warning"));
-            TheApp.Do("dialog 1");
-            Assert.True(Said(from, "permission asked: android.permission.ACCESS_FINE_LOCATION"));
-            from = DeviceConsole.Lines.Count;
-            TheApp.Do(grant ? "permission grant" : "permission deny");
-            Assert.True(Said(from, "dialog: Info - This Map is a demo version"));
-            var said = DeviceConsole.Lines.Skip(from).ToList();
-            TheApp.Do("dialog 1");
             return said;
         }
 
@@ -177,7 +156,7 @@ namespace Tests
         }
 
         /// <summary>The main button once the menu has ended hiding, then its items once they have grown.</summary>
-        static void OpenMenu(GLMenu menu)
+        internal static void OpenMenu(GLMenu menu)
         {
             Assert.True(Until(() => !((GLAnimationBase)Get(menu, "animHide")).Working));
             Tap((GLBase)menu.MainButton);

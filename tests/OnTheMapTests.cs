@@ -19,6 +19,7 @@ namespace Tests
     /// Issue 8, on the map of Arabba (the bundled map the app opens with): track graph, fly on a track, points of
     /// interest, itineraries, weather. What the GL view shows is read from the controller's objects.
     /// </summary>
+    [AtTheMenu]
     public class OnTheMapTests
     {
         GLMapController map;
@@ -58,14 +59,9 @@ namespace Tests
 
         void OpenMap()
         {
-            TheApp.Do("tap 150 265");
-            Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity) && ((GLMapController)Get(DeviceConsole.CurrentActivity, "mapController")).Loaded));
+            TheApp.OpenMap();
             map = (GLMapController)Get(DeviceConsole.CurrentActivity, "mapController");
             view = (MapMultirenderSurfaceView)Get(DeviceConsole.CurrentActivity, "mGLView");
-            TheApp.Do("wait 1000");
-            TheApp.Do("dialog 1");
-            TheApp.Do("permission deny");
-            TheApp.Do("dialog 1");
         }
 
         void TapOnMap(System.Drawing.PointF mapPoint)
@@ -78,8 +74,7 @@ namespace Tests
         void Menu(string item)
         {
             var menu = Of<GLMenu>("glMenu");
-            Tap((GLBase)menu.MainButton);
-            TheApp.Do("wait 800");
+            MapScreenTests.OpenMenu(menu);
             Tap(((GLMenuItem[])Get(menu, "listMenu")).Single(m => m.text.StartsWith(item)).GlBackground);
             TheApp.Do("wait 500");
         }
@@ -89,8 +84,7 @@ namespace Tests
             while (!TheApp.Do("back").Any(l => l.Contains("Do you want to exit")))
                 TheApp.Do("wait 300");
             TheApp.Do("dialog 1");
-            TheApp.Do("wait 2000"); // the menu's own requests
-            Assert.Equal(nameof(GLMainActivity), TheApp.Screen);
+            Assert.True(Until(() => TheApp.Screen == nameof(GLMainActivity)));
         }
 
         [Fact]

@@ -62,6 +62,43 @@ namespace Tests
 
         public static string Screen => DeviceConsole.CurrentActivity?.GetType().Name;
 
+        public static object Field(object o, string name)
+        {
+            for (var t = o.GetType(); ; t = t.BaseType)
+                if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) is FieldInfo f)
+                    return f.GetValue(o);
+        }
+
+        /// <summary>"To the map" on the actual map, neither bought nor the location granted whatever earlier tests did:
+        /// the warning, the location asked, then the demo version told, each waited for; what the answer made the device
+        /// print. The map's screen then shows frames, its camera at rest.</summary>
+        public static IReadOnlyList<string> OpenMap(bool grant = false, int runsWithHelp = 0)
+        {
+            Start();
+            App3.Domain.ProjectUtility.SetConfigInt("NRun", runsWithHelp);     // the gesture help over the screen takes the taps
+            Device.Granted.Remove("android.permission.ACCESS_FINE_LOCATION");
+            App3.sqlite.DBMapWrapper.Instance.UpdateWhereID(App3.Map.ActualMap.IdMap, new[] { App3.sqlite.DbMapHelper.COLUMN_NAME_COMPRVERIFICA }, new object[] { "" });
+            int from = DeviceConsole.Lines.Count;
+            bool Said(string text) => Until(() => DeviceConsole.Lines.Skip(from).Any(l => l.Contains(text)));
+            Do("tap 150 265");
+            Assert.True(Until(() => Screen == "GLMapActivity" && ((App3.Domain.Views.GLMapController)Field(DeviceConsole.CurrentActivity, "mapController")).Loaded));
+            var view = (App3.Droid.GLViews.MapMultirenderSurfaceView)Field(DeviceConsole.CurrentActivity, "mGLView");
+            var gls = (GLRendering.GLComponents.GLBase)Field(Field(DeviceConsole.CurrentActivity, "mapController"), "gls");
+            // Positions on the screen come from the matrices of the frames drawn: the map's middle at one pixel.
+            var last = System.Drawing.PointF.Empty;
+            Assert.True(Until(() => last == (last = view.GetScreenCoordinatesFrom3DPosition(App3.Domain.ProjectUtility.OTK.CreateVector4(0, 0, 0, 1), gls))
+                && DeviceConsole.Lines.Skip(from).Any(l => l.Contains(", rendering]"))));
+            Assert.True(Said("dialog: Warning"));
+            Do("dialog 1");
+            Assert.True(Said("permission asked: android.permission.ACCESS_FINE_LOCATION"));
+            from = DeviceConsole.Lines.Count;
+            Do(grant ? "permission grant" : "permission deny");
+            Assert.True(Said("dialog: Info - This Map is a demo version"));
+            var said = DeviceConsole.Lines.Skip(from).ToList();
+            Do("dialog 1");
+            return said;
+        }
+
         /// <summary>Polls until the state is reached, false after the time.</summary>
         public static bool Until(Func<bool> done, int ms = 15000)
         {
