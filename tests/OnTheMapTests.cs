@@ -50,10 +50,23 @@ namespace Tests
             return true;
         }
 
+        /// <summary>Until what is seen (a position) stays the same from one look to the next, 0.1 s later.</summary>
+        static bool AtRest(Func<object> seen)
+        {
+            object last = null;
+            return Until(() => Equals(last, last = seen()));
+        }
+
+        object Camera()
+        {
+            var c = view._CameraView;
+            return (c.TranslationView.X, c.TranslationView.Y, c.TranslationView.Z, c.RotationView.X, c.RotationView.Y, c.RotationView.Z, Of<float>("_ratiofieldofview"));
+        }
+
         static void Tap(GLBase button)
         {
+            Assert.True(AtRest(() => button.Visible ? (object)button.Outsidedestination : null) && button.Visible);
             var r = button.Outsidedestination;
-            TheApp.Do("wait 500");
             TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Device.ScreenHeight}"));
         }
 
@@ -76,7 +89,6 @@ namespace Tests
             var menu = Of<GLMenu>("glMenu");
             MapScreenTests.OpenMenu(menu);
             Tap(((GLMenuItem[])Get(menu, "listMenu")).Single(m => m.text.StartsWith(item)).GlBackground);
-            TheApp.Do("wait 500");
         }
 
         void Exit()
@@ -90,6 +102,7 @@ namespace Tests
         [Fact]
         public void TrackGraphShowsThePickedTrackAndClosesOnATouchOutside()
         {
+            App3.Domain.ProjectUtility.SetConfigInt("NGraph", 1);  // the graph's hint is shown on its first three showings
             OpenMap();
             Menu("Track Graph");
             Assert.True(Until(() => TheApp.Screen == "SelectPathActivity"));
@@ -111,8 +124,9 @@ namespace Tests
             Assert.Equal(0, graphs[0]._ListHvalues.First());
             Assert.Equal(fodom.GetLenghtInMeters(), graphs[0]._ListHvalues.Last(), 1);
 
-            TheApp.Do("dialog 1"); // "You can zoom and pan the graph"
-            TheApp.Do("wait 500");
+            Assert.True(Until(() => DeviceConsole.Lines.Any(l => l.Contains("You can zoom and pan the graph"))));
+            TheApp.Do("dialog 1");
+            Assert.True(AtRest(() => Of<GLBase>("glgraph").Outsidedestination));
             TheApp.Do("tap 240 100");
             Assert.True(Until(() => State != "GRAPHPATH"));
             Exit();
@@ -159,16 +173,20 @@ namespace Tests
             Assert.Equal(new[] { "Garni Boè", "Hotel Mesdì" }, mapView.PlacesRootObjectHotels.results.Select(r => r.name).OrderBy(n => n));
             Assert.Equal(10, Of<List<IGLBase>>("_listGLPOIS").Count);
 
-            TheApp.Do("wait 1000");
+            Assert.True(AtRest(Camera));
+            var buttons = Of<GLPathButtons>("GLPathButtons");
+            var placed = buttons.Destination;
             TapOnMap(burz.GetMediumScreenPoint());
             Assert.Same(burz, Of<App3.Models.Result>("_selectedPoi"));
-            TheApp.Do("wait 1500");
+            Assert.True(AtRest(Camera));
+            // The place's buttons moved under its label, 0.9 s after the tap, by a frame.
+            Assert.True(Until(() => buttons.Destination != placed));
             var camera = view._CameraView;
             var at = camera.TranslationView;
-            Tap((GLBase)Get(Of<GLPathButtons>("GLPathButtons"), "buttongraph"));
+            int shown = DeviceConsole.Lines.Count;
+            Tap((GLBase)Get(buttons, "buttongraph"));
             Assert.True(Until(() => TheApp.Screen == "PlaceDetailActivity"));
-            TheApp.Do("wait 500");
-            Assert.Contains(DeviceConsole.Lines, l => l.Contains("Via Burz 3, Arabba"));
+            Assert.True(Until(() => DeviceConsole.Lines.Skip(shown).Any(l => l.Contains("Via Burz 3, Arabba"))));
             TheApp.Do("js ShowDetailOnMap");
             Assert.True(Until(() => TheApp.Screen == nameof(GLMapActivity)));
             Assert.True(Until(() => !camera.TranslationView.Equals(at)));

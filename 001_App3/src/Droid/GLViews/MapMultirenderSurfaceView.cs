@@ -46,8 +46,8 @@ namespace App3.Droid.GLViews
 
             // Unlike translations, every post-draw task is drained in the same frame, including
             // ones queued while draining.
-            while (_mapController.AfterMVPElaboration.Count > 0)
-                _mapController.AfterMVPElaboration.Dequeue()();
+            while (_mapController.AfterMVPElaboration.TryDequeue(out var task))
+                task();
             _mapController.AfterDraw();
         }
 

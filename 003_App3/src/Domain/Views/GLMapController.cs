@@ -99,7 +99,7 @@ namespace App3.Domain.Views
         List<double> speedsSelectedFlypoints;
         ValuesPacket[] lastvpSlideplayer;
 
-        public Queue<Action> AfterMVPElaboration = new Queue<Action>();
+        public System.Collections.Concurrent.ConcurrentQueue<Action> AfterMVPElaboration = new System.Collections.Concurrent.ConcurrentQueue<Action>();   // filled on the main thread, drained on the GL one
         public Queue<Action> AfterTranslations = new Queue<Action>();
         public Queue<Action> Translations = new Queue<Action>();
 
