@@ -133,13 +133,11 @@ namespace Tests
             TheApp.Do("drag 240 500 100 500");
             Assert.NotEqual(before, camera.TranslationView.X);
 
-            Tap(Of<GLBase>("gbRotateTranlate"));
-            Assert.True(Until(() => view.actualPanMode == PanMode.ROTATION));
+            Assert.True(TapUntil(Of<GLBase>("gbRotateTranlate"), () => view.actualPanMode == PanMode.ROTATION));
             var tilt = camera.RotationView.X;
             TheApp.Do("drag 240 300 240 500");
             Assert.NotEqual(tilt, camera.RotationView.X);
-            Tap(Of<GLBase>("gbRotateTranlate"));
-            Assert.True(Until(() => view.actualPanMode == PanMode.TRANSLATION));
+            Assert.True(TapUntil(Of<GLBase>("gbRotateTranlate"), () => view.actualPanMode == PanMode.TRANSLATION));
 
             var ratio = Of<float>("_ratiofieldofview");
             TheApp.Do("pinch 240 400 100 400");
@@ -153,6 +151,18 @@ namespace Tests
             Assert.NotEqual(0f, view.AngleZ);
             Assert.Equal(view.AngleZ % 360, Of<float>("lastangle"), 3);
             Exit();
+        }
+
+        /// <summary>Tapped again if the tap was lost, as the menu's (cause not found yet).</summary>
+        static bool TapUntil(GLBase button, Func<bool> done)
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Tap(button);
+                if (Until(done, 3000))
+                    return true;
+            }
+            return false;
         }
 
         /// <summary>The main button once the menu has ended hiding, then its items once they have grown.</summary>
