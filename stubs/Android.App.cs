@@ -36,7 +36,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode { SingleTop = 1 }
 
-    public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 }
 
 namespace Android.Content.Res
@@ -203,7 +203,7 @@ namespace Android.App
         public string Icon { get; set; }
         public string RoundIcon { get; set; }
         public string Theme { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
         public LaunchMode LaunchMode { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public Type ParentActivity { get; set; }
@@ -347,9 +347,10 @@ namespace Android.App
 
         internal void PerformDestroy()
         {
+            // The window's surface goes (its render thread stops) before the activity is destroyed.
+            (content as OpenTK.Platform.Android.AndroidGameView)?.Detach();
             OnDestroy();
             state = State.Destroyed;
-            (content as OpenTK.Platform.Android.AndroidGameView)?.Detach();
         }
 
         internal void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);

@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
+using Android.Content.PM;
 using Android.Content;
 using Android.Hardware;
 using Android.Locations;
@@ -27,6 +28,7 @@ namespace Stubs
   pinch X Y FROM TO               two fingers around X,Y, from FROM to TO pixels apart
   rotate X Y DEGREES              two fingers around X,Y, turning by DEGREES
   back | item N | check N | tab N | menu ID | dialog N
+  turn                            turn the phone a quarter (portrait <-> landscape)
   js METHOD ARGS                  call the page's JS bridge object
   submit [NAME=VALUE ...]         fill in the page's form and send it
   permission grant|deny | net on|off
@@ -128,6 +130,7 @@ namespace Stubs
                 case "pinch": TwoFingers(F(a[0]), F(a[1]), F(a[2]) / 2, F(a[3]) / 2, 0, 0); break;
                 case "rotate": TwoFingers(F(a[0]), F(a[1]), 100, 100, 0, F(a[2])); break;
                 case "back": Device.Invoke(Back); break;
+                case "turn": Device.Invoke(Turn); break;
                 case "js": Js(a[0], a.Skip(1).ToList()); break;
                 case "submit": Submit(a); break;
                 case "item": var list = Screen<ListActivity>(Device.Focused, "no list"); Device.Invoke(() => list.Click(int.Parse(a[0]))); break;
@@ -186,6 +189,17 @@ namespace Stubs
             }
             else
                 Device.Focused?.OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));
+        }
+
+        /// <summary>The screen's width and height swap; the GL view on it gets the new size, unless its activity
+        /// is fixed to one orientation.</summary>
+        static void Turn()
+        {
+            (Device.ScreenWidth, Device.ScreenHeight) = (Device.ScreenHeight, Device.ScreenWidth);
+            Device.Print("screen " + Device.ScreenWidth + "x" + Device.ScreenHeight);
+            var top = Device.Focused;
+            if (top?.GetType().GetCustomAttribute<ActivityAttribute>()?.ScreenOrientation == ScreenOrientation.Unspecified)
+                (top.ContentView as AndroidGameView)?.Resize();
         }
 
         // ---- touches on the GL view ----

@@ -127,6 +127,17 @@ namespace OpenTK.Platform.Android
             Device.Print("  [GL view " + Device.ScreenWidth + "x" + Device.ScreenHeight + (running ? ", rendering" : "") + "]");
         }
 
+        /// <summary>The window takes the screen's new size, then the view is told.</summary>
+        internal void Resize()
+        {
+            if (!attached)
+                return;
+            var old = window.ClientSize;
+            window.ClientSize = new System.Drawing.Size(Device.ScreenWidth, Device.ScreenHeight);
+            OnSizeChanged(Device.ScreenWidth, Device.ScreenHeight, old.Width, old.Height);
+            OnResize(EventArgs.Empty);
+        }
+
         internal void Detach()
         {
             if (!attached)

@@ -121,6 +121,12 @@ namespace Tests
             Assert.Same(path, Of<App3.Path>("_selectedPath"));
             Assert.True(path.GLTag.Visible);
             Assert.Contains(path.GetNameComplete(), ((GLText2D)Get(Of<object>("GLSelectedPathInfo"), "iconAndPath")).Text);
+            // Its buttons fade in under the label (0.9 s after the tap); the graph's opens the track's graph.
+            var buttons = ((List<GLBase>)TheApp.Field(Of<App3.Domain.GLExtension.GLPathButtons>("GLPathButtons"), "childs")).ToArray();
+            Assert.True(Until(() => buttons.All(b => b.Visible && b.Alpha == 1)));
+            Tap(buttons[0]);
+            Assert.True(Until(() => Of<object>("actualgraphicState").ToString() == "GRAPHPATH"));
+            Assert.Same(path, Of<App3.Path>("_selectedPath"));
             Exit();
         }
 
@@ -236,6 +242,31 @@ namespace Tests
             Tap(locateMe);
             Assert.Contains(DeviceConsole.Lines, l => l.Contains("You are outside the map"));
             TheApp.Do("dialog 1");
+            Exit();
+        }
+
+        [Fact]
+        public void TurningThePhoneLaysTheWidgetsOutAgainForTheNewSizeAndTheyWork()
+        {
+            OpenMap();
+            var menu = Of<GLMenu>("glMenu");
+            TheApp.Do("turn");
+            try
+            {
+                Assert.Equal(Orientation.LANDSCAPE_LEFT, view.OrientationIsPortait);
+                var turned = Of<GLMenu>("glMenu");
+                Assert.NotSame(menu, turned);
+                Assert.Equal(800 / 4f, ((GLMenuItem[])Get(turned, "listMenu"))[0].width, 0);
+                var label = Of<App3.Path>("_selectedPath").GLTag;
+                OpenMenu(turned);
+                Tap(((GLMenuItem[])Get(turned, "listMenu")).Single(m => m.text == "Tags").GlBackground);
+                Assert.False(label.Visible);
+            }
+            finally
+            {
+                TheApp.Do("turn");
+            }
+            Assert.Equal(Orientation.PORTRAIT, view.OrientationIsPortait);
             Exit();
         }
 
