@@ -257,7 +257,9 @@ namespace Android.Graphics
             this.color1 = color1;
         }
 
-        internal override SD.Brush Brush() => new LinearGradientBrush(from, to, color0.ToDrawing(), color1.ToDrawing()) { WrapMode = WrapMode.TileFlipXY };
+        // A gradient of no length (GDI+ refuses one) paints its end colour.
+        internal override SD.Brush Brush() => from == to ? new SD.SolidBrush(color1.ToDrawing())
+            : (SD.Brush)new LinearGradientBrush(from, to, color0.ToDrawing(), color1.ToDrawing()) { WrapMode = WrapMode.TileFlipXY };
     }
 
     public class Xfermode : Java.Lang.Object { }

@@ -4,6 +4,8 @@ using System.Linq;
 using App3;
 using App3.Domain;
 using App3.Domain.Intefaces;
+using App3.Domain.Views;
+using GLRendering.GLComponents;
 using App3.Droid.Background;
 using App3.Serializable;
 using MvvmCross;
@@ -49,6 +51,56 @@ namespace Tests
                 - ProjectUtility.getDistanzaPercorsaFromCoordinate(LiftThenRun.Skip(18).ToArray()), -1, 1);
         }
 
+        static GLMapController Map3D => (GLMapController)TheApp.Field(Stubs.DeviceConsole.CurrentActivity, "mapController");
+
+        static string State => TheApp.Field(Map3D, "actualgraphicState").ToString();
+
+        /// <summary>The button once it is shown and at rest.</summary>
+        static void Tap(GLBase button)
+        {
+            object last = null;
+            Assert.True(TheApp.Until(() => { System.Threading.Thread.Sleep(100); return Equals(last, last = button.Visible ? (object)button.Outsidedestination : null) && button.Visible; }));
+            var r = button.Outsidedestination;
+            TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Stubs.Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Stubs.Device.ScreenHeight}"));
+        }
+
+        static string Text(object o, string name) => ((GLText2D)TheApp.Field(o, name)).Text;
+
+        [Fact]
+        public void TheRecordButtonRecordsTheDemoPositionsAndStopSavesTheRunAndShowsItsReview()
+        {
+            TheApp.OpenMap(grant: true);
+            var info = TheApp.Field(Map3D, "GLSelectedPathInfo");
+            var record = (GLBase)info.GetType().GetProperty("StartRecordButton").GetValue(info);
+            var panel = TheApp.Field(Map3D, "GLRecordingInfo");
+            // The button takes no tap within two seconds of the last one, or of the panel's making.
+            void TapRecord()
+            {
+                Assert.True(TheApp.Until(() => (DateTime.Now - (DateTime)TheApp.Field(panel, "lastTouch")).TotalSeconds > 2.1));
+                Tap(record);
+            }
+            TapRecord();
+            Assert.True(TheApp.Until(() => Text(panel, "iconAndInfo")?.StartsWith("Actual Path: ") == true));
+            Assert.Matches("^Monitoring - 00:00:[0-9]{2} $", Text(panel, "iconAndTime"));
+            int from = Stubs.DeviceConsole.Lines.Count;
+            TapRecord();
+            Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Contains("spinner:  Analyzing the performance")));
+            Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
+
+            var monitoring = Mvx.IoCProvider.Resolve<IRouteMonitoring>();
+            Assert.True(System.IO.File.Exists(monitoring.FilePath));
+            Assert.True(Kept(monitoring.LastrecID.Value));
+            var review = TheApp.Field(Map3D, "glreviewText");
+            var run = new RecordedPathList(Map.ActualMap, monitoring.LastrecID.Value);
+            run.LoadFromFile(monitoring.FilePath);
+            Assert.Equal(run.GetDistanceTraveled(), ((RecordedPathList)TheApp.Field(review, "recordedPath")).GetDistanceTraveled());
+            var figures = (System.Collections.IList)TheApp.Field(review, "gltexts");
+            Assert.Equal("Max Speed: " + Math.Round(run.GetTotalMaxSpeed()) + " km/h", ((GLText2D)figures[4]).Text);
+            Assert.Equal(3, ((System.Collections.IList)TheApp.Field(TheApp.Field(Map3D, "glgraph"), "Graphs")).Count);
+            TheApp.Do("back");
+            TheApp.Do("dialog 1");
+        }
+
         [Fact]
         public void RunningTimeStartsAtTheFirstSampleFasterThan5KmH()
         {
@@ -62,17 +114,82 @@ namespace Tests
             Assert.InRange(detector.runningTime.TotalMilliseconds, 190, 1000);
         }
 
-        static void SaveRun(DateTime start, out int id)
+        /// <summary>A run of this map saved as the app saves one: up the lift, then down the piste.</summary>
+        static string SaveRun(DateTime start, out int id)
         {
-            var part = new RecordedPath { StartTime = start };
-            foreach (var p in LiftThenRun.Take(5))
-                part.AddSpeedAndPos(new SpeedAndPosition(p.Longitude, p.Latitude, 10, start, 2000));
             var run = new RecordedPathList(Map.ActualMap);
-            run.AddRP(part);
-            id = run.SaveOnFile(ProjectUtility.DeviceUtility.GetNewRecordPathFile());
+            foreach (var part in new[] { LiftThenRun.Take(13), LiftThenRun.Skip(13) })
+            {
+                var path = new RecordedPath { StartTime = start, IDPathAssociated = run.size() + 1 };
+                foreach (var p in part)
+                    path.AddSpeedAndPos(new SpeedAndPosition(p.Longitude, p.Latitude, 10, start = start.AddSeconds(10), 2000));
+                path.FinalTime = start;
+                run.AddRP(path);
+            }
+            var file = ProjectUtility.DeviceUtility.GetNewRecordPathFile();
+            id = run.SaveOnFile(file);
+            return file;
         }
 
         static bool Kept(int run) => App3.sqlite.DBRecordedPathWrapper.Instance.GetSomeDataFromID(new[] { App3.sqlite.DBbaseHelper._ID }, run).Rows.Count == 1;
+
+        /// <summary>"Completed Routes" on the map's menu, then the run that started then: its review.</summary>
+        static object OpenReview(string started)
+        {
+            TheApp.OpenMap();
+            var menu = (GLMenu)TheApp.Field(Map3D, "glMenu");
+            MapScreenTests.OpenMenu(menu);
+            int from = Stubs.DeviceConsole.Lines.Count;
+            Tap(((GLMenuItem[])TheApp.Field(menu, "listMenu")).Single(m => m.text == "Completed Routes").GlBackground);
+            Assert.True(TheApp.Until(() => TheApp.Screen == "SelectRecordedPathActivity"));
+            var row = Stubs.DeviceConsole.Lines.Skip(from).First(l => l.Contains(started));
+            TheApp.Do("item " + row.Substring(row.IndexOf('[') + 1, row.IndexOf(']') - row.IndexOf('[') - 1));
+            Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
+            return TheApp.Field(Map3D, "glreviewText");
+        }
+
+        [Fact]
+        public void CompletedRoutesOpensTheChosenRunsReviewAndShowOnMapReplaysItWithItsFlagsAndSpeeds()
+        {
+            var file = SaveRun(new DateTime(2001, 3, 4, 5, 6, 7), out int id);
+            var run = new RecordedPathList(Map.ActualMap, id);
+            run.LoadFromFile(file);
+            var review = OpenReview("04/03/01 05:06:07");
+            Assert.Equal(run.GetDistanceTraveled(), ((RecordedPathList)TheApp.Field(review, "recordedPath")).GetDistanceTraveled());
+
+            Tap((GLBase)TheApp.Field(review, "PathOnMapButton"));
+            Assert.True(TheApp.Until(() => State == "USERPATH"));
+            Assert.Equal(2, ((System.Collections.IList)TheApp.Field(Map3D, "itineraryflags")).Count);
+            Assert.Equal(run.GetTotalSpeeds(), (List<double>)TheApp.Field(Map3D, "speedsSelectedFlypoints"));
+            var view = (App3.Droid.GLViews.MapMultirenderSurfaceView)TheApp.Field(Stubs.DeviceConsole.CurrentActivity, "mGLView");
+            Assert.True(TheApp.Until(() => view.ListGLBases.Contains((GLBase)TheApp.Field(Map3D, "glsliderplayer"))));
+            Tap((GLBase)TheApp.Field(Map3D, "glbuttonexituserPath"));
+            Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
+            TheApp.Do("back");
+            TheApp.Do("dialog 1");
+        }
+
+        [Fact]
+        public void ShareSaysToLogInFirstThenPublishesTheRunOpensItsPageAndHandsItsLinkToTheShareSheet()
+        {
+            SaveRun(new DateTime(2001, 5, 6, 7, 8, 9), out int id);
+            App3.JsonCommunication.JSAuthenticator.CookiesContainer = new System.Net.CookieContainer();
+            int from = Stubs.DeviceConsole.Lines.Count;
+            Tap((GLBase)TheApp.Field(OpenReview("06/05/01 07:08:09"), "ChartButton"));
+            Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Any(l => l.StartsWith("dialog: Error - You need Login"))));
+            TheApp.Do("dialog 1");
+            new AtTheMenuAttribute().Before(null);
+
+            TheApp.Do("tap 120 385");
+            TheApp.Do("submit UserName=anna Password=powder7");
+            new AtTheMenuAttribute().Before(null);
+            from = Stubs.DeviceConsole.Lines.Count;
+            Tap((GLBase)TheApp.Field(OpenReview("06/05/01 07:08:09"), "ChartButton"));
+            Assert.True(TheApp.Until(() => TheApp.Screen == "PerformanceActivity"));
+            var page = string.Format(ProjectUtility.PerformanceURL, new RecordedPathList(Map.ActualMap, id).PerformanceWebID);
+            Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Any(l => l.StartsWith("page: " + page + " (200)"))));
+            Assert.Contains("share: Hi, that's my ski performace info in Arabba - " + page + " " + page, TheApp.Do("js ShareURL " + page));
+        }
 
         [Fact]
         public void DeleteRemovesOnlyTheCheckedRunsAfterYes()
