@@ -25,9 +25,6 @@ namespace Tests
     {
         GLMapController map;
 
-        // Each animation runs its own sleeping loop on the thread pool, as on the phone; the pool
-        // of the test host starts small.
-        static MapScreenTests() => ThreadPool.SetMinThreads(64, 64);
         MapMultirenderSurfaceView view;
 
         static object Get(object o, string name) =>

@@ -159,8 +159,11 @@ namespace Tests
         public void PointsOfInterestNearTheMapShowOnItAndOneOpensItsPageAndIsShownFromThere()
         {
             OpenMap();
+            int from = DeviceConsole.Lines.Count;
             Menu("Points of");
             Assert.True(Until(() => TheApp.Screen == "PoiListActivity"));
+            // The restaurants' tab listed first, as it opens; then the hotels'.
+            Assert.True(Until(() => DeviceConsole.Lines.Skip(from).Any(l => l.Contains("Baita Burz"))));
             var hotels = TheApp.Do("tab 1");
             Assert.Equal(new[] { "Garni Boè", "Hotel Mesdì" }, hotels.Where(l => l.StartsWith("  [")).Select(l => l.Split('|')[0].Substring(6).Trim()).OrderBy(n => n));
             TheApp.Do("menu createpoi");

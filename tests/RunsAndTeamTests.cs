@@ -136,6 +136,7 @@ namespace Tests
         /// <summary>"Completed Routes" on the map's menu, then the run that started then: its review.</summary>
         static object OpenReview(string started)
         {
+            ProjectUtility.SetConfigInt("NGraph", 0);   // no hint over the review's graph
             TheApp.OpenMap();
             var menu = (GLMenu)TheApp.Field(Map3D, "glMenu");
             MapScreenTests.OpenMenu(menu);
@@ -189,6 +190,16 @@ namespace Tests
             var page = string.Format(ProjectUtility.PerformanceURL, new RecordedPathList(Map.ActualMap, id).PerformanceWebID);
             Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Any(l => l.StartsWith("page: " + page + " (200)"))));
             Assert.Contains("share: Hi, that's my ski performace info in Arabba - " + page + " " + page, TheApp.Do("js ShareURL " + page));
+
+            // The review's team button: the room's page, with this run among its members' latest.
+            TheApp.Do("back");
+            Assert.True(TheApp.Until(() => TheApp.Screen == "GLMapActivity"));
+            ProjectUtility.SetConfigString(ConfigurationHelper.SELECTEDROOMID, "1");
+            from = Stubs.DeviceConsole.Lines.Count;
+            Tap((GLBase)TheApp.Field(TheApp.Field(Map3D, "glreviewText"), "TeamPerformanceButton"));
+            Assert.True(TheApp.Until(() => TheApp.Screen == "TeamPerformanceActivity"));
+            Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Any(l => l.StartsWith("page: " + string.Format(ProjectUtility.PerformanceTeamURL, 1) + " (200)"))));
+            Assert.Contains("text: Team Ski-club Anna, Arabba", string.Join("\n", Stubs.DeviceConsole.Lines.Skip(from)));
         }
 
         [Fact]

@@ -42,6 +42,9 @@ namespace Tests
                 if (Path.GetFileName(home) == "app3-tests-home" && Directory.Exists(home))
                     Directory.Delete(home, true);
                 Directory.CreateDirectory(home);
+                // Each animation runs its own sleeping loop on the thread pool, as on the phone; the pool
+                // of the test host starts small, and a starved one holds back the app's animations and replies.
+                System.Threading.ThreadPool.SetMinThreads(64, 64);
                 server = MapServer.Start(0);
                 Environment.SetEnvironmentVariable("APP3_SERVER", server.Url);
                 Device.AppDir = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(TheApp).Assembly.Location), "../../../../001_App3"));
