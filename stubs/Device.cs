@@ -1,6 +1,6 @@
 // Stand-in for the Android device and OS behind Mono.Android: the main (UI) thread and its looper, the activity
 // stack and lifecycle, services, permissions, dialogs, the app's resources (from the Resource class and
-// 001_App3/Resources) and assets, and the screen the user reads (printed lines).
+// 001_App3/Resources) and assets, its data folder (LocalApplicationData), and the screen the user reads (printed lines).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -146,6 +146,8 @@ namespace Stubs
         public static void Boot(Assembly app)
         {
             AppAssembly = app;
+            // Mono.Android's runtime makes the app's XDG data folder (files/.local/share: LocalApplicationData) at start.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
             if (AppDir == null)
             {
                 var dir = new DirectoryInfo(Path.GetDirectoryName(app.Location));
