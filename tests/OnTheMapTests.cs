@@ -159,6 +159,10 @@ namespace Tests
         public void PointsOfInterestNearTheMapShowOnItAndOneOpensItsPageAndIsShownFromThere()
         {
             OpenMap();
+            // The buttons of the path selected as the map opens shown, then gone 9 s later: taps on the map reach it.
+            var pathButtons = (List<GLBase>)TheApp.Field(Of<GLPathButtons>("GLPathButtons"), "childs");
+            Assert.True(Until(() => pathButtons.All(b => b.Visible)));
+            Assert.True(Until(() => pathButtons.All(b => !b.Visible), 15000));
             int from = DeviceConsole.Lines.Count;
             Menu("Points of");
             Assert.True(Until(() => TheApp.Screen == "PoiListActivity"));
@@ -233,7 +237,7 @@ namespace Tests
             Assert.True(Until(() => Text("iconAndTemperature") == "-4 C°"));
             Assert.Equal("07:48 AM", Text("iconAndSunRise"));
             Assert.Equal("04:51 PM", Text("iconAndSunSet"));
-            Assert.Contains(weather, view.ListGLBases);
+            Assert.True(Until(() => view.ListGLBases.Contains(weather)));
             Exit();
         }
 

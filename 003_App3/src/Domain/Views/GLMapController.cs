@@ -2492,7 +2492,8 @@ namespace App3.Domain.Views
             InitializeButtonexituserPath(GraphicState.NONE);
 
 
-
+            // Shown again for a place once one is tapped, as the other views hide them.
+            GLPathButtons.Visible = false;
             GLPathButtons.PoiMode = true;
             
 
