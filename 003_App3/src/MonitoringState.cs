@@ -3,5 +3,5 @@ namespace App3
     /// <summary>
     /// Whether monitoring is running.
     /// </summary>
-    public enum MonitoringState {STANDBY,STARTED, Recorderworking = STARTED, Normal = STANDBY}
+    public enum MonitoringState {STANDBY,STARTED}
 }

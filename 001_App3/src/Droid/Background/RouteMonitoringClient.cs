@@ -64,7 +64,7 @@ namespace App3.Droid.Background
                 // The id is cleared so that a stale id from an earlier run is not reported for the
                 // new one.
                 LastrecID = null;
-                MonitoringStatus = MonitoringState.Recorderworking;
+                MonitoringStatus = MonitoringState.STARTED;
 
 
 
@@ -76,10 +76,10 @@ namespace App3.Droid.Background
             lock (this)
             {
                 // Set under the same lock that OnReceive uses, so a PERIODICMESSAGE that arrives
-                // late cannot overwrite the Normal status.
+                // late cannot overwrite the STANDBY status.
                 enablePeriodicMessage = false;
 
-                MonitoringStatus = MonitoringState.Normal;
+                MonitoringStatus = MonitoringState.STANDBY;
 
 
                 // Stopping is also sent with StartService; the service tells actions apart by
