@@ -56,6 +56,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AnImageKeepingTwoTexturesDrawsTheOneSetLastAndLetsTheThirdOneBeforeGo()
+        {
+            var screen = Screen();
+            var plot = Button(screen, new RectangleF(0, 0, 1, 1));
+            plot.SetNBatToRetain(0, 2);
+            var textures = Enumerable.Range(0, 3).Select(i => new BitmapAndTexture(new byte[4], 1, 1, 4, screen)).ToArray();
+            foreach (var texture in textures)
+            {
+                plot.SetBitmatAndTexture(texture);
+                Assert.Same(texture, plot.GetBatAndProgID(0).Second);
+            }
+            Mock.Get(screen).Verify(m => m.AddTextureToRemove(textures[0]));
+            Mock.Get(screen).Verify(m => m.AddTextureToRemove(textures[1]), Times.Never);
+        }
+
+        [Fact]
         public void ClickOnlyWhenTheTouchEndsWhereItBegan()
         {
             var button = Button(Screen(), new RectangleF(0, 0, 1, 1));

@@ -28,11 +28,11 @@ namespace GLRendering.GLComponents
         }
 
         /// <summary>
-        /// Throws if the queue is empty; the oldest entry is returned.
+        /// Throws if the queue is empty; the newest entry is returned (the older ones are only kept).
         /// </summary>
         public Pair<string, BitmapAndTexture> GetNextBat()
         {
-            return batAndProgIDBuffer[0];
+            return batAndProgIDBuffer[batAndProgIDBuffer.Count - 1];
         }
 
         /// <summary>
