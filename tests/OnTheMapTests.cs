@@ -63,12 +63,7 @@ namespace Tests
             return (c.TranslationView.X, c.TranslationView.Y, c.TranslationView.Z, c.RotationView.X, c.RotationView.Y, c.RotationView.Z, Of<float>("_ratiofieldofview"));
         }
 
-        static void Tap(GLBase button)
-        {
-            Assert.True(AtRest(() => button.Visible ? (object)button.Outsidedestination : null) && button.Visible);
-            var r = button.Outsidedestination;
-            TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Device.ScreenHeight}"));
-        }
+        static void Tap(GLBase button) => TheApp.Tap(button);
 
         void OpenMap()
         {

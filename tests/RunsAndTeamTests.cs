@@ -55,14 +55,10 @@ namespace Tests
 
         static string State => TheApp.Field(Map3D, "actualgraphicState").ToString();
 
-        /// <summary>The button once it is shown and at rest.</summary>
-        static void Tap(GLBase button)
-        {
-            object last = null;
-            Assert.True(TheApp.Until(() => { System.Threading.Thread.Sleep(100); return Equals(last, last = button.Visible ? (object)button.Outsidedestination : null) && button.Visible; }));
-            var r = button.Outsidedestination;
-            TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Stubs.Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Stubs.Device.ScreenHeight}"));
-        }
+        static void Tap(GLBase button) => TheApp.Tap(button);
+
+        /// <summary>The index N a list row "  [N] ..." is chosen by.</summary>
+        static string Index(string row) => row.Substring(row.IndexOf('[') + 1, row.IndexOf(']') - row.IndexOf('[') - 1);
 
         static string Text(object o, string name) => ((GLText2D)TheApp.Field(o, name)).Text;
 
@@ -144,7 +140,7 @@ namespace Tests
             Tap(((GLMenuItem[])TheApp.Field(menu, "listMenu")).Single(m => m.text == "Completed Routes").GlBackground);
             Assert.True(TheApp.Until(() => TheApp.Screen == "SelectRecordedPathActivity"));
             var row = Stubs.DeviceConsole.Lines.Skip(from).First(l => l.Contains(started));
-            TheApp.Do("item " + row.Substring(row.IndexOf('[') + 1, row.IndexOf(']') - row.IndexOf('[') - 1));
+            TheApp.Do("item " + Index(row));
             Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
             return TheApp.Field(Map3D, "glreviewText");
         }
@@ -210,7 +206,7 @@ namespace Tests
             var rows = TheApp.Do("start SelectRecordedPathActivity");
             var row = rows.First(l => l.Contains("03/02/01 04:05:06"));
             TheApp.Do("menu qrcode");
-            TheApp.Do("check " + row.Substring(row.IndexOf('[') + 1, row.IndexOf(']') - row.IndexOf('[') - 1));
+            TheApp.Do("check " + Index(row));
             TheApp.Do("menu removepath");
             TheApp.Do("dialog 2");
             Assert.True(Kept(first));

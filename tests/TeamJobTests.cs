@@ -34,14 +34,6 @@ namespace Tests
         // The positions of room 1 (data/rooms.txt: anna and bob).
         const string Room = "/Team/Position?RoomID=1";
 
-        // A tap in the middle of the button once it is shown at rest.
-        static void Tap(GLBase button)
-        {
-            var r = System.Drawing.RectangleF.Empty;
-            Assert.True(TheApp.Until(() => button.Visible && r == (r = button.Outsidedestination)));
-            TheApp.Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Device.ScreenHeight}"));
-        }
-
         [Fact]
         public async Task AFriendsPositionShowsAsTheirMarkerMineReachesTheServerAndExitDisconnects()
         {
@@ -56,7 +48,7 @@ namespace Tests
             var view = (MapMultirenderSurfaceView)TheApp.Field(DeviceConsole.CurrentActivity, "mGLView");
             var gls = (GL3DSurfaceShadowsEx)TheApp.Field(map, "gls");
 
-            Tap((GLBase)TheApp.Field(TheApp.Field(map, "GLSelectedPathInfo"), "buttonadduser"));
+            TheApp.Tap((GLBase)TheApp.Field(TheApp.Field(map, "GLSelectedPathInfo"), "buttonadduser"));
             Assert.True(TheApp.Until(() => TheApp.Screen == "TeamSelectionActivity"));
             TheApp.Do("js SetVisibleUsers [{\"TeamUserID\":\"bob\",\"TeamUserName\":\"Bob\"}]");
             TheApp.Do("js SetSelectedRoomID 1");

@@ -102,6 +102,15 @@ namespace Tests
             return said;
         }
 
+        /// <summary>A tap in the middle of the GL button once it is shown and at rest (the same place 0.1 s apart).</summary>
+        public static void Tap(GLRendering.GLComponents.GLBase button)
+        {
+            object last = null;
+            Assert.True(Until(() => { System.Threading.Thread.Sleep(100); return Equals(last, last = button.Visible ? (object)button.Outsidedestination : null) && button.Visible; }));
+            var r = button.Outsidedestination;
+            Do(FormattableString.Invariant($"tap {(r.X + r.Width / 2 + 1) / 2 * Device.ScreenWidth} {(1 - r.Y - r.Height / 2) / 2 * Device.ScreenHeight}"));
+        }
+
         /// <summary>Polls until the state is reached, false after the time.</summary>
         public static bool Until(Func<bool> done, int ms = 15000)
         {
