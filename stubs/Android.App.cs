@@ -96,6 +96,7 @@ namespace Android.Content
     {
         public const string LocationService = "location";
         public const string SensorService = "sensor";
+        public const string NotificationService = "notification";
 
         public virtual AssetManager Assets => AssetManager.Instance;
         public virtual Resources Resources => Resources.System;
@@ -574,5 +575,86 @@ namespace Android.App
         public override void Show() => Device.Print("spinner: " + Title + (string.IsNullOrEmpty(Message) ? "" : " " + Message));
 
         public override void Dismiss() => Device.Print("spinner: hidden");
+    }
+
+    // Notifications are printed with numbered actions when posted, and when removed; the console's "notification N"
+    // presses action N of the last one posted.
+    public class Notification : Java.Lang.Object
+    {
+        internal string Title, Text;
+        internal readonly List<KeyValuePair<string, PendingIntent>> Actions = new List<KeyValuePair<string, PendingIntent>>();
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification notification = new Notification();
+
+            public Builder(Context context) { }
+
+            public Builder SetContentTitle(string title) => Set(() => notification.Title = title);
+            public Builder SetContentText(string text) => Set(() => notification.Text = text);
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetOngoing(bool ongoing) => this;
+            public Builder AddAction(int icon, string title, PendingIntent intent) =>
+                Set(() => notification.Actions.Add(new KeyValuePair<string, PendingIntent>(title, intent)));
+
+            public Notification Build() => notification;
+
+            Builder Set(Action action)
+            {
+                action();
+                return this;
+            }
+        }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        readonly Dictionary<int, Notification> shown = new Dictionary<int, Notification>();
+        Notification last;
+
+        public void Notify(int id, Notification notification) => Device.RunOnUi(() =>
+        {
+            shown[id] = last = notification;
+            Device.Print("notification: " + notification.Title + " - " + notification.Text +
+                string.Concat(notification.Actions.Select((a, i) => "  [" + (i + 1) + "] " + a.Key)));
+        });
+
+        public void Cancel(int id) => Device.RunOnUi(() =>
+        {
+            if (!shown.TryGetValue(id, out var notification))
+                return;
+            shown.Remove(id);
+            if (last == notification)
+                last = null;
+            Device.Print("notification removed: " + notification.Title);
+        });
+
+        internal void Press(int number)
+        {
+            if (last == null || number < 1 || number > last.Actions.Count)
+                Device.Print(last == null ? "(no notification is shown)" : "(the notification has no action " + number + ")");
+            else
+                last.Actions[number - 1].Value.Send();
+        }
+    }
+
+    [Flags]
+    public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }
+
+    // A broadcast to a receiver class: the receiver is made and its OnReceive called on the main thread.
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        readonly Context context;
+        readonly Intent intent;
+
+        PendingIntent(Context context, Intent intent)
+        {
+            this.context = context;
+            this.intent = intent;
+        }
+
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent);
+
+        internal void Send() => Device.Post(() => ((BroadcastReceiver)Device.Create(intent.ComponentType)).OnReceive(context, intent));
     }
 }

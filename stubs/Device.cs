@@ -1,5 +1,5 @@
 // Stand-in for the Android device and OS behind Mono.Android: the main (UI) thread and its looper, the activity
-// stack and lifecycle, services, permissions, dialogs, the app's resources (from the Resource class and
+// stack and lifecycle, services, permissions, dialogs, notifications, the app's resources (from the Resource class and
 // 001_App3/Resources) and assets, its data folder (LocalApplicationData), and the screen the user reads (printed lines).
 using System;
 using System.Collections.Concurrent;
@@ -345,7 +345,8 @@ namespace Stubs
                 if (!systemServices.TryGetValue(name, out var service))
                 {
                     service = name == Context.LocationService ? new Android.Locations.LocationManager()
-                        : name == Context.SensorService ? (Java.Lang.Object)new Android.Hardware.SensorManager() : null;
+                        : name == Context.SensorService ? new Android.Hardware.SensorManager()
+                        : name == Context.NotificationService ? (Java.Lang.Object)new NotificationManager() : null;
                     systemServices[name] = service;
                 }
                 return service;

@@ -32,6 +32,7 @@ namespace Stubs
   js METHOD ARGS                  call the page's JS bridge object
   submit [NAME=VALUE ...]         fill in the page's form and send it
   permission grant|deny | net on|off
+  notification N                  press action N of the last notification posted
   gps LAT LNG [SPEED] | sensor accel|mag X Y Z | sensor heading DEGREES
   scan FILE                       show the camera an image
   shot FILE.png                   save the GL frame
@@ -138,6 +139,7 @@ namespace Stubs
                 case "tab": var tabs = Screen<TabActivity>(Device.Top, "no tabs"); Device.Invoke(() => tabs.TabHost.CurrentTab = int.Parse(a[0])); break;
                 case "menu": Device.Invoke(() => Menu(a[0])); break;
                 case "dialog": var dialog = Screen<Dialog>(Device.Dialogs.LastOrDefault(), "no dialog"); Device.Invoke(() => dialog.Press(int.Parse(a[0]))); break;
+                case "notification": Device.Invoke(() => ((NotificationManager)Device.GetSystemService(Context.NotificationService)).Press(int.Parse(a[0]))); break;
                 case "permission": Device.Invoke(() => Device.AnswerPermission(a[0] == "grant")); break;
                 case "gps": Gps(a); break;
                 case "sensor": Sensor(a); break;

@@ -26,7 +26,7 @@ namespace Tests
     /// <summary>
     /// The team: the map's add-user button opens the team screen, whose page chooses a friend, the room and sharing;
     /// back on the map the friend's position on the server shows as their marker, this device's positions go to the
-    /// server, and leaving the map disconnects.
+    /// server with a notification whose Stop ends it, and leaving the map disconnects.
     /// </summary>
     [AtTheMenu]
     public class TeamJobTests
@@ -53,8 +53,11 @@ namespace Tests
             TheApp.Do("js SetVisibleUsers [{\"TeamUserID\":\"bob\",\"TeamUserName\":\"Bob\"}]");
             TheApp.Do("js SetSelectedRoomID 1");
             TheApp.Do("js SetShareMyPosition true");
+            int shared = DeviceConsole.Lines.Count;
             TheApp.Do("back");
             Assert.True(TheApp.Until(() => TheApp.Screen == "GLMapActivity"));
+            const string Notification = "notification: 3DSkitracks - Your position is shared with the room  [1] Stop";
+            Assert.True(TheApp.Until(() => DeviceConsole.Lines.Skip(shared).Contains(Notification)));
 
             // Bob, the room's other member, as his app talks to the server: signed in, then his position.
             var bob = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
@@ -75,14 +78,31 @@ namespace Tests
             var shape = new[] { new { User = new { TeamUserID = "" }, Position = default(LngLat) } };
             Assert.True(TheApp.Until(() => JsonConvert.DeserializeAnonymousType(bob.GetStringAsync(TheApp.Server.Url + Room).Result, shape)
                 .Any(p => p.User.TeamUserID == "anna" && had.Contains(p.Position))));
+
+            // The notification's Stop: the service disconnects and the server has no more of this device's positions.
+            TheApp.Do("notification 1");
+            var service = Mvx.IoCProvider.Resolve<ITeamLocationService>();
+            Assert.True(TheApp.Until(() => DeviceConsole.Lines.Contains("notification removed: 3DSkitracks") && TheApp.Field(service, "receiving") == null));
+            LngLat Anna() => JsonConvert.DeserializeAnonymousType(bob.GetStringAsync(TheApp.Server.Url + Room).Result, shape).Single(p => p.User.TeamUserID == "anna").Position;
+            int count = had.Count;
+            Assert.True(TheApp.Until(() => had.Count > count));
+            var last = Anna();
+            count = had.Count;
+            Assert.True(TheApp.Until(() => had.Count > count + 1));
+            Assert.Equal(last, Anna());
             gps.LocationUpdated -= record;
 
+            // Shared again on coming back from the team screen, until the map is left.
+            TheApp.Tap((GLBase)TheApp.Field(TheApp.Field(map, "GLSelectedPathInfo"), "buttonadduser"));
+            Assert.True(TheApp.Until(() => TheApp.Screen == "TeamSelectionActivity"));
+            shared = DeviceConsole.Lines.Count;
+            TheApp.Do("back");
+            Assert.True(TheApp.Until(() => DeviceConsole.Lines.Skip(shared).Contains(Notification) && TheApp.Field(service, "receiving") != null));
             int from = DeviceConsole.Lines.Count;
             TheApp.Do("back");
             Assert.True(TheApp.Until(() => DeviceConsole.Lines.Skip(from).Any(l => l.Contains("Do you want to exit from the map?"))));
             TheApp.Do("dialog 1");
-            Assert.True(TheApp.Until(() => TheApp.Screen == "GLMainActivity"));
-            var service = Mvx.IoCProvider.Resolve<ITeamLocationService>();
+            Assert.True(TheApp.Until(() => TheApp.Screen == "GLMainActivity" && DeviceConsole.Lines.Skip(from).Contains("notification removed: 3DSkitracks")));
             Assert.Null(TheApp.Field(service, "receiving"));
             Assert.DoesNotContain(((Delegate)TheApp.Field(gps, "LocationUpdated"))?.GetInvocationList() ?? new Delegate[0], h => h.Target == service);
             // Not left to the maps of later tests: no sharing, no friend shown.

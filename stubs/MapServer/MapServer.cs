@@ -2,7 +2,8 @@
 // files (data/maps.json, data/TermsOfuse.html) and the maps it holds, the map catalogue (Map/GetMapsData), the map zips
 // (MapsNew/<Nome>.zip), the free map (Map/GetFreeMap), the map shop pages whose buttons call the app's JS bridge
 // "CSharp" (Map/ListMap, Map/ShowLiteDroid), the terms of use (Home/TermsOfuse), and Team/AccessRoomRequest, which it
-// refuses: nobody is logged in here. The app finds it through APP3_SERVER (ProjectUtility.Domain).
+// refuses: room access grants a map that someone else bought, a purchase check that no stand-in passes (as the billing
+// stand-in answers unpaid). The app finds it through APP3_SERVER (ProjectUtility.Domain).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

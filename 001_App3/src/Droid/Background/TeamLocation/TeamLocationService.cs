@@ -18,13 +18,15 @@ namespace App3.Droid.Background.TeamLocation
     /// <summary>
     /// Shares this device's position with the team's room (SELECTEDROOMID) and raises NewLocation
     /// for the positions of the others shown on the map, asked of the server every two seconds.
-    /// DISCONNECT (sent by the notification's stop action through STOPSERVICE) stops both.
+    /// While the position is shared an ongoing notification shows; DISCONNECT (sent by its stop action through
+    /// STOPSERVICE) stops both.
     /// </summary>
     [Service]
     public class TeamLocationService : Service, ITeamLocationService
     {
         public static readonly string DISCONNECT = "DISCONNECT";
         public static readonly string STOPSERVICE = "STOPSERVICE";
+        const int NotificationID = 1;
 
         public event EventHandler<TeamUserLocationUpdatedEventArgs> NewLocation;
 
@@ -32,6 +34,8 @@ namespace App3.Droid.Background.TeamLocation
         CancellationTokenSource receiving;
 
         static string RoomID => ProjectUtility.GetConfigString(ConfigurationHelper.SELECTEDROOMID) ?? "0";
+
+        static NotificationManager Notifications => (NotificationManager)Application.Context.GetSystemService(NotificationService);
 
         public override IBinder OnBind(Intent intent)
         {
@@ -54,6 +58,17 @@ namespace App3.Droid.Background.TeamLocation
             locationManager = Mvx.IoCProvider.Resolve<ILocationManager>();
             locationManager.LocationUpdated -= SendLocation;
             locationManager.LocationUpdated += SendLocation;
+
+            var stop = new Intent(Application.Context, typeof(NotificationBroadcastReceiver));
+            stop.SetAction(STOPSERVICE);
+            var notification = new Notification.Builder(Application.Context)
+                .SetContentTitle("3DSkitracks")
+                .SetContentText("Your position is shared with the room")
+                .SetSmallIcon(Resource.Drawable.bunner)
+                .SetOngoing(true)
+                .AddAction(0, "Stop", PendingIntent.GetBroadcast(Application.Context, 0, stop, PendingIntentFlags.UpdateCurrent))
+                .Build();
+            Notifications.Notify(NotificationID, notification);
         }
 
         void SendLocation(object sender, LocationUpdatedEventArgs e)
@@ -88,6 +103,7 @@ namespace App3.Droid.Background.TeamLocation
         {
             if (locationManager != null)
                 locationManager.LocationUpdated -= SendLocation;
+            Notifications.Cancel(NotificationID);
         }
 
         public void Disconnect()
