@@ -76,20 +76,21 @@ namespace Tests
 
             // Anna's position as Bob's app gets it: one this device had.
             var shape = new[] { new { User = new { TeamUserID = "" }, Position = default(LngLat) } };
-            Assert.True(TheApp.Until(() => JsonConvert.DeserializeAnonymousType(bob.GetStringAsync(TheApp.Server.Url + Room).Result, shape)
-                .Any(p => p.User.TeamUserID == "anna" && had.Contains(p.Position))));
+            IEnumerable<LngLat> Annas() => JsonConvert.DeserializeAnonymousType(bob.GetStringAsync(TheApp.Server.Url + Room).Result, shape)
+                .Where(p => p.User.TeamUserID == "anna").Select(p => p.Position);
+            Assert.True(TheApp.Until(() => Annas().Any(had.Contains)));
 
             // The notification's Stop: the service disconnects and the server has no more of this device's positions.
+            int stopped = DeviceConsole.Lines.Count;
             TheApp.Do("notification 1");
             var service = Mvx.IoCProvider.Resolve<ITeamLocationService>();
-            Assert.True(TheApp.Until(() => DeviceConsole.Lines.Contains("notification removed: 3DSkitracks") && TheApp.Field(service, "receiving") == null));
-            LngLat Anna() => JsonConvert.DeserializeAnonymousType(bob.GetStringAsync(TheApp.Server.Url + Room).Result, shape).Single(p => p.User.TeamUserID == "anna").Position;
+            Assert.True(TheApp.Until(() => DeviceConsole.Lines.Skip(stopped).Contains("notification removed: 3DSkitracks") && TheApp.Field(service, "receiving") == null));
             int count = had.Count;
             Assert.True(TheApp.Until(() => had.Count > count));
-            var last = Anna();
+            var last = Annas().Single();
             count = had.Count;
             Assert.True(TheApp.Until(() => had.Count > count + 1));
-            Assert.Equal(last, Anna());
+            Assert.Equal(last, Annas().Single());
             gps.LocationUpdated -= record;
 
             // Shared again on coming back from the team screen, until the map is left.
