@@ -93,7 +93,8 @@ namespace OpenTK.Platform.Android
                 double last = 0;
                 while (running)
                 {
-                    double now = clock.Elapsed.TotalSeconds;
+                    // OpenTK's FrameEventArgs refuses a time that is not above 0: two reads within one tick are a tick apart.
+                    double now = Math.Max(clock.Elapsed.TotalSeconds, last + 1e-7);
                     UpdateFrame?.Invoke(this, new FrameEventArgs(now - last));
                     RenderFrame?.Invoke(this, new FrameEventArgs(now - last));
                     last = now;
