@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading.Tasks;
 using App3.Domain;
 using App3.Domain.Models;
 using App3.JsonCommunication;
+using App3.NET;
 using Xunit;
 
 namespace Tests
@@ -71,6 +73,28 @@ namespace Tests
             Assert.Equal(stored, File.ReadAllBytes(file));
             Assert.Equal(0, JSAuthenticator.CookiesContainer.Count);
             Assert.False(Badge());
+        }
+
+        // The account service (login.aspx) answers in two parts, as a network may deliver it.
+        [Fact]
+        public async Task TheAccountServicesAnswerToASignInIsReadWhole()
+        {
+            Assert.True((await Authenticator.Login("anna", "powder7")).IsOk());
+            Assert.Equal("Anna", Authenticator.GetUserName());
+        }
+
+        [Fact]
+        public async Task APasswordWithAnAmpersandSignsInToTheAccountService()
+        {
+            Assert.True((await Authenticator.Login("carla", "sun&snow")).IsOk());
+        }
+
+        [Fact]
+        public void ADecimalOfTheAccountServiceIsReadWithItsPoint()
+        {
+            var kv = new keyvaluecollection();
+            kv.DeserializeFromString("RESULT=OK&KM=12.5");
+            Assert.Equal(12.5, kv.getValueFromKeyDouble("KM"));
         }
 
         [Fact]

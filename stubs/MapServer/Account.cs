@@ -1,6 +1,7 @@
 // Stand-in for the app's sign-in service on its web server: the login page (Account/Login, a form posting UserName and
 // Password, checked against data/users.txt; a match gets a session cookie and is sent to the home page), and for that
 // cookie Account/GetUserInfo and Account/Photo (401 without it). Sessions last as long as the server runs.
+// Also the account service the app posts forms to (login.aspx, Authenticator): its Login action.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,6 +43,28 @@ namespace Stubs
             Reply(context.Response, "text/html", Header("Sign in") + error + "<form method=\"post\" action=\"/Account/Login\">\n" +
                 "<input name=\"UserName\" placeholder=\"User name\">\n<input type=\"password\" name=\"Password\" placeholder=\"Password\">\n" +
                 "<button type=\"submit\">Sign in</button>\n</form>\n</body>\n</html>\n");
+        }
+
+        /// <summary>
+        /// The account service: a form whose Action is Login, with a user's name as [Mail] and their Password, is answered
+        /// OK with a session, the user's ID and nickname; any other form NOTVALID. The answer is its length (big-endian)
+        /// and its ASCII text, sent in two parts as a network may deliver it.
+        /// </summary>
+        void AccountService(HttpListenerContext context)
+        {
+            var form = System.Web.HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+            var users = Users.ToList();
+            var user = users.FirstOrDefault(u => form["Action"] == "Login" && u[0] == form["[Mail]"] && u[1] == form["Password"]);
+            var text = System.Text.Encoding.ASCII.GetBytes(user == null ? "RESULT=NOTVALID"
+                : "RESULT=OK&[Session]=" + Guid.NewGuid().ToString("N") + "&ID=" + (users.IndexOf(user) + 1) + "&[Name]=" + user[2]);
+            var response = context.Response;
+            response.ContentLength64 = 4 + text.Length;
+            response.OutputStream.Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(text.Length)), 0, 4);
+            response.OutputStream.Write(text, 0, text.Length / 2);
+            response.OutputStream.Flush();
+            System.Threading.Thread.Sleep(200);
+            response.OutputStream.Write(text, text.Length / 2, text.Length - text.Length / 2);
+            response.Close();
         }
 
         /// <summary>

@@ -111,6 +111,7 @@ namespace Stubs
                 else if (route == "team/accessroomrequest")
                     Reply(response, "application/json", "false");
                 else if (route == "account/login") Login(context);
+                else if (route == "login.aspx") AccountService(context);
                 else if (route == "") Home(context);
                 else if (route == "account/getuserinfo") UserInfo(context);
                 else if (route == "account/photo") Photo(context);

@@ -52,7 +52,7 @@ namespace App3.NET
                 return str;
             if (str.Length>0)
               str += "&";
-            str += key + "=" + value;
+            str += key + "=" + WebUtility.UrlEncode(value);
             return str;
         }
         private static Task<keyvaluecollection> STRequestPost(string strparameters)
@@ -85,8 +85,7 @@ namespace App3.NET
                         var streamResponse = new StreamReader(response.GetResponseStream());
                         var reader = new BinaryReader(streamResponse.BaseStream);
                         int length = ProjectUtility.ReverseInt(reader.ReadInt32());
-                        byte[] pref = new byte[length];
-                        reader.Read(pref, 0, length);
+                        byte[] pref = reader.ReadBytes(length);   // the reply may come in several parts
                         string strres = Encoding.ASCII.GetString(pref);
                         ret.DeserializeFromString(strres);
                     }
@@ -507,8 +506,8 @@ namespace App3.NET
         }
         public double getValueFromKeyDouble(string key)
         {
-            string strvalue = getValueFromKey(key).Replace(".",",");
-            return Convert.ToDouble(strvalue);
+            string strvalue = getValueFromKey(key).Replace(",",".");
+            return Convert.ToDouble(strvalue, CultureInfo.InvariantCulture);
         }
 
 
