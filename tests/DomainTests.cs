@@ -46,6 +46,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AMapImportWithAMalformedNumberFails()
+        {
+            try
+            {
+                Assert.Throws<FormatException>(() => DBMapWrapper.Instance.FillDatabaseFromText(new System.IO.StringReader("ID:Nome:NORD\n9007:Testalm:n/a")));
+            }
+            finally
+            {
+                DBMapWrapper.Instance.DeleteWhere(" WHERE ID = 9007");
+            }
+        }
+
+        [Fact]
         public async Task TheCatalogueIsStoredAndListedByCountry()
         {
             var maps = await ProjectUtility.TryGetMaps();
@@ -90,6 +103,28 @@ namespace Tests
             {
                 Map.ActualMap = before;
             }
+        }
+
+        [Fact]
+        public void AltitudesAlongATrackAreTakenAtLeastMinmetersApart()
+        {
+            var lift = Map.ActualMap.GetPathFromID(1);
+            var track = new[] { lift.getStartRaccordo().GetLngLat(), lift.getEndRaccordo().GetLngLat() };
+            // 1000 points under 2 m apart: about one in eight is 15 m from the last one kept.
+            Assert.InRange(ProjectUtility.GetAltitudeFromCoords(15, 1000, track).Length, 100, 150);
+        }
+
+        [Fact]
+        public void EachOfTheMapsTenAltitudeLevelsHasCells()
+        {
+            Assert.All(ProjectUtility.SegmentMapLevels(), level => Assert.NotEmpty(level));
+        }
+
+        [Fact]
+        public void APhotoIsStoredUnderTheIDItsInsertGives()
+        {
+            long id = DBPhotoWrapper.Instance.InsertPhoto(new LngLat(11.87, 46.48), "photo1.jpg", 3, 2);
+            Assert.Equal("photo1.jpg", DBPhotoWrapper.Instance.GetAllDataFromID((int)id).Rows[0][DBPhotoHelper.COLUMN_NAME_PATH]);
         }
 
         static RecordedPath Part(int path, Percorso type, DateTime start, double lat, float altitude, float climb, float speed, int n)

@@ -327,14 +327,15 @@ namespace App3.Domain
 
 					break;
 				}
-				// start only moves forward when the distance check passes, yet cnt is never
-				// advanced here. Every distance is therefore measured from the first point.
+				// start moves forward to each point kept, so every distance is measured from the
+				// last point kept.
 				LngLat start = lnglat[cnt];
 				LngLat end = lnglat[i + 1];
 				double sottodist = Math.Sqrt((end.Latitude - start.Latitude) * (end.Latitude - start.Latitude) +
 			(start.Longitude - end.Longitude) * (start.Longitude - end.Longitude)) * 111000;
 				if (sottodist < minmeters)
 					continue;
+				cnt = i + 1;
 				AltitudeFromCoords.Add(Map.ActualMap.GetElevationFromLngLat(end));
 			}
 			return AltitudeFromCoords.ToArray();
@@ -482,8 +483,8 @@ namespace App3.Domain
 		}
 
 		/// <summary>
-		/// Groups map cells into ten altitude levels evenly spaced from the minimum altitude
-		/// upward. A cell is kept only when it lies within half of 1 % of the altitude range from
+		/// Groups map cells into ten altitude levels evenly spaced from the minimum altitude to
+		/// the maximum. A cell is kept only when it lies within half of 1 % of the altitude range from
 		/// its level.
 		/// </summary>
 		public static List<PointF>[] SegmentMapLevels()
@@ -497,7 +498,7 @@ namespace App3.Domain
 			double deltagetnerl = delta / 100;
 			double[] colorsindex = new double[10];
 			for (int i = 0; i < colorsindex.Length; i++)
-				colorsindex[i] = minval + ((delta / colorsindex.Length) * i);
+				colorsindex[i] = minval + ((delta / (colorsindex.Length - 1)) * i);
 
 			// A level with no matching cells stays null in the returned array.
 			List<PointF>[] result = new List<PointF>[colorsindex.Length];

@@ -126,8 +126,8 @@ namespace App3.sqlite
 
         public void SetString(string key, string value)
         {
-            // A row that stores a null string also reads as null, so setting it again inserts a
-            // duplicate row.
+            // A row that stores a null string reads as "" (checkString), so setting it again
+            // updates that row.
             string v = GetString(key);
             key += "_string";
             if (v == null)

@@ -79,7 +79,7 @@ namespace App3.sqlite
         /// <param name="idcountry">Array di Country desiderate </param>
         public DataTable GetAllMapsLocationWhereIDCountrys(COUNTRY[] idcountry)
         {
-            string sql = "";
+            string sql = idcountry.Length == 0 ? "0" : "";
             for (int i = 0; i < idcountry.Length; i++)
             {
                 string strsep = "";
@@ -109,7 +109,7 @@ namespace App3.sqlite
         public int GetCountMapsWhereIDCountrys(COUNTRY[] idcountry)
         {
             
-            string sql = "";
+            string sql = idcountry.Length == 0 ? "0" : "";
             for (int i = 0; i < idcountry.Length; i++)
             {
                 string strsep = "";
@@ -186,7 +186,7 @@ namespace App3.sqlite
         /// <returns></returns>
         public DataTable GetMapNameToDisplayAndIDWhereCountry(COUNTRY[] idcountry)
         {
-            string sql = "";
+            string sql = idcountry.Length == 0 ? "0" : "";
             for (int i = 0; i < idcountry.Length; i++)
             {
                 string strsep = "";

@@ -15,8 +15,8 @@ namespace App3.sqlite
         protected override void Initialize()
         {
             TABLE_NAME = "Photo";
-            SQL_CREATE_ENTRIES = "CREATE TABLE " + TABLE_NAME + " ("
-                + _ID + INT_TYPE + COMMA_SEP
+            SQL_CREATE_ENTRIES = "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + " ("
+                + _ID + INT_TYPE_PRIMARY_KEY + COMMA_SEP
                 + COLUMN_NAME_PATH + TEXT_TYPE + COMMA_SEP
                 + COLUMN_NAME_LNG + REAL_TYPE + COMMA_SEP
                 + COLUMN_NAME_LAT + REAL_TYPE + COMMA_SEP

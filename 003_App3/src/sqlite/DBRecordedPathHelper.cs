@@ -14,7 +14,7 @@ namespace App3.sqlite
         protected override void Initialize()
         {
             TABLE_NAME = "RecordedPath";
-            SQL_CREATE_ENTRIES = "CREATE TABLE " + TABLE_NAME + " ("
+            SQL_CREATE_ENTRIES = "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + " ("
                 + _ID + INT_TYPE_PRIMARY_KEY + COMMA_SEP
                 + COLUMN_NAME_DATETIME_START + TEXT_TYPE + COMMA_SEP
                 + COLUMN_NAME_DATETIME_STOP + TEXT_TYPE + COMMA_SEP

@@ -14,7 +14,7 @@ namespace App3.sqlite
         protected override void Initialize()
         {
             TABLE_NAME = "SubRecordedPath";
-            SQL_CREATE_ENTRIES = "CREATE TABLE " + TABLE_NAME + " ("
+            SQL_CREATE_ENTRIES = "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + " ("
                 + _ID + INT_TYPE_PRIMARY_KEY + COMMA_SEP
                 + COLUMN_NAME_RUNID + INT_TYPE + COMMA_SEP // Run contenitore della sub
                 + COLUMN_NAME_PATHID + INT_TYPE + COMMA_SEP // Path che l'utente ha fatto 

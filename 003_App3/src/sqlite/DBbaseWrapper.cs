@@ -503,12 +503,13 @@ namespace App3.sqlite
         {
 
             // The file layout is a 4-byte int, then an encrypted payload that fills the rest of
-            // the file. The leading int is read only to skip it. The reader is never closed here.
+            // the file. The leading int is read only to skip it.
             BinaryReader br = new BinaryReader(File.OpenRead(filepath));
 
                 byte[] content = new byte[br.BaseStream.Length - 4];
                 var length = br.ReadInt32();
                 br.Read(content, 0, content.Length);
+                br.Close();
             var text = ProjectUtility.Encryption.Decrypt(content);
 
             TextReader tr = new StreamReader(new MemoryStream( text));
@@ -599,8 +600,8 @@ namespace App3.sqlite
                 }
                 catch (Exception)
                 {
-
-
+                    // A malformed line stops the import part-way: the caller is told.
+                    throw;
                 }
 
 

@@ -18,7 +18,7 @@ namespace App3.sqlite
         protected override void Initialize()
         {
             TABLE_NAME = "Raccordo";
-            SQL_CREATE_ENTRIES = "CREATE TABLE " + TABLE_NAME + " ("
+            SQL_CREATE_ENTRIES = "CREATE TABLE IF NOT EXISTS " + TABLE_NAME + " ("
                                                 + _ID + INT_TYPE + COMMA_SEP
                                                 + COLUMN_NAME_NOME + TEXT_TYPE + COMMA_SEP
                                                 + COLUMN_NAME_IDSTARTPATHS + TEXT_TYPE + COMMA_SEP
