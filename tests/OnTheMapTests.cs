@@ -202,8 +202,8 @@ namespace Tests
             Menu("Create Itinerary");
             Assert.True(Until(() => TheApp.Screen == "SelectItineraryActivity"));
             TheApp.Do("item 1");
-            TheApp.Do("item 0");
-            Assert.Contains(TheApp.Do("item 0"), l => l.Contains("No itinerary from Porta Vescovo to Arabba"));
+            TheApp.Do("item 1");
+            Assert.Contains(TheApp.Do("item 0"), l => l.Contains("No itinerary from Porta Vescovo to Porta Vescovo"));
             TheApp.Do("dialog 1");
             TheApp.Do("item 1");
             TheApp.Do("item 0");
@@ -248,8 +248,8 @@ namespace Tests
             Assert.Equal(new[] { "2 Arabba Sud", "3 Pradat" }, Names(ItineraryMaker.Instance.GetItinerary(top, village, Level.EASY)));
             Assert.Equal(new[] { "1 Fodom" }, Names(ItineraryMaker.Instance.GetItinerary(top, village, Level.HARD)));
             Assert.Equal(new[] { "Porta Vescovo-Funivia" }, Names(ItineraryMaker.Instance.GetItinerary(village, top, Level.RELAX)));
-            // RELAX takes the route with most lifts: going down from Porta Vescovo none has one.
-            Assert.Null(ItineraryMaker.Instance.GetItinerary(top, village, Level.RELAX));
+            // RELAX takes the route with most lifts: going down from Porta Vescovo none has one, so the first, shortest.
+            Assert.Equal(new[] { "1 Fodom" }, Names(ItineraryMaker.Instance.GetItinerary(top, village, Level.RELAX)));
         }
     }
 }

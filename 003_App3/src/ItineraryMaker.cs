@@ -62,7 +62,7 @@ namespace App3
 
             List<PathAndDifficulty> list = new List<PathAndDifficulty>();
 
-            int maxImpianti = 0;
+            int maxImpianti = -1;
             List<Path> toreturn2 = null;
 
             foreach (var p in ListaPercorsiAll)
