@@ -347,7 +347,7 @@ namespace App3.Serializable
                     if (i > 0)
                         listRP[i - 1].AddRecordedPathAtEnd(rp);
                     else
-                        if (i + 1 < listRP.Count - 1)
+                        if (i + 1 < listRP.Count)
                         listRP[i + 1].AddRecordedPathAtStart(rp);
                     listRP.RemoveAt(i);
                     i--;

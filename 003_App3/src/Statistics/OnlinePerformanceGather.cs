@@ -51,7 +51,7 @@ namespace App3.Statistics
         /// These arrays are matched by position with HeaderImagesName and the units, so all three
         /// must keep the same order and length of nine.
         /// </summary>
-        public static readonly string[] PerformanceItemStr = new string[] { DBLanguageWrapper.Translate("User Name", 10000), DBLanguageWrapper.Translate("Max Speed", 10000), DBLanguageWrapper.Translate("Mean Speed", 10000), DBLanguageWrapper.Translate("Traveled Distance", 10000), DBLanguageWrapper.Translate("Slopes", 10000), DBLanguageWrapper.Translate("Slopes / hours", 10000), DBLanguageWrapper.Translate("Ski Time", 10000), DBLanguageWrapper.Translate("Ski Time", 10000), DBLanguageWrapper.Translate("Drop", 10000) };
+        public static readonly string[] PerformanceItemStr = new string[] { DBLanguageWrapper.Translate("User Name", 10000), DBLanguageWrapper.Translate("Max Speed", 10000), DBLanguageWrapper.Translate("Mean Speed", 10000), DBLanguageWrapper.Translate("Traveled Distance", 10000), DBLanguageWrapper.Translate("Slopes", 10000), DBLanguageWrapper.Translate("Slopes / hours", 10000), DBLanguageWrapper.Translate("Ski Time", 10000), DBLanguageWrapper.Translate("Time Ratio", 10000), DBLanguageWrapper.Translate("Drop", 10000) };
         public static readonly string[] PerformanceItemStrUnits = new string[] { "User Name", "Km/h", "Km/h", "Km", "", "Slopes/h", "", "%", "m" };
 
         private double doubleValue;
