@@ -160,7 +160,7 @@ namespace Java.Util.Zip
         public long Size { get; internal set; } = -1;
     }
 
-    // Reads a zip file's entries; the archive stays open for GetInputStream.
+    // Reads a zip file's entries; the archive stays open for GetInputStream until Close.
     public class ZipFile : Java.Lang.Object
     {
         readonly ZipArchive archive;
@@ -170,6 +170,8 @@ namespace Java.Util.Zip
         public IEnumeration Entries() => new Enumeration(archive.Entries.Select(e => (Java.Lang.Object)new ZipEntry(e.FullName) { Size = e.Length }).ToList());
 
         public Stream GetInputStream(ZipEntry entry) => archive.GetEntry(entry.Name)?.Open();
+
+        public void Close() => archive.Dispose();
 
         protected override void Dispose(bool disposing) => archive.Dispose();
 

@@ -92,6 +92,13 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AnImageTheMapsZipLacksIsNone()
+        {
+            Assert.NotNull(ProjectUtility.GetImageFromZip("Arabba", "sfondo.jpg"));
+            Assert.Null(ProjectUtility.GetImageFromZip("Arabba", "sfondosat.jpg"));
+        }
+
         static RecordedPath Part(int path, Percorso type, DateTime start, double lat, float altitude, float climb, float speed, int n)
         {
             var rp = new RecordedPath { StartTime = start, FinalTime = start.AddMinutes(n) };

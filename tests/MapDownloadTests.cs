@@ -140,6 +140,34 @@ namespace Tests
         }
 
         [Fact]
+        public void AScannedCodeThatIsNoRoomIsRefused()
+        {
+            var code = Path.Combine(Path.GetTempPath(), "room-" + Guid.NewGuid().ToString("N") + ".png");
+            new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }
+                .Write("Arabba ski pass").Save(code);
+            Device.Granted.Add("android.permission.CAMERA");
+            OpenShop();
+            Assert.True(Prints("js UseQRCode", "camera: scanning"));
+            Assert.True(Prints("scan " + code, "dialog: Error - This qr code is not a room code!"));
+            TheApp.Do("dialog 1");
+            TheApp.Do("back");
+            Assert.True(OnMenuWith("Arabba"));
+        }
+
+        [Fact]
+        public void AFileZippedByTheAppUnzipsIntoTheFolderNamed()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "unzip-" + Guid.NewGuid().ToString("N"));
+            var file = folder + ".db";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "paths");
+            var utility = typeof(MainApplication).Assembly.GetType("App3.DroidUtilityStatic");
+            utility.GetMethod("Zip").Invoke(null, new object[] { file, file + ".zip", 4096 });
+            utility.GetMethod("UnZip").Invoke(null, new object[] { file + ".zip", folder, 4096 });
+            Assert.Equal("paths", File.ReadAllText(Path.Combine(folder, Path.GetFileName(file))));
+        }
+
+        [Fact]
         public void TheMapsPageDownloadsTheMapItsButtonNames()
         {
             Assert.True(OnMenuWith("Arabba"));

@@ -303,8 +303,8 @@ namespace App3
 			// Both paths go through GetFullPath so that ".." segments in the entry name are
 			// resolved before the prefix check; an entry that resolves outside DstFile is rejected
 			// before any file is created.
-			string destinationPrefix = System.IO.Path.GetFullPath(DstFile + "\\");
-			string destinationPath = System.IO.Path.GetFullPath(DstFile + "\\" + ze.Name);
+			string destinationPrefix = System.IO.Path.GetFullPath(DstFile + System.IO.Path.DirectorySeparatorChar);
+			string destinationPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(DstFile, ze.Name));
 			if (!destinationPath.StartsWith(destinationPrefix, StringComparison.Ordinal))
 			{
 				zip.Close();
@@ -402,13 +402,20 @@ namespace App3
 					// the bytes already read.
 					totalBytesRemaining -= input.Read(bytes, bytes.Length - totalBytesRemaining, totalBytesRemaining);
 				}
+				input.Close();
 			}
+			zipFile.Close();
 			return bytes;
 		}
 
 		public static GLRendering.GLComponents.Interfaces.IImage GetImageFromZip(string zipPath, string fileName)
 		{
-			MemoryStream ms = new MemoryStream(GetFileFromZip(zipPath, fileName));
+			byte[] bytes = GetFileFromZip(zipPath, fileName);
+			if (bytes == null)
+			{
+				return null;
+			}
+			MemoryStream ms = new MemoryStream(bytes);
 			return new GLModels.DroidImage { Image = Android.Graphics.BitmapFactory.DecodeStream(ms) };
 		}
 

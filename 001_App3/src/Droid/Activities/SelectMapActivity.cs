@@ -146,7 +146,16 @@ namespace App3.Droid.Activities
                     if (result != null)
                     {
                         Console.WriteLine("Scanned Barcode: " + result.Text);
-                        var roomInfo = JsonConvert.DeserializeObject<AccessRoomInfoModel>(result.Text);
+                        AccessRoomInfoModel roomInfo;
+                        try
+                        {
+                            roomInfo = JsonConvert.DeserializeObject<AccessRoomInfoModel>(result.Text);
+                        }
+                        catch (JsonException)
+                        {
+                            ProjectUtility.DeviceUtility.DisplayMessageDialog(this, "Error", "This qr code is not a room code!", null);
+                            return;
+                        }
                         _downloadMapController.TryAccessRoom(roomInfo);
                     }
                 }
