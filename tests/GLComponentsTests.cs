@@ -128,6 +128,14 @@ namespace Tests
         }
     
         [Fact]
+        public void ALabelBoxUnderAPixelHighGetsAFontSize()
+        {
+            var utility = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>();
+            var size = System.Threading.Tasks.Task.Run(() => utility.GetLabelFontSize(100, 0.5f, "Arabba", 0, GLRendering.GLComponents.Interfaces.FontType.REGULAR, 0.5f));
+            Assert.True(size.Wait(5000));
+        }
+
+        [Fact]
         public void ColorSliderHandleDraggedToTheMiddleReadsTheMiddleValue()
         {
             var bitmaps = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IColorSliderBitmapFactory>();

@@ -138,9 +138,9 @@ namespace App3
 		/// </summary>
 		private float calculateFontSize(FontType FontType, Android.Graphics.Rect textBounds, Android.Graphics.Rect textContainer, string text)
 		{
-			// Blank text or a zero-width box would never leave the loop, so a fixed size of 4 is
-			// returned instead.
-			if (text.Replace(" ", "") == "" || textContainer.Width() == 0)
+			// Blank text or a zero-width or zero-height box would never leave the loop, so a fixed
+			// size of 4 is returned instead.
+			if (text.Replace(" ", "") == "" || textContainer.Width() == 0 || textContainer.Height() == 0)
 			{
 				return 4;
 			}
