@@ -230,7 +230,7 @@ namespace App3.Droid.Background
             try
             {
                 IsMocking = false;
-                // Only the first call registers listeners; later calls just turn mocking off.
+                // Only the first call that succeeds registers listeners; later calls just turn mocking off.
                 if (_started) return;
                 _started = true;
                 StartTime = DateTime.Now;
@@ -250,6 +250,7 @@ namespace App3.Droid.Background
             }
             catch (Exception ex)
             {
+                _started = false;
             }
         }
 
