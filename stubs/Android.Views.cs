@@ -251,7 +251,28 @@ namespace Android.Widget
     {
         public CompoundButton(Context context) : base(context) { }
 
-        public bool Checked { get; set; }
+        bool isChecked;
+
+        public bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value)
+                    return;
+                isChecked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
+
+            public bool IsChecked { get; }
+        }
 
         internal override IEnumerable<string> Describe() =>
             Visibility == ViewStates.Visible ? new[] { (Checked ? "[x] " : "[ ] ") + Text } : Enumerable.Empty<string>();

@@ -16,7 +16,8 @@ namespace App3.Droid.Activities
         private Android.Graphics.Typeface plain;
 
         private bool _CheckBoxVisible;
-        private Dictionary<CheckBox, int> checkBoxlist = new Dictionary<CheckBox, int>();
+        private Dictionary<CheckBox, TableSourceItem> checkBoxlist = new Dictionary<CheckBox, TableSourceItem>();
+        private HashSet<TableSourceItem> checkedItems = new HashSet<TableSourceItem>();
 
         public SelectMapAdapter(Activity context, TableSourceItem[] items)
         {
@@ -47,6 +48,7 @@ namespace App3.Droid.Activities
             {
                 item.Checked = false;
             }
+            checkedItems.Clear();
         }
 
         public override int Count
@@ -69,7 +71,9 @@ namespace App3.Droid.Activities
             var checkBox = view.FindViewById<CheckBox>(Resource.Id.checkbox);
             checkBox.Visibility = this._CheckBoxVisible ? ViewStates.Visible : ViewStates.Gone;
             if (!checkBoxlist.ContainsKey(checkBox))
-                checkBoxlist[checkBox] = position;
+                checkBox.CheckedChange += (sender, e) => { if (e.IsChecked) checkedItems.Add(checkBoxlist[checkBox]); else checkedItems.Remove(checkBoxlist[checkBox]); };
+            checkBoxlist[checkBox] = items[position];
+            checkBox.Checked = checkedItems.Contains(items[position]);
 
             DroidUtilityStatic.OverrideFonts(Android.App.Application.Context, view, plain);
             return view;
@@ -79,7 +83,7 @@ namespace App3.Droid.Activities
         {
             get
             {
-                return this.checkBoxlist.Where(item => item.Key.Checked).Select(item => this.items[item.Value]).ToList();
+                return this.items.Where(item => checkedItems.Contains(item)).ToList();
             }
         }
 
