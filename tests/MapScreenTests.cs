@@ -268,6 +268,33 @@ namespace Tests
         }
 
         [Fact]
+        public void TurningThePhoneMakesTheShadowMapAtTheNewSize()
+        {
+            OpenMap();
+            TheApp.Do("turn");
+            try
+            {
+                int width = 0;
+                var read = new ManualResetEventSlim();
+                view.ActionBeforeDrawing.Enqueue(() =>
+                {
+                    OpenTK.Graphics.ES20.GL.GetInteger(OpenTK.Graphics.ES20.GetPName.TextureBinding2D, out int bound);
+                    OpenTK.Graphics.ES20.GL.BindTexture(OpenTK.Graphics.ES20.TextureTarget.Texture2D, ((int[])TheApp.Field(view, "renderTextureId"))[0]);
+                    OpenTK.Graphics.OpenGL.GL.GetTexLevelParameter(OpenTK.Graphics.OpenGL.TextureTarget.Texture2D, 0, OpenTK.Graphics.OpenGL.GetTextureParameter.TextureWidth, out width);
+                    OpenTK.Graphics.ES20.GL.BindTexture(OpenTK.Graphics.ES20.TextureTarget.Texture2D, bound);
+                    read.Set();
+                });
+                Assert.True(read.Wait(5000));
+                Assert.Equal(Device.ScreenWidth, width);
+            }
+            finally
+            {
+                TheApp.Do("turn");
+            }
+            Exit();
+        }
+
+        [Fact]
         public void BackAsksBeforeLeavingNoStaysYesGoesToTheMenu()
         {
             OpenMap();

@@ -638,8 +638,7 @@ namespace App3.Droid.GLViews
                 {
                     GL.GetError();
 
-                    // Texture index n uses unit n up to 3. Every index of 4 or more shares
-                    // Texture4, and the sampler uniform is set to the index.
+                    // Texture index n uses unit n, and the sampler uniform is set to the index.
                     if (idtext == 0)
                     {
                         GL.ActiveTexture(TextureUnit.Texture0);
@@ -658,7 +657,7 @@ namespace App3.Droid.GLViews
                     }
                     else
                     {
-                        GL.ActiveTexture(TextureUnit.Texture4);
+                        GL.ActiveTexture(TextureUnit.Texture0 + idtext);
                     }
 
                     var progtexid = gb.GetBatAndProgID(idtext);
@@ -1272,6 +1271,9 @@ namespace App3.Droid.GLViews
             screenHeight = height;
             widthHeightRatio = ScreenWidth / screenHeight;
             SetupPerspective();
+            // A shadow map made before is made again at the new size, on the GL thread.
+            if (ShadowEnabled && fboId != null)
+                ActionBeforeDrawing.Enqueue(() => { generateShadowFBO(); ShadowMapDirty = true; });
         }
 
 
@@ -1358,8 +1360,8 @@ namespace App3.Droid.GLViews
             if (ShadowEnabled)
             {
                 // The shadow map is redrawn only when marked dirty, meaning an object was added or
-                // removed, a shadow flag changed, or the light moved. Otherwise the previous depth
-                // texture is reused.
+                // removed, a shadow flag changed, the light moved or the screen changed size.
+                // Otherwise the previous depth texture is reused.
                 GL.BindFramebuffer(FramebufferTarget.Framebuffer, fboId[0]);
                 if (ShadowMapDirty)
                 {
