@@ -17,11 +17,12 @@ namespace App3
             // Create shader program
             var program = GL.CreateProgram();
 
-            // If this fails, the program made above is not deleted. If only the fragment shader
-            // fails, the vertex shader is also left behind.
+            // If this fails, the program made above is deleted. If only the fragment shader
+            // fails, the vertex shader is deleted too.
             if (!CompileShader(ShaderType.VertexShader, vertex, out vertShader))
             {
                 Console.WriteLine("Failed to compile vertex shader");
+                GL.DeleteProgram(program);
                 return -1;
             }
 
@@ -29,6 +30,8 @@ namespace App3
             if (!CompileShader(ShaderType.FragmentShader, fragment, out fragShader))
             {
                 Console.WriteLine("Failed to compile fragment shader");
+                GL.DeleteShader(vertShader);
+                GL.DeleteProgram(program);
                 return -1;
             }
 
@@ -107,8 +110,7 @@ namespace App3
         }
 
         /// <summary>
-        /// The info log is only printed, and the result reports the link status, not the outcome of
-        /// validation.
+        /// The info log is only printed, and the result reports the outcome of validation.
         /// </summary>
         public static bool ValidateProgram(int prog)
         {
@@ -123,7 +125,7 @@ namespace App3
                 Console.WriteLine("Program validate log:\n{0}", log);
             }
 
-            GL.GetProgram(prog, ProgramParameter.LinkStatus, out status);
+            GL.GetProgram(prog, ProgramParameter.ValidateStatus, out status);
             return status != 0;
         }
     }
