@@ -20,7 +20,7 @@ namespace Tests
             TheApp.Start();
         }
 
-        static IMultiRender Screen()
+        internal static IMultiRender Screen()
         {
             var screen = new Mock<IMultiRender>();
             screen.SetupGet(m => m.ScreenWidth).Returns(800);

@@ -679,7 +679,6 @@ namespace GLRendering.GLComponents
         public string title;
         public ImageSliderItem(BitmapAndTexture bat, string path,string title)
         {
-            title = "Photo";
             this.path = path;
             this.bat = bat;
             this.title = title;

@@ -82,7 +82,7 @@ namespace GLRendering.GLComponents
                     gb = glplanes[i],
                     FinalTranslation = OTK.CreateVector3(-(Base + Distance), 0, 0),
                     InitialRotation = OTK.CreateVector3(0, (i - 2) * 160, 0),
-                    FinalRotation = OTK.CreateVector3(0, -(i - 3) * 160, 0)
+                    FinalRotation = OTK.CreateVector3(0, (i - 3) * 160, 0)
                 });
 
                 animationRight.AddGLAnim(new GLRotoTranslationAnimation.MyGLAnim
@@ -90,7 +90,7 @@ namespace GLRendering.GLComponents
                     gb = glplanes[i],
                     FinalTranslation = OTK.CreateVector3((Base + Distance), 0, 0),
                     InitialRotation = OTK.CreateVector3(0, (i - 2) * 160, 0),
-                    FinalRotation = OTK.CreateVector3(0, -(i - 1) * 160, 0)
+                    FinalRotation = OTK.CreateVector3(0, (i - 1) * 160, 0)
                 });
             }
             // Only the centre plane reports a selection.
