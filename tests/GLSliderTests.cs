@@ -75,6 +75,28 @@ namespace Tests
         }
 
         [Fact]
+        public void SliderPlayerRunToTheEndPlaysAgainOnTheNextClick()
+        {
+            var screen = GLComponentsTests.Screen();
+            BitmapAndTexture play = Image(screen), pause = Image(screen);
+            var player = new GLSliderPlayer(screen);
+            player.Setup(play, pause, Image(screen), Image(screen));
+            player.Initialize(400, 40, 0);
+            player.Destination = new RectangleF(-1, -1, 2, 0.2f);
+            var playbutton = (GL2DButton)player.ChildTree[1];
+            var track = (GL2DButton)player.ChildTree[2];
+            track.FireTouchMove(new TouchEventArgs(0.95f, 0.5f));
+
+            Click(playbutton);
+            Assert.Same(pause, playbutton.GetLastBat());
+            Assert.True(Until(() => playbutton.GetLastBat() == play, 5000));
+
+            Click(playbutton);
+            Assert.Same(pause, playbutton.GetLastBat());
+            Click(playbutton);
+        }
+
+        [Fact]
         public void ImageSliderTitleIsTheCentredImagesOwn()
         {
             var shown = new List<IGLBase>();

@@ -164,8 +164,9 @@ namespace GLRendering.GLComponents
                     await Task.Delay(100);
                 }
                 // Whether the loop ends or is paused, the knob returns to the start and the play
-                // icon is restored.
+                // icon is restored, with Play, so the next click plays again.
                 MoveKnob(this.slider.Destination.Left - this.wbutton / 2);
+                Play = false;
                 this.playbutton.SetBitmatAndTexture(this.Playbat, false);
             });
         }
