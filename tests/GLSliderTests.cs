@@ -75,6 +75,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ColorSliderGradientGivesTheLastColourPastTheLastHandle()
+        {
+            var slider = ColorSlider(out var handles, out _);
+
+            Drag(slider, handles[5], 0.5f);
+
+            foreach (int entry in new[] { 1000, 1023 })
+                Assert.Equal(new byte[] { 192, 10, 15, 255 }, slider.Palette.Skip(4 * entry).Take(4));
+        }
+
+        [Fact]
+        public void ColorSliderResizedAfterADragReadsWhereItsHandlesAreDrawnAgain()
+        {
+            var slider = ColorSlider(out var handles, out var labels);
+            var atRest = labels[2].Text;
+            Drag(slider, handles[2], 0.5f);
+            Assert.NotEqual(atRest, labels[2].Text);
+
+            slider.Destination = new RectangleF(-1, -1, 2, 0.25f);
+
+            Assert.Equal(atRest, labels[2].Text);
+        }
+
+        [Fact]
         public void SliderPlayerRunToTheEndPlaysAgainOnTheNextClick()
         {
             var screen = GLComponentsTests.Screen();

@@ -111,6 +111,15 @@ namespace GLRendering.GLComponents
                     Palette[Xpal++] = 255;
                 }
             }
+            // Entries past the last handle take the last colour.
+            ColorPosition last = FixedColors[FixedColors.Count - 1];
+            while (Xpal < Palette.Length)
+            {
+                Palette[Xpal++] = last.Color.R;
+                Palette[Xpal++] = last.Color.G;
+                Palette[Xpal++] = last.Color.B;
+                Palette[Xpal++] = 255;
+            }
             if (ValuesChanged != null)
                 ValuesChanged(this, new EventArgs());
         }
@@ -118,11 +127,12 @@ namespace GLRendering.GLComponents
         {
             for (int i = 0; i < Palette.Length; i += 4)
             {
-                // Hard steps: each entry takes the first colour whose position is at or past this
-                // fraction, and entries past the last handle take the last colour.
+                // Hard steps: each entry takes the first colour whose track fraction (as the labels
+                // map it) is at or past this fraction, and entries past the last handle take the
+                // last colour.
                 float base_ = ((float)i) / ((float)Palette.Length);
                 int j = 0;
-                while (j < FixedColors.Count && base_ > FixedColors[j].Xposition)
+                while (j < FixedColors.Count && base_ > (FixedColors[j].Xposition - woffset) / wScroll)
                     j++;
                 if (!(j < FixedColors.Count))
                     j = FixedColors.Count - 1;
@@ -273,8 +283,8 @@ namespace GLRendering.GLComponents
                 if (!(value.Size == LastDestination.Size && DestinationInitialized && lastwhratio == this.WidthHeightRatio()) || newFixedColor)
                 {
                     float count = FixedColors.Count;
-                    // Resets the handles to even spacing. With a single colour this divides by
-                    // zero.
+                    // Resets the handles and their positions to even spacing, and the palette with
+                    // them. With a single colour this divides by zero.
                     float step = wScroll / (count - 1);
                     float index = 0;
                     hbutton = 1f / 3f;
@@ -282,14 +292,16 @@ namespace GLRendering.GLComponents
                     // by the width/height ratio.
                     wbutton = hbutton / this.WidthHeightRatio();
                     this.SetBitmatAndTexture(new BitmapAndTexture(ColorSliderBitmapFactory.GetBackground(new Size((int)WFromPerc(1), (int)HFromPerc(1))), multirender, BitmapAndTexture.BATType._32BIT), true, null, 0);
-                    FixedColors.Select(item => item.Button).ToList().ForEach(button =>
+                    FixedColors.ForEach(item =>
                     {
-                        button.Initialize((int)WFromPerc(wbutton), (int)HFromPerc(hbutton), 0.01f);
-                        button.Destination = new RectangleF(woffset + step * index++ - wbutton / 2, (1 - hbutton) / 2, wbutton, hbutton);
+                        item.Xposition = woffset + step * index++;
+                        item.Button.Initialize((int)WFromPerc(wbutton), (int)HFromPerc(hbutton), 0.01f);
+                        item.Button.Destination = new RectangleF(item.Xposition - wbutton / 2, (1 - hbutton) / 2, wbutton, hbutton);
                     });
                     SetupTextDestination(FixedColors);
                     FixedColors.ForEach(item => item.Button.SetBitmatAndTexture(new BitmapAndTexture(ColorSliderBitmapFactory.GetImageButton(new Size((int)WFromPerc(wbutton), (int)HFromPerc(hbutton)), Utility.ColorFactory.FromColor(item.Color)), multirender, BitmapAndTexture.BATType._32BIT), true, null, 0));
                     SetText(FixedColors);
+                    RefreshPalette();
                 }
                 DestinationInitialized = true;
                 LastDestination = value;
