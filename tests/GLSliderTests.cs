@@ -156,5 +156,19 @@ namespace Tests
                 Assert.True(Until(() => planes[2].Translation.X == 0, 5000));
             }
         }
+
+        [Fact]
+        public void GraphAxisLabelsReadTheValuesAtTheirEvenlySpacedPlaces()
+        {
+            var screen = Screen(new List<IGLBase>());
+            var graph = new GLGraph(4, new Size(800, 300), GLBase.ColorFactory.FromColor(Color.DarkGray), 7, 10, screen);
+            graph.Destination = new RectangleF(-1, -1, 2, 1);
+            var axis = graph.ChildTree.OfType<GLText2D>().Take(5).ToList();
+
+            graph.AddPlot(new ValuesPacket("Altitude", "", "m", "m", GLBase.ColorFactory.FromColor(Color.Blue),
+                Enumerable.Range(0, 50).Select(i => 1600.0 + i).ToList(), new List<double> { 0, 4000 }, null, 1700, 1600));
+
+            Assert.Equal(new[] { "0 m", "1000 m", "2000 m", "3000 m", "4000 m" }, axis.Select(t => t.Text));
+        }
     }
 }

@@ -135,9 +135,14 @@ namespace GLRendering.GLComponents
                 // range.
                 float wtag = 1 / PercentualZoom;
                 GlZoomTag.Visible = true;
-                // Keeps the window centred on its previous middle; this can run past 0 or 1 until
-                // a pan clamps it.
-                GlZoomTag.Destination = new RectangleF(new PointF(middlepos - (wtag / 2), 0), new SizeF(wtag, htag));
+                // Keeps the window centred on its previous middle, moved back inside 0..1 as a pan
+                // does.
+                RectangleF newdest = new RectangleF(new PointF(middlepos - (wtag / 2), 0), new SizeF(wtag, htag));
+                if (newdest.Left < 0)
+                    newdest = new RectangleF(new PointF(0, 0), newdest.Size);
+                if (newdest.Right > 1)
+                    newdest = new RectangleF(new PointF(1 - wtag, 0), newdest.Size);
+                GlZoomTag.Destination = newdest;
                 foreach (var item in Graphs)
                 {
                     item.PercentualStartZoom = GlZoomTag.Destination.Left;
@@ -588,15 +593,16 @@ namespace GLRendering.GLComponents
             }
             else
             {
-                // Horizontal values are resampled to six points when their count differs.
-                if (actual.ListHvalues.Count != 6)
-                    actual.ListHvalues = new List<double>(Utility.Interpolation(actual.ListHvalues.ToArray(), 6));
+                // Horizontal values are resampled to five points, one per label, when their count
+                // differs.
+                if (actual.ListHvalues.Count != 5)
+                    actual.ListHvalues = new List<double>(Utility.Interpolation(actual.ListHvalues.ToArray(), 5));
                 var nList = actual.ListHvalues;
                 glH1.Text =Math.Round(nList[0],0)+" "+actual.horizontalunit;
                 glH2.Text = Math.Round(nList[1], 0) + " " + actual.horizontalunit;
-                glH3.Text = Math.Round(nList[3], 0) + " " + actual.horizontalunit;
-                glH4.Text = Math.Round(nList[4], 0) + " " + actual.horizontalunit;
-                glH5.Text = Math.Round(nList[5], 0) + " " + actual.horizontalunit;
+                glH3.Text = Math.Round(nList[2], 0) + " " + actual.horizontalunit;
+                glH4.Text = Math.Round(nList[3], 0) + " " + actual.horizontalunit;
+                glH5.Text = Math.Round(nList[4], 0) + " " + actual.horizontalunit;
             }
         }
 

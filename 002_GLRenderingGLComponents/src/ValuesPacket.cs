@@ -133,9 +133,8 @@ namespace GLRendering.GLComponents
                 var startvalueplus = startvalue + (long) ((stopvalue - startvalue)*_PercentualStartZoom);
                 var stopvalueplus = startvalue + (long) ((stopvalue - startvalue)*PercentualStopZoom);
 
-                // Unlike ListHvalues this divides by Count, not Count - 1, so the last timestamp
-                // falls one step short of the window end.
-                long delta = (stopvalueplus - startvalueplus)/_ListHvaluesTimes.Count;
+                // As in ListHvalues the last timestamp falls on the window end.
+                long delta = (stopvalueplus - startvalueplus)/(_ListHvaluesTimes.Count - 1);
 
                 var tempList = new List<DateTime>();
 
