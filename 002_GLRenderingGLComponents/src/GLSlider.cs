@@ -28,9 +28,9 @@ namespace GLRendering.GLComponents
 
         void GLSlider_TouchMove(object sender, TouchEventArgs e)
         {
-            // Touches outside the margins are ignored, so the tag stays where it was; its left
-            // edge follows the finger.
-            if (e.x > xyoffset && e.x < 1 - xyoffset)
+            // Touches that would put the tag outside the margins are ignored, so the tag stays
+            // where it was; its left edge follows the finger.
+            if (e.x > xyoffset && e.x + xyoffset * 2 < 1 - xyoffset)
                 tag.Destination = new RectangleF(e.x, xyoffset, xyoffset * 2, 1 - 2 * xyoffset);
         }
     }

@@ -123,9 +123,8 @@ using System.Drawing;
                 set
                 {
                     base.Destination = value;
-                    // This multiplies on every assignment, so horiztagh compounds each time
-                    // Destination is set, not only once.
-                    this.horiztagh = this.horiztagh * this.WidthHeightRatio();
+                    // The horizontal tag is as thick on screen as the vertical one is wide.
+                    this.horiztagh = this.verttagw * this.WidthHeightRatio();
                 }
             }
 
