@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using App3.GLModels;
 using GLComponents.Models;
 using GLRendering.GLComponents;
@@ -53,6 +54,52 @@ namespace Tests
             Assert.False(child.PointIsInside(new PointF(-0.25f, -0.25f), ref x, ref y));
             Assert.True(panel.PointIsInside(new PointF(-0.25f, -0.25f), ref x, ref y));
             Assert.False(panel.PointIsInside(new PointF(0.5f, 0f), ref x, ref y));
+        }
+
+        [Fact]
+        public void AddingAChildKeepsTheFathersScaleOnce()
+        {
+            var screen = Screen();
+            var root = Button(screen, new RectangleF(-1, -1, 2, 2));
+            root.Scale = new DroidOTK().CreateVector3(2, 2, 1);
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1), root);
+            Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+
+            Assert.Equal(2f, panel.Scale.X);
+        }
+
+        [Fact]
+        public void RotatingARootTurnsEveryNodeOfItsTreeOnce()
+        {
+            var screen = Screen();
+            var otk = new DroidOTK();
+            var root = Button(screen, new RectangleF(-1, -1, 2, 2));
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1), root);
+            root.Rotation = otk.CreateVector3(0, 0, 30);
+            var label = Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+            root.Rotation = otk.CreateVector3(0, 0, 45);
+
+            Assert.Equal(45f, panel.Rotation.Z);
+            Assert.Equal(45f, label.Rotation.Z);
+        }
+
+        [Fact]
+        public void RemovingAChildWaitsForTheDrawLockAndLeavesItWithoutFather()
+        {
+            var screen = Screen();
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1));
+            var child = Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+            Task removing;
+            lock (screen.LockDuringDraw)
+            {
+                removing = Task.Run(() => panel.RemoveChild(child));
+                Assert.False(removing.Wait(200));
+                Assert.Equal(2, panel.ChildTree.Count);
+            }
+
+            Assert.True(removing.Wait(5000));
+            Assert.Single(panel.ChildTree);
+            Assert.Null(child.Father);
         }
 
         [Fact]

@@ -356,9 +356,9 @@ namespace GLRendering.GLComponents
         public RectangleF Outsidedestination => outsidedestination;
 
         /// <summary>
-        /// Integer division: for example Width 3 and Height 2 give 1, and Height 0 throws.
+        /// Width over Height as a float: for example Width 3 and Height 2 give 1.5.
         /// </summary>
-        public float FatherApectRatio { get => Width / Height ; }
+        public float FatherApectRatio { get => (float)Width / Height ; }
         public event System.EventHandler DestinationChanged;
         public event System.EventHandler AddedToMultirender;
         public virtual RectangleF Destination
@@ -369,15 +369,16 @@ namespace GLRendering.GLComponents
             }
             set
             {
+                var previous = outsidedestination;
                 insidedestination = value;
-                // The event fires only when the new value differs from the previous absolute
-                // rectangle.
-                if(outsidedestination!=value)
-                    if(DestinationChanged!=null)
-                    DestinationChanged(this, null);
                 outsidedestination = value;
                 if (Father != null)
                     outsidedestination = OutsideDestinationFromFather();
+                // The event fires only when the absolute rectangle differs from the previous one,
+                // once it holds the new value.
+                if(outsidedestination!=previous)
+                    if(DestinationChanged!=null)
+                    DestinationChanged(this, null);
                 var l = ChildTree.Where(gl => gl != this);
                 foreach (IGLBase c in l)
                     c.Destination = c.Destination;
@@ -461,10 +462,11 @@ namespace GLRendering.GLComponents
                 // Done after Father is set, so the child's absolute rectangle is recomputed
                 // against this node.
                 bp.Destination = bp.Destination;
-                // Self-assignments push this node's current transforms down to the new child.
+                // Self-assignments push this node's current transforms down to the new child; the
+                // local scale is kept, as the getter composes the ancestors' scales.
                 Rotation = Rotation;
                 Translation = Translation;
-                Scale = Scale;
+                Scale = scale;
                 ElaborateSubGraphicsTree();
             }
         }
@@ -485,13 +487,17 @@ namespace GLRendering.GLComponents
         }
 
         /// <summary>
-        /// Unlike AddChild, this does not take the draw lock, and the child's Father is left as it
-        /// is.
+        /// Like AddChild, this takes the draw lock; a child removed from this node has no Father
+        /// any more.
         /// </summary>
         public void RemoveChild(GLBase bp)
         {
-            childs.Remove(bp);
-            ElaborateSubGraphicsTree();
+            lock (LockMRObj)
+            {
+                if (childs.Remove(bp))
+                    bp.Father = null;
+                ElaborateSubGraphicsTree();
+            }
         }
 
         public float Alpha
@@ -610,10 +616,12 @@ namespace GLRendering.GLComponents
             }
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.rotation =gLBase.subrotation.Sum(value);
-                subrotation = value;
+                // The value is absolute; subrotation keeps it relative to the father, and each
+                // child (and so each grandchild) gets its own subrotation added to it.
+                subrotation = Father == null ? value : value.Sub(Father.rotation);
                 rotation = value;
+                foreach (GLBase gLBase in childs)
+                    gLBase.Rotation =gLBase.subrotation.Sum(value);
             }
         }
         public virtual IVector3 Translation {
