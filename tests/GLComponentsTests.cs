@@ -137,6 +137,47 @@ namespace Tests
             Assert.Equal(2, ups);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReleasedWhileTheHeldImageWaitsForTheDrawLockTheNormalImageStays(bool touchOut)
+        {
+            var screen = Screen();
+            var button = Button(screen, new RectangleF(0, 0, 1, 1));
+            var normal = new BitmapAndTexture(new byte[4], 1, 1, 4, screen);
+            button.SetBitmatAndTexture(normal);
+            button.SetBitmatAndTextureTouchMove(new BitmapAndTexture(new byte[4], 1, 1, 4, screen));
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            lock (screen.LockDuringDraw)
+            {
+                // Long enough for the held image's next pass to wait for the lock.
+                Thread.Sleep(200);
+                if (touchOut)
+                    button.FireTouchOut(new TouchEventArgs(2f, 2f));
+                else
+                    button.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+            }
+            Thread.Sleep(200);
+
+            Assert.Same(normal, button.GetBatAndProgID(0).Second);
+        }
+
+        [Fact]
+        public void AButtonWithOnlyAHeldImageStopsShowingItWhenReleased()
+        {
+            var screen = Screen();
+            var button = Button(screen, new RectangleF(0, 0, 1, 1));
+            button.SetBitmatAndTextureTouchMove(new BitmapAndTexture(new byte[4], 1, 1, 4, screen));
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            Thread.Sleep(100);
+            button.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+            var shown = new BitmapAndTexture(new byte[4], 1, 1, 4, screen);
+            button.SetBitmatAndTexture(shown);
+            Thread.Sleep(200);
+
+            Assert.Same(shown, button.GetBatAndProgID(0).Second);
+        }
+
         [Fact]
         public void FadeOutEndsHiddenAndRaisesFinished()
         {

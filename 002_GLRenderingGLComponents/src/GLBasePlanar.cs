@@ -53,8 +53,9 @@ namespace GLRendering.GLComponents
 
         private void GLBasePlanar_TouchUp(object sender, TouchEventArgs e)
         {
-            // With no normal image or no held image there is nothing to swap back, so the held
-            // flag is left as it is.
+            // The held loop ends first, before the lock, so it cannot put the held image back
+            // afterwards; with no normal image or no held image there is nothing to swap back.
+            mousedown = false;
             if (batid == null)
                 return;
             if (batidmove == null)
@@ -66,7 +67,6 @@ namespace GLRendering.GLComponents
                 batBuffers[0].AddBat(batid);
                 batBuffers[0].RemoveBat(false);
             }
-            mousedown = false;
         }
 
         /// <summary>
@@ -85,6 +85,7 @@ namespace GLRendering.GLComponents
         bool mousedown = false;
         private void GLBasePlanar_TouchOut1(object sender, TouchEventArgs e)
         {
+            mousedown = false;
             if (batid == null)
                 return;
             if (batidmove == null)
@@ -94,7 +95,6 @@ namespace GLRendering.GLComponents
                 batBuffers[0].AddBat(batid);
                 batBuffers[0].RemoveBat(false);
             }
-            mousedown = false;
         }
 
         private void GLBasePlanar_TouchBegan(object sender, TouchEventArgs e)
@@ -116,6 +116,10 @@ namespace GLRendering.GLComponents
                     {
                         lock (LockMRObj)
                         {
+                            // Checked again under the lock: touch up or out may have put the
+                            // normal image back while this pass waited for it.
+                            if (!mousedown)
+                                break;
                             batBuffers[0].AddBat(batidmove);
                             batBuffers[0].RemoveBat(false);
                         }
