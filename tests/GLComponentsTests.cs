@@ -214,6 +214,53 @@ namespace Tests
             Assert.Equal(0.5f, panel.Translation.X, 4);
             Assert.Equal(-0.25f, panel.Translation.Y, 4);
         }
+
+        [Fact]
+        public void AFadeStoppedAndStartedAgainRunsAtItsOwnPace()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var fade = new GLAlphaAnimation(100, 0.1f) { StartAlpha = 1, FinalAlpha = 0 };
+            fade.AddGLBase(panel);
+            var finished = new CountdownEvent(2);
+            fade.AnimationFinished += (s, e) => finished.Signal();
+            fade.Start();
+            Thread.Sleep(20);
+            fade.Stop();
+            var restarted = System.DateTime.Now;
+            fade.Start();
+
+            // The stopped run and the new one finish once each; ten steps of 100 ms take a second.
+            Assert.True(finished.Wait(5000));
+            Assert.True((System.DateTime.Now - restarted).TotalMilliseconds >= 900);
+            Assert.Equal(0f, panel.Alpha);
+        }
+
+        [Fact]
+        public void RotoTranslationClearedDuringAStepGoesOnWithWhatIsAddedNext()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var otk = new DroidOTK();
+            var move = new GLRotoTranslationAnimation(1, 0.1f);
+            var cleared = new ManualResetEventSlim();
+            int asked = 0;
+            // While the first step reads this start value, another thread clears the list (a new page).
+            var from = new Mock<IVector3>();
+            from.SetupGet(v => v.X).Returns(() =>
+            {
+                if (Interlocked.Exchange(ref asked, 1) == 0)
+                    Task.Run(() => { move.ClearGLBases(); cleared.Set(); }).Wait(200);
+                return 0f;
+            });
+            move.AddGLAnim(new GLRotoTranslationAnimation.MyGLAnim { gb = panel, InitialTranslation = from.Object, FinalTranslation = otk.CreateVector3(0, 0, 0) });
+            var finished = new ManualResetEventSlim();
+            move.AnimationFinished += (s, e) => finished.Set();
+            move.Start();
+            Assert.True(cleared.Wait(5000));
+            move.AddGLAnim(new GLRotoTranslationAnimation.MyGLAnim { gb = panel, InitialTranslation = otk.CreateVector3(0, 0, 0), FinalTranslation = otk.CreateVector3(0.5f, 0, 0) });
+
+            Assert.True(finished.Wait(5000));
+            Assert.Equal(0.5f, panel.Translation.X, 4);
+        }
     
         [Fact]
         public void ColorSliderHandleDraggedToTheMiddleReadsTheMiddleValue()

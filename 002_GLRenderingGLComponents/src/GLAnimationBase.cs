@@ -67,6 +67,10 @@ namespace GLRendering.GLComponents
         protected float actualPercentage;
 
         private Task runningTask;
+        /// <summary>
+        /// Counts the starts, so a worker left sleeping by Stop ends when a later Start begins another.
+        /// </summary>
+        private int runs;
 
         protected bool loop;
         /// <summary>
@@ -99,10 +103,11 @@ namespace GLRendering.GLComponents
             // Every start restarts from 0 percent.
             actualPercentage = 0;
             _bstop = false;
+            int run = ++runs;
             // With enableThread false nothing runs here; the caller must drive Run itself.
             if (enableThread)
             {
-                runningTask = Task.Run(() => InternalRun());
+                runningTask = Task.Run(() => InternalRun(run));
             }
         }
 
@@ -143,11 +148,11 @@ namespace GLRendering.GLComponents
             _bstop = true;
         }
 
-        private void InternalRun()
+        private void InternalRun(int run)
         {
             // Each cycle runs one step, reports progress, advances the percentage and sleeps; Run
-            // sets _bstop when the end is reached.
-            while (_bstop == false)
+            // sets _bstop when the end is reached, and a later Start ends this worker.
+            while (_bstop == false && run == runs)
             {
                 lock (LockAnimationRun)
                 {

@@ -140,7 +140,10 @@ namespace GLRendering.GLComponents
 
         public override void ClearGLBases()
         {
-            mygl.Clear();
+            lock (this)
+            {
+                mygl.Clear();
+            }
             base.ClearGLBases();
         }
 
