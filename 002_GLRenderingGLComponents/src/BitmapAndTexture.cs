@@ -190,7 +190,7 @@ namespace GLRendering.GLComponents
         {
             TypeBitmap = BATType._24BIT;
             // Overwritten at once by the given reference, which is kept instead of -1.
-            mTexture = -1;
+            this.mTexture = -1;
             this.mTexture = mTexture;
             multirender.AddTexture(this);
         }

@@ -146,7 +146,7 @@ namespace GLRendering.GLComponents
                 }
                 else
                 {
-                    ILabel label = UtilityDomain.GetLabelWithFontSize(this.text, 0, FontType, fsize, this.TouchedColor, GLBase.ColorFactory.FromArgb(0, 0, 0, 0));
+                    ILabel label = UtilityDomain.GetLabelWithFontSize(this.text, this.SpaceToAdd, FontType, fsize, this.TouchedColor, GLBase.ColorFactory.FromArgb(0, 0, 0, 0));
 
                     btbitmap = UtilityDomain.GetImageFromLabel(label);
                 }
@@ -164,6 +164,8 @@ namespace GLRendering.GLComponents
             float newh = Father == null ? Multirender.HToPerc(Height) : Father.HToPerc(Height);
             if (this.PositionAfterDraw==PositionAfterDraw.CENTRAL)
                 this.Destination = new RectangleF(this.InitialDestination.X + this.initialDestination.Width / 2 - neww / 2, this.InitialDestination.Y + this.initialDestination.Height / 2 - newh / 2, neww, newh);
+            else if (this.PositionAfterDraw == PositionAfterDraw.RIGHT)
+                this.Destination = new RectangleF(InitialDestination.Right - neww, InitialDestination.Y + initialDestination.Height / 2 - newh / 2, neww, newh);
             else
                 this.Destination = new RectangleF(InitialDestination.X, InitialDestination.Y + initialDestination.Height / 2 - newh / 2, neww, newh);
 
