@@ -207,7 +207,7 @@ namespace GLRendering.GLComponents
             set
             {
                 // Children are updated first; the same pattern is used by the other propagating
-                // setters.
+                // setters but Rotation, whose children read this node's new rotation.
                 foreach (var item in childs)
                     item.Visible = value;
                 visible = value;
