@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using App3.GLModels;
 using GLComponents.Models;
 using GLRendering.GLComponents;
@@ -56,6 +57,52 @@ namespace Tests
         }
 
         [Fact]
+        public void AddingAChildKeepsTheFathersScaleOnce()
+        {
+            var screen = Screen();
+            var root = Button(screen, new RectangleF(-1, -1, 2, 2));
+            root.Scale = new DroidOTK().CreateVector3(2, 2, 1);
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1), root);
+            Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+
+            Assert.Equal(2f, panel.Scale.X);
+        }
+
+        [Fact]
+        public void RotatingARootTurnsEveryNodeOfItsTreeOnce()
+        {
+            var screen = Screen();
+            var otk = new DroidOTK();
+            var root = Button(screen, new RectangleF(-1, -1, 2, 2));
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1), root);
+            root.Rotation = otk.CreateVector3(0, 0, 30);
+            var label = Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+            root.Rotation = otk.CreateVector3(0, 0, 45);
+
+            Assert.Equal(45f, panel.Rotation.Z);
+            Assert.Equal(45f, label.Rotation.Z);
+        }
+
+        [Fact]
+        public void RemovingAChildWaitsForTheDrawLockAndLeavesItWithoutFather()
+        {
+            var screen = Screen();
+            var panel = Button(screen, new RectangleF(0, 0, 1, 1));
+            var child = Button(screen, new RectangleF(0, 0, 0.5f, 0.5f), panel);
+            Task removing;
+            lock (screen.LockDuringDraw)
+            {
+                removing = Task.Run(() => panel.RemoveChild(child));
+                Assert.False(removing.Wait(200));
+                Assert.Equal(2, panel.ChildTree.Count);
+            }
+
+            Assert.True(removing.Wait(5000));
+            Assert.Single(panel.ChildTree);
+            Assert.Null(child.Father);
+        }
+
+        [Fact]
         public void AnImageKeepingTwoTexturesDrawsTheOneSetLastAndLetsTheThirdOneBeforeGo()
         {
             var screen = Screen();
@@ -88,6 +135,47 @@ namespace Tests
             button.FireTouchUp(new TouchEventArgs(2f, 2f));
             Assert.Equal(1, clicks);
             Assert.Equal(2, ups);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReleasedWhileTheHeldImageWaitsForTheDrawLockTheNormalImageStays(bool touchOut)
+        {
+            var screen = Screen();
+            var button = Button(screen, new RectangleF(0, 0, 1, 1));
+            var normal = new BitmapAndTexture(new byte[4], 1, 1, 4, screen);
+            button.SetBitmatAndTexture(normal);
+            button.SetBitmatAndTextureTouchMove(new BitmapAndTexture(new byte[4], 1, 1, 4, screen));
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            lock (screen.LockDuringDraw)
+            {
+                // Long enough for the held image's next pass to wait for the lock.
+                Thread.Sleep(200);
+                if (touchOut)
+                    button.FireTouchOut(new TouchEventArgs(2f, 2f));
+                else
+                    button.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+            }
+            Thread.Sleep(200);
+
+            Assert.Same(normal, button.GetBatAndProgID(0).Second);
+        }
+
+        [Fact]
+        public void AButtonWithOnlyAHeldImageStopsShowingItWhenReleased()
+        {
+            var screen = Screen();
+            var button = Button(screen, new RectangleF(0, 0, 1, 1));
+            button.SetBitmatAndTextureTouchMove(new BitmapAndTexture(new byte[4], 1, 1, 4, screen));
+            button.FireTouchBegan(new TouchEventArgs(0.5f, 0.5f));
+            Thread.Sleep(100);
+            button.FireTouchUp(new TouchEventArgs(0.5f, 0.5f));
+            var shown = new BitmapAndTexture(new byte[4], 1, 1, 4, screen);
+            button.SetBitmatAndTexture(shown);
+            Thread.Sleep(200);
+
+            Assert.Same(shown, button.GetBatAndProgID(0).Second);
         }
 
         [Fact]
@@ -125,6 +213,53 @@ namespace Tests
             Assert.True(increasing);
             Assert.Equal(0.5f, panel.Translation.X, 4);
             Assert.Equal(-0.25f, panel.Translation.Y, 4);
+        }
+
+        [Fact]
+        public void AFadeStoppedAndStartedAgainRunsAtItsOwnPace()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var fade = new GLAlphaAnimation(100, 0.1f) { StartAlpha = 1, FinalAlpha = 0 };
+            fade.AddGLBase(panel);
+            var finished = new CountdownEvent(2);
+            fade.AnimationFinished += (s, e) => finished.Signal();
+            fade.Start();
+            Thread.Sleep(20);
+            fade.Stop();
+            var restarted = System.DateTime.Now;
+            fade.Start();
+
+            // The stopped run and the new one finish once each; ten steps of 100 ms take a second.
+            Assert.True(finished.Wait(5000));
+            Assert.True((System.DateTime.Now - restarted).TotalMilliseconds >= 900);
+            Assert.Equal(0f, panel.Alpha);
+        }
+
+        [Fact]
+        public void RotoTranslationClearedDuringAStepGoesOnWithWhatIsAddedNext()
+        {
+            var panel = Button(Screen(), new RectangleF(0, 0, 1, 1));
+            var otk = new DroidOTK();
+            var move = new GLRotoTranslationAnimation(1, 0.1f);
+            var cleared = new ManualResetEventSlim();
+            int asked = 0;
+            // While the first step reads this start value, another thread clears the list (a new page).
+            var from = new Mock<IVector3>();
+            from.SetupGet(v => v.X).Returns(() =>
+            {
+                if (Interlocked.Exchange(ref asked, 1) == 0)
+                    Task.Run(() => { move.ClearGLBases(); cleared.Set(); }).Wait(200);
+                return 0f;
+            });
+            move.AddGLAnim(new GLRotoTranslationAnimation.MyGLAnim { gb = panel, InitialTranslation = from.Object, FinalTranslation = otk.CreateVector3(0, 0, 0) });
+            var finished = new ManualResetEventSlim();
+            move.AnimationFinished += (s, e) => finished.Set();
+            move.Start();
+            Assert.True(cleared.Wait(5000));
+            move.AddGLAnim(new GLRotoTranslationAnimation.MyGLAnim { gb = panel, InitialTranslation = otk.CreateVector3(0, 0, 0), FinalTranslation = otk.CreateVector3(0.5f, 0, 0) });
+
+            Assert.True(finished.Wait(5000));
+            Assert.Equal(0.5f, panel.Translation.X, 4);
         }
     
         [Fact]
