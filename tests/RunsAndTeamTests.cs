@@ -98,6 +98,24 @@ namespace Tests
         }
 
         [Fact]
+        public void RecordWithTheLocationRefusedNeitherRecordsNorBlinks()
+        {
+            TheApp.OpenMap();
+            var info = TheApp.Field(Map3D, "GLSelectedPathInfo");
+            var record = (GLBase)info.GetType().GetProperty("StartRecordButton").GetValue(info);
+            var panel = TheApp.Field(Map3D, "GLRecordingInfo");
+            Assert.True(TheApp.Until(() => (DateTime.Now - (DateTime)TheApp.Field(panel, "lastTouch")).TotalSeconds > 2.1));
+            int from = Stubs.DeviceConsole.Lines.Count;
+            Tap(record);
+            Assert.True(TheApp.Until(() => Stubs.DeviceConsole.Lines.Skip(from).Any(l => l.StartsWith("permission asked: android.permission.ACCESS_FINE_LOCATION"))));
+            TheApp.Do("permission deny");
+            Assert.False(TheApp.Until(() => record.Alpha < 1, 2000));
+            Assert.Equal(MonitoringState.STANDBY, Mvx.IoCProvider.Resolve<IRouteMonitoring>().MonitoringStatus);
+            TheApp.Do("back");
+            TheApp.Do("dialog 1");
+        }
+
+        [Fact]
         public void RunningTimeStartsAtTheFirstSampleFasterThan5KmH()
         {
             var detector = new TimeWorkingDetector(DateTime.Now.AddMinutes(-10));

@@ -174,17 +174,17 @@ namespace App3.Domain.GLExtension
 
         void StartMonitoring()
         {
-            // Permission is asked asynchronously. Active is set and blinking starts even when
-            // permission is refused, and everything after the check runs only when it is granted.
+            // Permission is asked asynchronously. Everything, the blinking too, starts only when
+            // it is granted.
             Context.AskPermissionLocation((permission) =>
             {
+                if (!permission)
+                    return;
+
                 Active = true;
 
                 blinkanim.Start(true);
 
-
-                if (!permission)
-                    return;
 
                 if (permission)
                 {
@@ -199,8 +199,8 @@ namespace App3.Domain.GLExtension
                     ExternalButtonStartStop.SetBitmatAndTexture(batStopRec, false);
                     AbortTask = false;
                     // The update loop runs until monitoring leaves STARTED or Dispose sets
-                    // AbortTask. When the loop ends, it restores the start icon and raises
-                    // RecordingStateChanged.
+                    // AbortTask. When the loop ends with the recording stopped, it restores the
+                    // start icon and raises RecordingStateChanged.
                     taskupdate = Task.Run(() => RunningTask());
                     StartTime = DateTime.Now;
                     if (RecordingStateChanged != null)
@@ -385,6 +385,9 @@ namespace App3.Domain.GLExtension
             
 
             blinkanim.Stop();
+            // Disposed while the recording goes on: the shared button and the state stay as they are.
+            if (RouteMonitoring.MonitoringStatus == MonitoringState.STARTED)
+                return;
             ExternalButtonStartStop.SetBitmatAndTexture(batStartRec, false);
             if (RecordingStateChanged != null)
                 RecordingStateChanged(this, new EventArgs());
