@@ -136,7 +136,7 @@ namespace Tests
             {
                 var path = new RecordedPath { StartTime = start, IDPathAssociated = run.size() + 1 };
                 foreach (var p in part)
-                    path.AddSpeedAndPos(new SpeedAndPosition(p.Longitude, p.Latitude, 10, start = start.AddSeconds(10), 2000));
+                    path.AddSpeedAndPos(new SpeedAndPosition(p.Longitude, p.Latitude, 10, start = start.AddSeconds(10), Map.ActualMap.GetElevationFromLngLat(p)));
                 path.FinalTime = start;
                 run.AddRP(path);
             }
@@ -147,11 +147,16 @@ namespace Tests
 
         static bool Kept(int run) => App3.sqlite.DBRecordedPathWrapper.Instance.GetSomeDataFromID(new[] { App3.sqlite.DBbaseHelper._ID }, run).Rows.Count == 1;
 
-        /// <summary>"Completed Routes" on the map's menu, then the run that started then: its review.</summary>
+        /// <summary>The map opened, "Completed Routes" on its menu, then the run that started then: its review.</summary>
         static object OpenReview(string started)
         {
             ProjectUtility.SetConfigInt("NGraph", 0);   // no hint over the review's graph
             TheApp.OpenMap();
+            return ChooseRun(started);
+        }
+
+        static object ChooseRun(string started)
+        {
             var menu = (GLMenu)TheApp.Field(Map3D, "glMenu");
             MapScreenTests.OpenMenu(menu);
             int from = Stubs.DeviceConsole.Lines.Count;
@@ -180,6 +185,43 @@ namespace Tests
             Assert.True(TheApp.Until(() => view.ListGLBases.Contains((GLBase)TheApp.Field(Map3D, "glsliderplayer"))));
             Tap((GLBase)TheApp.Field(Map3D, "glbuttonexituserPath"));
             Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
+            TheApp.Do("back");
+            TheApp.Do("dialog 1");
+        }
+
+        [Fact]
+        public void TurningThePhoneWhileARunIsShownOnTheMapKeepsItsFlags()
+        {
+            SaveRun(new DateTime(2001, 8, 9, 10, 11, 12), out _);
+            Tap((GLBase)TheApp.Field(OpenReview("09/08/01 10:11:12"), "PathOnMapButton"));
+            Assert.True(TheApp.Until(() => State == "USERPATH"));
+            TheApp.Do("turn");
+            try
+            {
+                Assert.True(TheApp.Until(() => State == "USERPATH"));
+                Assert.Equal(2, ((System.Collections.IList)TheApp.Field(Map3D, "itineraryflags")).Count);
+            }
+            finally
+            {
+                TheApp.Do("turn");
+            }
+            Tap((GLBase)TheApp.Field(Map3D, "glbuttonexituserPath"));
+            Assert.True(TheApp.Until(() => State == "REVIEW_MAIN"));
+            TheApp.Do("back");
+            TheApp.Do("dialog 1");
+        }
+
+        [Fact]
+        public void ARunReviewedAgainShowsTheSameSlopes()
+        {
+            SaveRun(new DateTime(2001, 7, 8, 9, 10, 11), out _);
+            var review = OpenReview("08/07/01 09:10:11");
+            string Slopes() => string.Join(", ", ((System.Collections.IList)TheApp.Field(review, "gltexts")).Cast<GLText2D>().Skip(6).Take(2).Select(t => t.Text));
+            var first = Slopes();
+            Tap((GLBase)TheApp.Field(review, "CloseButton"));
+            Assert.True(TheApp.Until(() => State == "NONE"));
+            Assert.Same(review, ChooseRun("08/07/01 09:10:11"));
+            Assert.Equal(first, Slopes());
             TheApp.Do("back");
             TheApp.Do("dialog 1");
         }

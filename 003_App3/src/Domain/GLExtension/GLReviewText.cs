@@ -201,7 +201,13 @@ namespace App3.Domain.GLExtension
                 gltextTitle.Text = DBLanguageWrapper.Translate("Race summary", 10000);               
                 // Rebuilt on every Destination change, so the cell texts and images are reset to
                 // the placeholders below. SetRecordedPath has to be called again after a relayout
-                // to show real values.
+                // to show real values. The cells of the layout before are taken away.
+                if (gltexts != null)
+                    foreach (var t in gltexts)
+                    {
+                        RemoveChild(t);
+                        t.Dispose();
+                    }
                 gltexts = new GLText2DWithImage[12];
                 xleft = leftoffset;
                 // Twelve cells fill either 2 columns of 6 rows or, in landscape, 3 columns of 4
@@ -337,7 +343,9 @@ namespace App3.Domain.GLExtension
 
             var speeds = rp.GetTotalSpeedsAndPos();
             // Slopes are taken from the speed-and-position samples. Max and mean are accumulated
-            // in the loop below.
+            // in the loop below, from zero for each run.
+            max = 0;
+            mean = 0;
             double[] vals = ProjectUtility.GetPendenzeFromElevations(speeds); performance = ProjectUtility.GetPerformanceFromRecordedPath(rp);
             foreach (double d in vals)
             {

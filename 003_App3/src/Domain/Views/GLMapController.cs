@@ -1092,7 +1092,7 @@ namespace App3.Domain.Views
 
                 // Converts the screen-centre world point into 0..1 map coordinates. It is only
                 // used for the log line below.
-                var pcscreen = OTK.CreateVector3((vec31.X - gls.DestinationMap.Left) / gls.DestinationMap.Width, (vec31.Y - gls.DestinationMap.Top) / gls.DestinationMap.Height, 0);
+                var pcscreen = vec31 == null ? null : OTK.CreateVector3((vec31.X - gls.DestinationMap.Left) / gls.DestinationMap.Width, (vec31.Y - gls.DestinationMap.Top) / gls.DestinationMap.Height, 0);
 
                 GLBlinkingAnimation Anim = new GLBlinkingAnimation(8, 0.01f);
                 Anim.AddGLBase(flagselectedpath.glhorizontal);
@@ -1111,7 +1111,7 @@ namespace App3.Domain.Views
 
 
 
-                Console.WriteLine(string.Format("Point path x: {0} y: {1} Point center x: {2} y: {3}", pathSelected.GetScreenPath().First().X, pathSelected.GetScreenPath().First().Y, pcscreen.X, pcscreen.Y));
+                Console.WriteLine(string.Format("Point path x: {0} y: {1} Point center x: {2} y: {3}", pathSelected.GetScreenPath().First().X, pathSelected.GetScreenPath().First().Y, pcscreen?.X, pcscreen?.Y));
                 
 
                 // The same ProgressChanged is queued twice. These actions only run after
@@ -1170,7 +1170,7 @@ namespace App3.Domain.Views
             var vec3 = multirender.Get3DpositionFromScreenCoordinates(new PointF(0, 0), gls);
 
 
-            var pcscreen = OTK.CreateVector3((vec3.X - gls.DestinationMap.Left) / gls.DestinationMap.Width, (vec3.Y - gls.DestinationMap.Top) / gls.DestinationMap.Height, 0);
+            var pcscreen = vec3 == null ? null : OTK.CreateVector3((vec3.X - gls.DestinationMap.Left) / gls.DestinationMap.Width, (vec3.Y - gls.DestinationMap.Top) / gls.DestinationMap.Height, 0);
 
             GLBlinkingAnimation Anim = new GLBlinkingAnimation(8, 0.01f);
             Anim.AddGLBase(flagselectedpath.glhorizontal);
@@ -3057,7 +3057,7 @@ namespace App3.Domain.Views
                 SetItineraryinPanel(this.Lastlistitinerary);
             if (actualstate == GraphicState.GRAPHPATH)
                 ShowGraph(this._lastselectedPath);
-            if (actualstate == GraphicState.REVIEW_MAIN)
+            if (actualstate == GraphicState.REVIEW_MAIN || actualstate == GraphicState.USERPATH)
                 ReviewFromRecordedPath(lastrecpath);
             if (actualstate == GraphicState.FLY_MODE)
             {
@@ -3065,11 +3065,10 @@ namespace App3.Domain.Views
                 InitializeButtonexituserPath(GraphicState.NONE);
             }
             UpdateGraphics(actualstate);
-            // USERPATH data is restored after UpdateGraphics, because ShowUserPath rebuilds the
-            // slider and flags from glreviewText, which InitializeReviewText has replaced.
+            // ShowUserPath has drawn the run given to the new glreviewText above; the exit button
+            // is set back to the review, as ShowFlyMode ran while the state was still NONE.
             if (actualstate == GraphicState.USERPATH)
             {
-                ReviewFromRecordedPath(lastrecpath);
                 glsliderplayer.SetGraph(this.lastvpSlideplayer);
                 InitializeButtonexituserPath(GraphicState.REVIEW_MAIN);
             }
