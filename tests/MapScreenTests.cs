@@ -268,6 +268,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSurroundsEdgesTakeTheHeightsOfTheirOwnRowAndColumn()
+        {
+            OpenMap();
+            var gls = Of<GL3DSurfaceShadowsEx>("gls");
+            var d = gls.Destination;
+            var heights = Map.MapBackground;
+            Assert.Equal(heights.GetFloatValueFromIndex(heights.Width - 1), gls.GetElevFromPoint(d.Right, d.Top, out _, out _, out _, true));
+            Assert.Equal(heights.GetFloatValueFromIndex((heights.Height - 1) * heights.Width), gls.GetElevFromPoint(d.Left, d.Bottom, out _, out _, out _, true));
+            Exit();
+        }
+
+        [Fact]
         public void BackAsksBeforeLeavingNoStaysYesGoesToTheMenu()
         {
             OpenMap();

@@ -249,9 +249,13 @@ namespace GLRendering.GLComponents
         public void SetSurface(IVectorSource surface)
         {
 
-            // Old per-vertex data is cleared before rebuilding. listSlopes, listBufferInsideOuside
-            // and drawInfo are not cleared here, so calling this again appends to them.
+            // Old per-vertex data, strips and height range are cleared before rebuilding.
             PixelInfoList.Clear();
+            listSlopes.Clear();
+            listBufferInsideOuside.Clear();
+            drawInfo.Clear();
+            maxZ = float.MinValue;
+            minZ = float.MaxValue;
 
             this.slopemap = ProjectUtility.GetSlopeMap();
             this.surfaceSource = surface;
@@ -554,6 +558,9 @@ namespace GLRendering.GLComponents
 
             xEff = (int)(Math.Abs(Destination.Left - x) * _widthscalefact);
             yEff = (int)(Math.Abs(Destination.Top - y) * _heightscalefact);
+            // The right and bottom edges take the last sample of their row and column.
+            xEff = Math.Min(xEff, this.Width - 1);
+            yEff = Math.Min(yEff, this.Height - 1);
 
 
 
