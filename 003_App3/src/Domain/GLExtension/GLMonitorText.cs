@@ -185,12 +185,19 @@ namespace App3.Domain.GLExtension{
 				for(int i = 0; i < gltexts.Length; i++)
 				{
 					int scitile=i;
+					xleft = leftoffset;
 					// Indices 0-2 go in the left column and 3-5 in the right column at x = 0.5 +
 					// leftoffset. Rows sit at y = 0.06, 0.29 and 0.52.
 					if(i > 2)
 					{
 						scitile -= 3;
 						xleft = 0.5f+leftoffset;
+					}
+					// A later set replaces the labels of the one before.
+					if(gltexts[i] != null)
+					{
+						RemoveChild(gltexts[i]);
+						gltexts[i].Dispose();
 					}
 					gltexts[i] = new GLText2DWithImage(w,h, FontType.Normal,
 					                                   ColorFactory.FromColor(Color.White),

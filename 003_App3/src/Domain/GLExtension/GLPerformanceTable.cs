@@ -30,7 +30,7 @@ namespace App3.Domain.GLExtension
             HeadersImages[7]= new BitmapAndTexture(ProjectUtility.LoadImageFromBundle (Statistics.PerformanceItem. HeaderImagesName [7]), multirender, BitmapAndTexture.BATType.FONT);
             // All header images are assumed to share the aspect ratio of image 1; the sub-cell
             // height is derived from it so headers are not stretched.
-            float hwratio = HeadersImages[1].width / HeadersImages[1].height;
+            float hwratio = (float)HeadersImages[1].width / HeadersImages[1].height;
             this.hsubperc = (wsubperc / hwratio) * WidthHeightRatio();
             batglorder1 = new BitmapAndTexture(ProjectUtility.LoadImageFromBundle("upyellow.png"), multirender, BitmapAndTexture.BATType.FONT);
             batglorder2= new BitmapAndTexture(ProjectUtility.LoadImageFromBundle("downred.png"), multirender, BitmapAndTexture.BATType.FONT);

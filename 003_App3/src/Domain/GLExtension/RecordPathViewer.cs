@@ -223,8 +223,7 @@ namespace App3.Domain.GLExtension
             nElements = recpathlist.size();
 
             // Ceiling division: 5 tracks with 2 graphs per page gives (5 + 1) / 2 = 3 pages. An
-            // empty list gives 0 pages, so NextPage and PrevPage must not run before a track
-            // exists.
+            // empty list gives 0 pages, and paging then stays on page 0.
             nPages = (nElements + glGrahs.Length - 1) / glGrahs.Length;
             actualPage = 0;
             DrawPage();
@@ -248,7 +247,7 @@ namespace App3.Domain.GLExtension
             actualPage--;
             if (actualPage < 0)
             {
-                actualPage = nPages-1;
+                actualPage = System.Math.Max(nPages-1, 0);
             }
             DrawPage();
         }
