@@ -23,10 +23,10 @@ namespace App3.Domain.GLExtension
                 float min = MinThresholdGather.GetMinimum(new PointF(v4.X, v4.Y));
                 float max = MinThresholdGather.GetMaximum(new PointF(v4.X, v4.Y));
                 // Keeps a gap of 0.3 above the minimum; if the eye drops below that, the view is
-                // moved by the shortfall plus 0.2. Above the maximum, it is moved the other way by
-                // the overshoot plus 0.2.
+                // moved by the shortfall. Above the maximum, it is moved the other way by the
+                // overshoot plus 0.2.
                 if (v4.Z<min + 0.3f)
-                    newTranslation.Z -= 0.2f + min - v4.Z;
+                    newTranslation.Z -= 0.3f + min - v4.Z;
                 else if (v4.Z > max)
                     newTranslation.Z += 0.2f + v4.Z - max;
             }

@@ -256,8 +256,8 @@ namespace App3.Domain.GLExtension
 
         /// <summary>
         /// Each value is scaled with (v - Min) / (Max - Min), so 0 is the minimum and 1 is the
-        /// maximum. If Max equals Min, this gives NaN or infinity. The results are written back
-        /// into the packet, along with pointsPath.
+        /// maximum. If Max equals Min, the values are plotted on the baseline. The results are
+        /// written back into the packet, along with pointsPath.
         /// </summary>
         private IImage GeneratePlot(System.Drawing.Size size, ValuesPacket valuepacket)
         {
@@ -266,13 +266,14 @@ namespace App3.Domain.GLExtension
             // Values are interpolated to 90 samples. The x step is Width / 89, so the last sample
             // lands at x = Width.
             valuepacket.interpoletedValues = Utility.Interpolation(valuepacket.ListVvalues.ToArray(), 90);
-            valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / (valuepacket.MaxValue - valuepacket.MinValue);
+            double range = valuepacket.MaxValue == valuepacket.MinValue ? 1 : valuepacket.MaxValue - valuepacket.MinValue;
+            valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / range;
             double h = valuepacket.interpoletedValues[0] * size.Height;
             double y = h;
             listpoints.Add(new PointF(0, (float)y));
             for (int i = 1; i < valuepacket.interpoletedValues.Length; i++)
             {
-                valuepacket.interpoletedValues[i] = (valuepacket.interpoletedValues[i] - valuepacket.MinValue) / (valuepacket.MaxValue - valuepacket.MinValue);
+                valuepacket.interpoletedValues[i] = (valuepacket.interpoletedValues[i] - valuepacket.MinValue) / range;
                 y = valuepacket.interpoletedValues[i] * size.Height;
                 float x = ((float)size.Width / (valuepacket.interpoletedValues.Length - 1)) * (i);
                 listpoints.Add(new PointF(x, (float)y));
