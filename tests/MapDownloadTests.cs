@@ -122,12 +122,21 @@ namespace Tests
             BackToArabba();
         }
 
-        [Fact]
-        public void AScannedRoomCodeIsRefusedWithoutLogin()
+        /// <summary>
+        /// An image file of a QR code holding the text, for the console's scan.
+        /// </summary>
+        static string QrCode(string text)
         {
             var code = Path.Combine(Path.GetTempPath(), "room-" + Guid.NewGuid().ToString("N") + ".png");
             new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }
-                .Write("{\"PurchaseID\":\"p1\",\"MapID\":61,\"RoomID\":\"r1\"}").Save(code);
+                .Write(text).Save(code);
+            return code;
+        }
+
+        [Fact]
+        public void AScannedRoomCodeIsRefusedWithoutLogin()
+        {
+            var code = QrCode("{\"PurchaseID\":\"p1\",\"MapID\":61,\"RoomID\":\"r1\"}");
             Device.Granted.Remove("android.permission.CAMERA");
             OpenShop();
             Assert.True(Prints("js UseQRCode", "permission asked: android.permission.CAMERA"));
@@ -142,9 +151,7 @@ namespace Tests
         [Fact]
         public void AScannedCodeThatIsNoRoomIsRefused()
         {
-            var code = Path.Combine(Path.GetTempPath(), "room-" + Guid.NewGuid().ToString("N") + ".png");
-            new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }
-                .Write("Arabba ski pass").Save(code);
+            var code = QrCode("Arabba ski pass");
             Device.Granted.Add("android.permission.CAMERA");
             OpenShop();
             Assert.True(Prints("js UseQRCode", "camera: scanning"));
