@@ -170,5 +170,19 @@ namespace Tests
 
             Assert.Equal(new[] { "0 m", "1000 m", "2000 m", "3000 m", "4000 m" }, axis.Select(t => t.Text));
         }
+
+        [Fact]
+        public void AFlatGraphIsPlottedOnItsBaseline()
+        {
+            var screen = Screen(new List<IGLBase>());
+            var graph = new GLGraph(4, new Size(800, 300), GLBase.ColorFactory.FromColor(Color.DarkGray), 7, 10, screen);
+            graph.Destination = new RectangleF(-1, -1, 2, 1);
+            var flat = new ValuesPacket("Altitude", "", "m", "m", GLBase.ColorFactory.FromColor(Color.Blue),
+                Enumerable.Repeat(1600.0, 50).ToList(), new List<double> { 0, 4000 }, null, 1600, 1600);
+
+            graph.AddPlot(flat);
+
+            Assert.All(flat.pointsPath, p => Assert.Equal(0f, p.Y));
+        }
     }
 }

@@ -400,14 +400,16 @@ namespace GLRendering.GLComponents
             // and GetYPlotCoordinate read the same samples the plot was drawn from.
             valuepacket.interpoletedValues = Utility.Interpolation(valuepacket.ListVvalues.ToArray(), 90);
             // Normalizes each sample to 0..1 between MinValue and MaxValue, e.g. 30 with Min 20
-            // and Max 40 becomes 0.5; later hit tests and value labels rely on this range.
-            valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / (valuepacket.MaxValue - valuepacket.MinValue);
+            // and Max 40 becomes 0.5; later hit tests and value labels rely on this range. With
+            // Max equal to Min the samples lie on the baseline.
+            double range = valuepacket.MaxValue == valuepacket.MinValue ? 1 : valuepacket.MaxValue - valuepacket.MinValue;
+            valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / range;
             double e = valuepacket.interpoletedValues[0] * size.Height;
             double y = e;
             pointsPath.Add(new PointF(0, (float)y));
             for (var i = 1; i < valuepacket.interpoletedValues.Length; i++)
             {
-                valuepacket.interpoletedValues[i] = (valuepacket.interpoletedValues[i] - valuepacket.MinValue) / (valuepacket.MaxValue - valuepacket.MinValue);
+                valuepacket.interpoletedValues[i] = (valuepacket.interpoletedValues[i] - valuepacket.MinValue) / range;
 
                 y = valuepacket.interpoletedValues[i] * size.Height;
                 // Spreads samples evenly over the width, so the first lands at 0 and the last at

@@ -160,7 +160,7 @@ namespace App3.NET
 
         private static void ExtractpfhmList(Dictionary<PerformanceKey, PerformanceItem> dict, keyvaluecollection kv,PerformanceKey pkey)
         {
-            string strvalue = kv.getValueFromKey(pkey.ToString()).Replace(",",".");
+            string strvalue = kv.getValueFromKey(pkey.ToString())?.Replace(",",".");
             double db = 0;
             if (strvalue != null)
                 double.TryParse(strvalue, NumberStyles.Any,new CultureInfo("en-US"), out db);
