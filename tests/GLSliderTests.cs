@@ -47,6 +47,13 @@ namespace Tests
             return slider;
         }
 
+        static GLGraph Graph()
+        {
+            var graph = new GLGraph(4, new Size(800, 300), GLBase.ColorFactory.FromColor(Color.DarkGray), 7, 10, Screen(new List<IGLBase>()));
+            graph.Destination = new RectangleF(-1, -1, 2, 1);
+            return graph;
+        }
+
         static void Swipe(IMultiRender screen, SwipeDirection direction) =>
             Mock.Get(screen).Raise(m => m.SwipeGesture += null, new SwipeEventArgs { Direction = direction });
 
@@ -160,9 +167,7 @@ namespace Tests
         [Fact]
         public void GraphAxisLabelsReadTheValuesAtTheirEvenlySpacedPlaces()
         {
-            var screen = Screen(new List<IGLBase>());
-            var graph = new GLGraph(4, new Size(800, 300), GLBase.ColorFactory.FromColor(Color.DarkGray), 7, 10, screen);
-            graph.Destination = new RectangleF(-1, -1, 2, 1);
+            var graph = Graph();
             var axis = graph.ChildTree.OfType<GLText2D>().Take(5).ToList();
 
             graph.AddPlot(new ValuesPacket("Altitude", "", "m", "m", GLBase.ColorFactory.FromColor(Color.Blue),
@@ -174,9 +179,7 @@ namespace Tests
         [Fact]
         public void AFlatGraphIsPlottedOnItsBaseline()
         {
-            var screen = Screen(new List<IGLBase>());
-            var graph = new GLGraph(4, new Size(800, 300), GLBase.ColorFactory.FromColor(Color.DarkGray), 7, 10, screen);
-            graph.Destination = new RectangleF(-1, -1, 2, 1);
+            var graph = Graph();
             var flat = new ValuesPacket("Altitude", "", "m", "m", GLBase.ColorFactory.FromColor(Color.Blue),
                 Enumerable.Repeat(1600.0, 50).ToList(), new List<double> { 0, 4000 }, null, 1600, 1600);
 
