@@ -220,7 +220,7 @@ namespace GLRendering.GLComponents
             #region horizontal text translation
             float v = 0;
             // Five labels split the plot width into four equal steps from the left margin.
-            float hstep = (1 - (float)leftOffsetPercentual * 2) / 4;
+            float hstep = (1 - leftOffsetPercentual * 2) / 4;
             ConfigurateHorizontalText(out glH1, FontType.REGULAR, currentgltextheight, bigger, "0.0", bigger, new PointF(leftOffsetPercentual + 0 * hstep, v));
             ConfigurateHorizontalText(out glH2, FontType.REGULAR, currentgltextheight, bigger, "1.0", bigger, new PointF(leftOffsetPercentual + 1 * hstep, v));
             ConfigurateHorizontalText(out glH3, FontType.REGULAR, currentgltextheight, bigger, "2.0", bigger, new PointF(leftOffsetPercentual + 2 * hstep, v));
@@ -230,7 +230,7 @@ namespace GLRendering.GLComponents
             #region vertical text translation
             // Vertical labels are centred in the left margin.
             float hvoffset = (leftOffsetPercentual) / 2f;
-            float vvstep = (1 - (float)bottomOffsetPercentual * 2) / 4;
+            float vvstep = (1 - bottomOffsetPercentual * 2) / 4;
 
             ConfigurateHorizontalText(out gltextHorizontal, FontType.REGULAR, (int)(sizeGraph.Width / 2f), (int)bottomOffset, "-", bottomOffset / 4f * 3, new PointF(0.5f, 1 - bottomOffsetPercentual));
             #endregion
@@ -404,8 +404,7 @@ namespace GLRendering.GLComponents
             // Max equal to Min the samples lie on the baseline.
             double range = valuepacket.MaxValue == valuepacket.MinValue ? 1 : valuepacket.MaxValue - valuepacket.MinValue;
             valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / range;
-            double e = valuepacket.interpoletedValues[0] * size.Height;
-            double y = e;
+            double y = valuepacket.interpoletedValues[0] * size.Height;
             pointsPath.Add(new PointF(0, (float)y));
             for (var i = 1; i < valuepacket.interpoletedValues.Length; i++)
             {
@@ -541,10 +540,9 @@ namespace GLRendering.GLComponents
                     if (item != selectedgraph)
                     {
                         item.glCircle.SetBitmatAndTexture(batCircleDeselect, false);
-                        float _nx = nx;
                         // Other series read their value at the same horizontal position rather
                         // than the nearest one to the touch.
-                        float yselconj = GetYPlotCoordinate(_nx, item);
+                        float yselconj = GetYPlotCoordinate(nx, item);
                         float _yselconj = yselconj;
                         yselconj = yselconj * _YplotGraphRatio + bottomOffsetPercentual;
                         item.glCircle.Destination = new RectangleF(new PointF(x - sizeCircleDeselected.Width / 2, yselconj - sizeCircleDeselected.Height / 2), sizeCircleDeselected);
