@@ -439,20 +439,20 @@ namespace GLRendering.GLComponents
 
         }
 
-        void ConfigurateHorizontalText(out GLText2D textVertical, FontType FontType, int Width, int Height, string text, float sizeFont, PointF pos, int mincharcterslenght = 0, IColor color = null, IColor Backcolor = null)
+        void ConfigurateHorizontalText(out GLText2D textHorizontal, FontType FontType, int Width, int Height, string text, float sizeFont, PointF pos, int mincharcterslenght = 0, IColor color = null, IColor Backcolor = null)
         {
             if (color == null)
                 color = ColorFactory.FromColor(System.Drawing.Color.White);
             if (Backcolor == null)
                 Backcolor = ColorFactory.FromColor(System.Drawing.Color.FromArgb(0, 0, 0, 0));
-            textVertical = new GLText2D(Width, Height, FontType, color, Backcolor, Multirender);
-            textVertical.AlwaysOnTop = true;
-            textVertical.PositionAfterDraw = PositionAfterDraw.CENTRAL;
+            textHorizontal = new GLText2D(Width, Height, FontType, color, Backcolor, Multirender);
+            textHorizontal.AlwaysOnTop = true;
+            textHorizontal.PositionAfterDraw = PositionAfterDraw.CENTRAL;
             // Centres the text on pos.X by shifting it left by half its width.
             PointF midposition = new PointF(pos.X - WToPerc(Width) / 2, pos.Y);
-            AddChild(textVertical);
-            textVertical.InitialDestination = new RectangleF(midposition, new SizeF(WToPerc(Width), HToPerc(Height)));
-            textVertical.Text = text;
+            AddChild(textHorizontal);
+            textHorizontal.InitialDestination = new RectangleF(midposition, new SizeF(WToPerc(Width), HToPerc(Height)));
+            textHorizontal.Text = text;
         }
 
         void GLGraph_TouchUp(object sender, TouchEventArgs e)
