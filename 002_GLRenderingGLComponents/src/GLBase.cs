@@ -778,7 +778,7 @@ namespace GLRendering.GLComponents
 
         public virtual float WidthHeightRatio()
         {
-                float r = (float)Destination.Width /(float)Destination.Height * multirender.WidthHeightRatio;
+                float r = Destination.Width /Destination.Height * multirender.WidthHeightRatio;
                 r = MultWithFatherWHRatio(r);
                 return r;
         }
@@ -787,7 +787,7 @@ namespace GLRendering.GLComponents
         {
             if(father!=null)
             {
-                value *= (float)father.Destination.Width / (float)father.Destination.Height;
+                value *= father.Destination.Width / father.Destination.Height;
                 // The ratio is multiplied by every ancestor's Destination aspect, up to the root.
                 return father.MultWithFatherWHRatio(value);
             }
