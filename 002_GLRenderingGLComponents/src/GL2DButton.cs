@@ -156,7 +156,7 @@ namespace GLRendering.GLComponents
                 // Distance from the child's bottom to the parent's new visible bottom, as a
                 // fraction of the parent's height; with ymax 1 and equal bottoms it is 0, so the
                 // child's ymax stays 1.
-                float floath = (float)(item.Outsidedestination.Bottom - (Outsidedestination.Bottom - (1.0f - ymax) * Outsidedestination.Height)) / (float)(Outsidedestination.Height);
+                float floath = (item.Outsidedestination.Bottom - (Outsidedestination.Bottom - (1.0f - ymax) * Outsidedestination.Height)) / Outsidedestination.Height;
                 floath = 1 - GetmultpliedH(item, floath);
                 item.YmaxVisible = floath;
             }
@@ -175,7 +175,7 @@ namespace GLRendering.GLComponents
                 // Offset from the child's top to the parent's new visible top, as a fraction of
                 // the parent's height.
                 float td = (Outsidedestination.Top + ymin * Outsidedestination.Height - item.Outsidedestination.Top);
-                float floath = (float)(td) / (float)(Outsidedestination.Height);
+                float floath = td / Outsidedestination.Height;
                 floath = GetmultpliedH(item, floath);
                 item.YminVisible = floath;
             }
@@ -191,7 +191,7 @@ namespace GLRendering.GLComponents
             var filho = ChildTree.Where(item => item is GL2DButton && item != this).Cast<GL2DButton>();
             foreach (var item in filho)
             {
-                float floath = (float)(item.Outsidedestination.Right - (Outsidedestination.Right - (1.0f - xmax) * Outsidedestination.Width)) / (float)(Outsidedestination.Width);
+                float floath = (item.Outsidedestination.Right - (Outsidedestination.Right - (1.0f - xmax) * Outsidedestination.Width)) / Outsidedestination.Width;
                 floath = 1 - GetmultpliedW(item, floath);
                 item.XmaxVisible = floath;
             }
@@ -207,7 +207,7 @@ namespace GLRendering.GLComponents
             foreach (var item in filho)
             {
                 float td = (Outsidedestination.Left + xmin * Outsidedestination.Width - item.Outsidedestination.Left);
-                float floath = (float)(td) / (float)(Outsidedestination.Width);
+                float floath = td / Outsidedestination.Width;
                 floath = GetmultpliedW(item, floath);
                 item.XminVisible = floath;
             }
