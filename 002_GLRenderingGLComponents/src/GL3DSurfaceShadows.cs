@@ -333,13 +333,13 @@ namespace GLRendering.GLComponents
             yy = Destination.Top + ypos2 / Height * Destination.Height;
             listBuffer.Add(OTK.CreateVector3(xx, yy, zpos2));
 
-            var x = (float)(xpos1 * XXScaleFactor);
+            var x = xpos1 * XXScaleFactor;
             // The texture V coordinate is flipped so that grid row 0 samples the top of the image.
-            var y = 1f - (float)(ypos1 * YYScaleFactor);
+            var y = 1f - ypos1 * YYScaleFactor;
             listBufferT.Add(OTK.CreateVector2(x, y));
             
-            x = (float)(xpos2 * XXScaleFactor);
-            y = 1f - (float)(ypos2 * YYScaleFactor);
+            x = xpos2 * XXScaleFactor;
+            y = 1f - ypos2 * YYScaleFactor;
             listBufferT.Add(OTK.CreateVector2(x, y));
         }
 
