@@ -61,7 +61,7 @@ namespace GLRendering.GLComponents
                 // from below, fading out once it reaches it from above.
                 if (FinalAlpha > StartAlpha)
                 {
-                    gb.Alpha = Utility.InterpolaDaA(StartAlpha, FinalAlpha, (float)actualPercentage);
+                    gb.Alpha = Utility.InterpolaDaA(StartAlpha, FinalAlpha, actualPercentage);
                     if (gb.Alpha >= FinalAlpha)
                     {
                         gb.Alpha = FinalAlpha;
@@ -78,7 +78,7 @@ namespace GLRendering.GLComponents
                 }
                 else//Decrescendo
                 {
-                    gb.Alpha = Utility.InterpolaDaA(StartAlpha, FinalAlpha, (float)actualPercentage);
+                    gb.Alpha = Utility.InterpolaDaA(StartAlpha, FinalAlpha, actualPercentage);
                     if (gb.Alpha <= FinalAlpha)
                     {
                         gb.Alpha = FinalAlpha;
