@@ -70,10 +70,10 @@ namespace GLRendering.GLComponents
             IColor c = color1;
             foreach (IVector3 p in screenPoints)
             {
-                colorB[counter++] = (float)c.R;
-                colorB[counter++] = (float)c.G;
-                colorB[counter++] = (float)c.B;
-                colorB[counter++] = (float)c.A;
+                colorB[counter++] = c.R;
+                colorB[counter++] = c.G;
+                colorB[counter++] = c.B;
+                colorB[counter++] = c.A;
 
                 // The colour switches on every point, so consecutive segments alternate colours.
                 if(c.DColor == color1.DColor)
@@ -87,7 +87,7 @@ namespace GLRendering.GLComponents
             // The overwrite colour defaults to color1 unless ColorToOverWrite is set; it takes
             // effect only when OverWriteColor is true.
             if (ColorToOverWrite == null)
-                colorBufferToOverWrite.Value_Vector4 = OTK.CreateVector4((float)color1.R, (float)color1.G, (float)color1.B, (float)color1.A);
+                colorBufferToOverWrite.Value_Vector4 = OTK.CreateVector4(color1.R, color1.G, color1.B, color1.A);
             else colorBufferToOverWrite.Value_Vector4 = ColorToOverWrite;
         }
 
