@@ -96,7 +96,7 @@ namespace GLRendering.GLComponents
         float? ForcedFont = null;
         public void ForceFontSize(float fontforced)
         {
-            this.ForcedFont = (float)fontforced;
+            this.ForcedFont = fontforced;
         }
 
         public void UpdateBmp()
