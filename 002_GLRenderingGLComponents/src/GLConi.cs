@@ -60,7 +60,7 @@ namespace GLRendering.GLComponents
         protected unsafe override void SetVertexBuffer()
         {
             int Xvertex = 0;
-            var num = DrawInfo[0].VertexNumber;
+            var vertexNumber = DrawInfo[0].VertexNumber;
             for (int j = 0; j < NConi; j++)
             {
                 // Rim radius is the mean of the half-width and half-height, so a non-square
@@ -68,16 +68,16 @@ namespace GLRendering.GLComponents
                 double destinationX2 = destinations[j].Height / 2;
                 double destinationY2 = destinations[j].Width / 2;
                 double normal = (destinationY2 + destinationX2) / 2;
-                // Half of num is the number of rim points, and the spacing is chosen so they cover
-                // one full turn: (num / 2 - 1) * split = 2π, so the last rim point meets the
+                // Half of vertexNumber is the number of rim points, and the spacing is chosen so they cover
+                // one full turn: (vertexNumber / 2 - 1) * split = 2π, so the last rim point meets the
                 // first.
-                double split = (4 * Math.PI) / (num - 2);
+                double split = (4 * Math.PI) / (vertexNumber - 2);
                 float* vertbuff = vertexBuffer.Buffer;
                 // Sub-rectangle left/top are scaled by the parent size, but the width/height
                 // offset is added unscaled.
                 float xcentral = Destination.Left + ((destinations[j].Left * Destination.Width) + (destinations[j].Width / 2));
                 float ycentral = Destination.Top + ((destinations[j].Top * Destination.Height) + (destinations[j].Height / 2));
-                for (int i = 0; i < num / 2; i++)
+                for (int i = 0; i < vertexNumber / 2; i++)
                 {
                     //Central
                     vertbuff[Xvertex++] = xcentral;
@@ -97,7 +97,7 @@ namespace GLRendering.GLComponents
                 // One random shade 0..49 per cone is added to red and green, so neighbouring cones
                 // look different.
                 float rnd = rand.Next() % 50;
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < vertexNumber; i++)
                 {
                     colBuf[Xvertex++] = (8 + rnd) / 255;
                     colBuf[Xvertex++] = (118 + rnd) / 255;
