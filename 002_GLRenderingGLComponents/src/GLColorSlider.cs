@@ -207,19 +207,19 @@ namespace GLRendering.GLComponents
             {
                 if (SelectedButton != null)
                 {
-                    float hbutton = SelectedButton.Button.Destination.Size.Width;
+                    float buttonWidth = SelectedButton.Button.Destination.Size.Width;
                     IEnumerable<ColorPosition> colpossx = FixedColors.Where(item => item.Xposition < SelectedButton.Xposition);
                     // With no neighbour on a side, the limit is the track edge widened by one
                     // handle width, so the edge handle can reach woffset or 1 - woffset after the
                     // width is taken back off below.
-                    float colpossx_ = colpossx.Count() > 0 ? colpossx.Max(item => item.Xposition) : woffset - (hbutton);
+                    float colpossx_ = colpossx.Count() > 0 ? colpossx.Max(item => item.Xposition) : woffset - (buttonWidth);
                     IEnumerable<ColorPosition> colposdx = FixedColors.Where(item => item.Xposition > SelectedButton.Xposition);
-                    float colposdx_ = colposdx.Count() > 0 ? colposdx.Min(item => item.Xposition) : 1f - woffset + (hbutton);
+                    float colposdx_ = colposdx.Count() > 0 ? colposdx.Min(item => item.Xposition) : 1f - woffset + (buttonWidth);
                     // Keeps the handle at least one handle width from its neighbours, so the order
                     // of FixedColors stays sorted by position and the gradient segment lengths
                     // stay positive.
-                    colpossx_ += hbutton;
-                    colposdx_ -= hbutton;
+                    colpossx_ += buttonWidth;
+                    colposdx_ -= buttonWidth;
                     float newPos = e.x;
                     if (newPos < colpossx_)
                         newPos = colpossx_;
@@ -227,7 +227,7 @@ namespace GLRendering.GLComponents
                         newPos = colposdx_;
                     SelectedButton.Xposition = newPos;
 
-                    SelectedButton.Button.Destination = new RectangleF(new PointF(SelectedButton.Xposition - hbutton / 2, (1 - SelectedButton.Button.Destination.Height) / 2), SelectedButton.Button.Destination.Size);
+                    SelectedButton.Button.Destination = new RectangleF(new PointF(SelectedButton.Xposition - buttonWidth / 2, (1 - SelectedButton.Button.Destination.Height) / 2), SelectedButton.Button.Destination.Size);
                     float Xtextpos = SelectedButton.Button.Destination.Left + (SelectedButton.Button.Destination.Width - SelectedButton.Text.Destination.Width) / 2;
                     // Keeps the label inside the 0..1 width of the slider.
                     if (Xtextpos < 0)
