@@ -120,19 +120,18 @@ namespace GLRendering.GLComponents
 
             background.SetBitmatAndTexture(new BitmapAndTexture(UtilityDomain.GetFilledImage(new Size(10, 10), Utility.ColorFactory.FromColor(Color.FromArgb(200, 0, 0, 0))), multirender, BitmapAndTexture.BATType._32BIT), true);
 
-            float widthimagesuplader = 0.2f;
-            float heightimagesuplader = widthimagesuplader * multirender.WidthHeightRatio;
+            float widthclose = 0.2f;
+            float heightclose = widthclose * multirender.WidthHeightRatio;
 
-            BitmapAndTexture batuplaoder = batClose;
             glclose = new GL2DButton(multirender);
-            glclose.Initialize(batuplaoder.width, batuplaoder.height, 0.0f);
-            glclose.Destination = new RectangleF(new PointF(1 - widthimagesuplader, 1 - multirender.NavigationBarSizeperc() - heightimagesuplader), new SizeF(widthimagesuplader, heightimagesuplader));
+            glclose.Initialize(batClose.width, batClose.height, 0.0f);
+            glclose.Destination = new RectangleF(new PointF(1 - widthclose, 1 - multirender.NavigationBarSizeperc() - heightclose), new SizeF(widthclose, heightclose));
             glclose.SetBitmatAndTexture(new BitmapAndTexture(UtilityDomain.GetFilledImage(new Size(10, 10), Utility.ColorFactory.FromColor(Color.FromArgb(200, 0, 0, 0))), multirender, BitmapAndTexture.BATType._32BIT), true);
 
             glclose.TouchUp += Glclose_TouchUp;
             // This second call replaces the filled dark image set just above, so the close button
             // ends up showing batClose.
-            glclose.SetBitmatAndTexture(batuplaoder, true);
+            glclose.SetBitmatAndTexture(batClose, true);
             glplanes[0].SetBitmatAndTexture(batvoid);
             glplanes[1].SetBitmatAndTexture(batvoid);
             glplanes[2].SetBitmatAndTexture(batvoid);
