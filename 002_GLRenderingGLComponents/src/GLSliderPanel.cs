@@ -243,19 +243,19 @@ using System.Drawing;
                 float heigth = c.Destination.Height;
                 float topFar = -topChild;
                 float topInside = heigth - topFar;
-                float YmaxVisible = topFar / heigth;
+                float YminVisible = topFar / heigth;
                 float bottomFar = bottomChild - 1;
                 float bottomInside = heigth - bottomFar;
-                float YminVisible = bottomFar / heigth;
+                float YmaxVisible = bottomFar / heigth;
 
-                YmaxVisible = YmaxVisible < 0 ? 0 : YmaxVisible;
                 YminVisible = YminVisible < 0 ? 0 : YminVisible;
+                YmaxVisible = YmaxVisible < 0 ? 0 : YmaxVisible;
 
                 // The hidden part at the bottom is cut from the top of the visible range, and the
                 // hidden part at the top sets its start.
-                c.YmaxVisible = 1 - YminVisible;
+                c.YmaxVisible = 1 - YmaxVisible;
 
-                c.YminVisible = YmaxVisible;
+                c.YminVisible = YminVisible;
             }
 
             private void CheckInsideOutsideHorizontal(GL2DButton c)
