@@ -149,10 +149,10 @@ namespace GLRendering.GLComponents
 
         private void StartPlayTask()
         {
-            var c = 100f;
+            var nsteps = 100f;
             // The track is crossed in 100 steps of 100 ms each, so a full run takes about 10
             // seconds.
-            var diststep = this.slider.Destination.Width / c;
+            var diststep = this.slider.Destination.Width / nsteps;
             this.bstop = false;
             Task.Run(async () =>
             {
