@@ -156,12 +156,12 @@ namespace GLRendering.GLComponents
 
             if (frameColor != null)
             {
-                var l = UtilityDomain.SetFrameBorderOnImage(labelimage, this.frameColor);
+                var framedimage = UtilityDomain.SetFrameBorderOnImage(labelimage, this.frameColor);
                 // The unframed image is disposed once the framed copy exists, so only the copy is
                 // used after this point.
                 labelimage.Dispose();
 
-                labelimage = l;
+                labelimage = framedimage;
 
             }
             // The box is restored before resizing so the size of earlier text doesn't carry over.
@@ -187,10 +187,10 @@ namespace GLRendering.GLComponents
 
             if (frameColor != null)
             {
-                var l = UtilityDomain.SetFrameBorderOnImage(labelimage, this.frameColor);
+                var framedimage = UtilityDomain.SetFrameBorderOnImage(labelimage, this.frameColor);
                 labelimage.Dispose();
 
-                labelimage = l;
+                labelimage = framedimage;
 
             }
             base.Destination = this.initialDestination;
