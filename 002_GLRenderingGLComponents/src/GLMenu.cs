@@ -185,20 +185,20 @@ namespace GLRendering.GLComponents
                 if (glMainButton == null)
                     return;
                 float height = mainButtonSize.Height;
-				bool nrows = false;
-                int row = 0;
+				bool twocolumns = false;
+                int column = 0;
                 // On wide screens items wrap into a second column after 6 rows.
                 if (multirender.WidthHeightRatio > 1)
-					nrows = true;
+					twocolumns = true;
                 int currrow = 0;
                 foreach (GLMenuItem glitem in listMenu)
                 {
-					if (nrows && currrow == 6)
+					if (twocolumns && currrow == 6)
                     {
                         currrow = 0;
-                        row = 1;
+                        column = 1;
                     }
-					RectangleF rectbackground = new RectangleF(new PointF(1.0f - WPerc(glitem.width) - WPerc(glitem.width + hdist) * row, HPerc((glitem.height + hdist) * currrow) + HPerc(hdist) + glMainButton.Destination.Bottom), new SizeF(WPerc(glitem.width), HPerc(glitem.height)));
+					RectangleF rectbackground = new RectangleF(new PointF(1.0f - WPerc(glitem.width) - WPerc(glitem.width + hdist) * column, HPerc((glitem.height + hdist) * currrow) + HPerc(hdist) + glMainButton.Destination.Bottom), new SizeF(WPerc(glitem.width), HPerc(glitem.height)));
 					float widthheightratio = (rectbackground.Height * 2) / 4;
 
                     int textwidth = (int)WFromPerc(rectbackground.Width * glitem.InternalTextDestination.Width);
