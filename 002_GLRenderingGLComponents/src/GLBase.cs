@@ -399,8 +399,8 @@ namespace GLRendering.GLComponents
         public bool DepthTestEnable { get => depthTestEnable;
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.DepthTestEnable = value;
+                foreach (GLBase child in childs)
+                    child.DepthTestEnable = value;
                 depthTestEnable = value;
             }
         }
@@ -573,8 +573,8 @@ namespace GLRendering.GLComponents
             get => percentualProjection;
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.PercentualProjection = value;
+                foreach (GLBase child in childs)
+                    child.PercentualProjection = value;
                 percentualProjection = value;
             }
         }
@@ -592,8 +592,8 @@ namespace GLRendering.GLComponents
             get => enableCulling;
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.EnableCulling = value;
+                foreach (GLBase child in childs)
+                    child.EnableCulling = value;
                 enableCulling = value;
             }
         }
@@ -602,8 +602,8 @@ namespace GLRendering.GLComponents
             get => frontFaceCulling;
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.FrontFaceCulling = value;
+                foreach (GLBase child in childs)
+                    child.FrontFaceCulling = value;
                 frontFaceCulling = value;
             }
         }
@@ -620,8 +620,8 @@ namespace GLRendering.GLComponents
                 // child (and so each grandchild) gets its own subrotation added to it.
                 subrotation = Father == null ? value : value.Sub(Father.rotation);
                 rotation = value;
-                foreach (GLBase gLBase in childs)
-                    gLBase.Rotation =gLBase.subrotation.Sum(value);
+                foreach (GLBase child in childs)
+                    child.Rotation =child.subrotation.Sum(value);
             }
         }
         public virtual IVector3 Translation {
@@ -631,8 +631,8 @@ namespace GLRendering.GLComponents
             }
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.Translation=value;
+                foreach (GLBase child in childs)
+                    child.Translation=value;
                 translation = value;
             }
         }
@@ -702,8 +702,8 @@ namespace GLRendering.GLComponents
         public bool TouchPropagate { get => _TouchTransparent;
             set
             {
-                foreach (GLBase gLBase in childs)
-                    gLBase.TouchPropagate = value;
+                foreach (GLBase child in childs)
+                    child.TouchPropagate = value;
                 _TouchTransparent = value;
             }
         }
