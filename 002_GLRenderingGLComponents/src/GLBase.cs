@@ -232,10 +232,10 @@ namespace GLRendering.GLComponents
             {
                 // Every queued and deferred texture is handed back to the renderer; this needs
                 // Multirender to be non-null.
-                foreach (Pair<string, BitmapAndTexture> gLBat in b.batAndProgIDBuffer)
-                    Multirender.AddTextureToRemove(gLBat.Second);
-                foreach (BitmapAndTexture gLBat in b.ToRemoveAtEnd)
-                    Multirender.AddTextureToRemove(gLBat);
+                foreach (Pair<string, BitmapAndTexture> batAndProgID in b.batAndProgIDBuffer)
+                    Multirender.AddTextureToRemove(batAndProgID.Second);
+                foreach (BitmapAndTexture bat in b.ToRemoveAtEnd)
+                    Multirender.AddTextureToRemove(bat);
                 b.Dispose();
             }
             multirender = null;
