@@ -20,23 +20,21 @@ namespace App3.sqlite
         public static List<string> GetDBReadableProperties<T>() where T : BaseModel
         {
             List<string> list = new List<string>();
-            Type typeFromHandle = typeof(T);
-            PropertyInfo[] properties = typeFromHandle.GetProperties();
-            PropertyInfo[] array = properties;
-            foreach (PropertyInfo propertyInfo in array)
+            PropertyInfo[] properties = typeof(T).GetProperties();
+            foreach (PropertyInfo propertyInfo in properties)
             {
                 object[] customAttributes = propertyInfo.GetCustomAttributes(typeof(DBAttribute), inherit: false);
                 if (customAttributes.Length != 0)
                 {
                     // Single() throws when a property has more than one DBAttribute, so each
                     // property may carry only one.
-                    DBAttribute dBAttribute = customAttributes.Cast<DBAttribute>().Single();
-                    if ((dBAttribute.IsADBRecord || dBAttribute.IsADBRecordForRead) && !dBAttribute.NotRead)
+                    DBAttribute attribute = customAttributes.Cast<DBAttribute>().Single();
+                    if ((attribute.IsADBRecord || attribute.IsADBRecordForRead) && !attribute.NotRead)
                     {
                         // An empty ColumnName means the column shares the property's name.
-                        if (dBAttribute.ColumnName != "")
+                        if (attribute.ColumnName != "")
                         {
-                            list.Add(dBAttribute.ColumnName);
+                            list.Add(attribute.ColumnName);
                         }
                         else
                         {
@@ -69,7 +67,7 @@ namespace App3.sqlite
 			}
 
             string result = "";
-            Type typeFromHandle = DBNull.Value.GetType();
+            Type typeDBNull = DBNull.Value.GetType();
             Type typeString = Type.GetType("System.String");
             Type typeByte = Type.GetType("System.Byte");
             Type typeInt32 = Type.GetType("System.Int32");
@@ -90,7 +88,7 @@ namespace App3.sqlite
                 }
             }
 
-            if (n.GetType() == typeFromHandle)
+            if (n.GetType() == typeDBNull)
             {
                 result = "NULL";
             }
