@@ -104,16 +104,16 @@ namespace App3.sqlite
             Type tdouble = Type.GetType("System.Double");
             Type tdecimal = Type.GetType("System.Decimal");
 
-            Type type2 = n.GetType();
-            if (type2 == tstring)  return DbType.String;
-            else if (type2 == tbool) return DbType.Boolean;
-            else if (type2 == tbyte) return DbType.Byte;
-            else if (type2 == tint64) return DbType.Int64;
-            else if (type2 == tint32) return DbType.Int32;
-            else if (type2 == tint16) return DbType.Int16;
-            else if (type2 == tdatetime) return DbType.DateTime;
-            else if (type2 == tdouble) return DbType.Double;
-            else if (type2 == tdecimal) return DbType.Decimal;
+            Type type = n.GetType();
+            if (type == tstring)  return DbType.String;
+            else if (type == tbool) return DbType.Boolean;
+            else if (type == tbyte) return DbType.Byte;
+            else if (type == tint64) return DbType.Int64;
+            else if (type == tint32) return DbType.Int32;
+            else if (type == tint16) return DbType.Int16;
+            else if (type == tdatetime) return DbType.DateTime;
+            else if (type == tdouble) return DbType.Double;
+            else if (type == tdecimal) return DbType.Decimal;
             else return DbType.UInt16;
         }
 
