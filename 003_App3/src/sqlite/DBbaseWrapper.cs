@@ -180,36 +180,36 @@ namespace App3.sqlite
         public int NewRecordInDB(BaseModel model)
         {
             var t = model.GetType();
-            var pointinfo = t.GetProperties();
+            var properties = t.GetProperties();
 
             model.DataInserimento = DateTime.Now;
             List<String> keys = new List<string>();
             List<object> values = new List<object>();
-            foreach (var p in pointinfo)
+            foreach (var p in properties)
             {
                 try
                 {
-                    var a2 = p.GetCustomAttributes(typeof(DBAttribute), false);
+                    var attributes = p.GetCustomAttributes(typeof(DBAttribute), false);
                     // Properties without the attribute are skipped. Any exception per property is
                     // swallowed, and that property is left out of the INSERT.
-                    if (a2.Length == 0)
+                    if (attributes.Length == 0)
                     {
                         continue;
                     }
-                    var a = a2.Cast<DBAttribute>().Single();
+                    var attribute = attributes.Cast<DBAttribute>().Single();
 
-                    if (a.IsADBRecord)
+                    if (attribute.IsADBRecord)
                     {
                         object value = p.GetValue(model);
 
-                        if (a.IDOfListProperty != null)
+                        if (attribute.IDOfListProperty != null)
                         {
 
                             // Clamps an index into the list named by IDOfListProperty to
                             // 0..Count-1. For a list of 3, 7 becomes 2 and -1 becomes 0. With an
                             // empty list the max is -1, so Math.Max turns the value into 0. The
                             // clamped value is written back to the model.
-                            int maxvalue = ((ICollection)t.GetProperty(a.IDOfListProperty).GetValue(model)).Count - 1;
+                            int maxvalue = ((ICollection)t.GetProperty(attribute.IDOfListProperty).GetValue(model)).Count - 1;
                             int minvalue = 0;
 
 
@@ -219,8 +219,8 @@ namespace App3.sqlite
                         }
 
 
-                        if (a.ColumnName != "")
-                            keys.Add(a.ColumnName);
+                        if (attribute.ColumnName != "")
+                            keys.Add(attribute.ColumnName);
                         else
                             keys.Add(p.Name);
                         values.Add(value);
@@ -242,27 +242,27 @@ namespace App3.sqlite
         public int UpdateInDB(BaseModel model,string whereStr=null)
         {
             var t = model.GetType();
-            var pointinfo = t.GetProperties();
+            var properties = t.GetProperties();
 
             List<string> keys = new List<string>();
             List<object> values = new List<object>();
-            foreach (var p in pointinfo)
+            foreach (var p in properties)
             {
                 try
                 {
                     // Single throws when the attribute is missing, and the catch below then skips
                     // that property. NotUpdate columns are kept out of the SET list.
-                    var a = p.GetCustomAttributes(typeof(DBAttribute), false).Cast<DBAttribute>().Single();
+                    var attribute = p.GetCustomAttributes(typeof(DBAttribute), false).Cast<DBAttribute>().Single();
 
-                    if (a.IsADBRecord && !a.NotUpdate)
+                    if (attribute.IsADBRecord && !attribute.NotUpdate)
                     {
 
                         object value = p.GetValue(model);
 
-                        if(a.IDOfListProperty != null)
+                        if(attribute.IDOfListProperty != null)
                         {
                             
-                            int maxvalue = ((ICollection)t.GetProperty(a.IDOfListProperty).GetValue(model)).Count-1;
+                            int maxvalue = ((ICollection)t.GetProperty(attribute.IDOfListProperty).GetValue(model)).Count-1;
                             int minvalue = 0;
                             
                           
@@ -271,8 +271,8 @@ namespace App3.sqlite
                             p.SetValue(model, value);
                         }
 
-                        if (a.ColumnName != "")
-                            keys.Add(a.ColumnName);
+                        if (attribute.ColumnName != "")
+                            keys.Add(attribute.ColumnName);
                         else
                             keys.Add(p.Name);
 
@@ -412,28 +412,28 @@ namespace App3.sqlite
         {
             var t = list.GetType().GetGenericArguments().Single();
 
-            var pointinfo = t.GetProperties();
+            var properties = t.GetProperties();
             foreach (DataRow dr in dt.Rows)
             {
 
-                object tl = Activator.CreateInstance(t);
-                list.Add((T)tl);
-                foreach (var p in pointinfo)
+                object item = Activator.CreateInstance(t);
+                list.Add((T)item);
+                foreach (var p in properties)
                 {
 
-                    var a2 = p.GetCustomAttributes(typeof(DBAttribute), false);
-                    if (a2.Length == 0)
+                    var attributes = p.GetCustomAttributes(typeof(DBAttribute), false);
+                    if (attributes.Length == 0)
                     {
                         continue;
                     }
-                    var a = a2.Cast<DBAttribute>().Single();
-                    if (((a.IsADBRecord || a.IsADBRecordForRead)) && !a.NotRead)
+                    var attribute = attributes.Cast<DBAttribute>().Single();
+                    if (((attribute.IsADBRecord || attribute.IsADBRecordForRead)) && !attribute.NotRead)
                     {
                         string colname = p.Name;
-                        if (a.ColumnName != "")
-                            colname = a.ColumnName;
+                        if (attribute.ColumnName != "")
+                            colname = attribute.ColumnName;
                         if (dt.Columns.Contains(colname))
-                            p.SetValue(tl, dr[colname].checkType(p.PropertyType));
+                            p.SetValue(item, dr[colname].checkType(p.PropertyType));
                     }
                 }
 
@@ -524,13 +524,13 @@ namespace App3.sqlite
 
         public void FillDatabaseFromText(TextReader trmem, bool deleteall = false)
         {
-            // Checks whether the current culture writes 23.34 with a comma. hascomma is true when
+            // Checks whether the current culture writes 23.34 with a comma. decimalPoint is true when
             // it does NOT, and then commas in the data are turned into points before parsing.
             var t = Convert.ToString(23.34);
 
-            var hascomma = false;
+            var decimalPoint = false;
             if (!t.Contains(","))
-                hascomma = true;
+                decimalPoint = true;
 
             if (deleteall)
                 DeleteAll();
@@ -584,13 +584,13 @@ namespace App3.sqlite
                                     }
                                     else
                                     {
-                                        double val = 0;
-                                        if (!hascomma)
-                                            val = Convert.ToDouble(splittedstr[j]);
+                                        double number = 0;
+                                        if (!decimalPoint)
+                                            number = Convert.ToDouble(splittedstr[j]);
                                         else
-                                            val = Convert.ToDouble(splittedstr[j].Replace(",", "."));
+                                            number = Convert.ToDouble(splittedstr[j].Replace(",", "."));
 
-                                        UpdateWhereID(index, new String[] { nomicolonne[j] }, new object[] { val });
+                                        UpdateWhereID(index, new String[] { nomicolonne[j] }, new object[] { number });
                                     }
                                 }
                             }
