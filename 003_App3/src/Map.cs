@@ -70,7 +70,7 @@ namespace App3
             // Loading the map and creating the shared background run in parallel. Any load failure
             // is only flagged, so ActualMap is still set to this instance before the exception is
             // thrown.
-            var o1 = Task.Run(() =>
+            var loadTask = Task.Run(() =>
             {
                 try
                 {
@@ -81,7 +81,7 @@ namespace App3
                     notLoaded = true;
                 }
             });
-            var o2 =Task.Run(() =>
+            var backgroundTask =Task.Run(() =>
             {
                 if (MapBackground == null)
                 {
@@ -89,7 +89,7 @@ namespace App3
                    
                 }
             });
-            Task.WaitAll(o1, o2);
+            Task.WaitAll(loadTask, backgroundTask);
             ActualMap = this;
             if (notLoaded)
                 throw new Exception("Map not Loaded");
@@ -375,7 +375,7 @@ namespace App3
 
             // Outside the grid this returns 0 and does not clamp. Because the casts truncate
             // toward zero, slightly negative offsets still land on row or column 0.
-            Point nearestPoint = new Point((int)((LngLat.Longitude - _NO.Longitude) / LngLatsize.Width * Width), (int)((LngLat.Latitude - _NO.Latitude) * (double)1 / (double)LngLatsize.Heigth * Height / (double)1));
+            Point nearestPoint = new Point((int)((LngLat.Longitude - _NO.Longitude) / LngLatsize.Width * Width), (int)((LngLat.Latitude - _NO.Latitude) / LngLatsize.Heigth * Height));
             try
             {
                 if (nearestPoint.X >= 0 && nearestPoint.X < Width && nearestPoint.Y >= 0 && nearestPoint.Y < Height)
@@ -398,7 +398,7 @@ namespace App3
         }
         public float GetElevationFromLngLat(LngLat LngLat)
         {
-            Point nearestPoint = new Point((int)((LngLat.Longitude - _NO.Longitude) / LngLatsize.Width * Width), (int)((LngLat.Latitude - _NO.Latitude) * (double)1 / (double)LngLatsize.Heigth * Height / (double)1));
+            Point nearestPoint = new Point((int)((LngLat.Longitude - _NO.Longitude) / LngLatsize.Width * Width), (int)((LngLat.Latitude - _NO.Latitude) / LngLatsize.Heigth * Height));
             try
             {
                 // The strict > 0 check also rejects row 0 and column 0, so those return 0, unlike
@@ -789,8 +789,8 @@ namespace App3
         PointF mediumpoint;
         public PointF GetMediumScreenPoint()
         {
-            var a = Map.ActualMap.GetScreenPointFromLngLat(Position);
-            mediumpoint = new PointF(a.X, a.Y);
+            var screenPoint = Map.ActualMap.GetScreenPointFromLngLat(Position);
+            mediumpoint = new PointF(screenPoint.X, screenPoint.Y);
             return mediumpoint;
         }
     }
