@@ -63,7 +63,7 @@ namespace App3
             List<PathAndDifficulty> list = new List<PathAndDifficulty>();
 
             int maxImpianti = -1;
-            List<Path> toreturn2 = null;
+            List<Path> mostLifts = null;
 
             foreach (var p in ListaPercorsiAll)
             {
@@ -76,24 +76,24 @@ namespace App3
                 if(numImpianti > maxImpianti)
                 {
                     maxImpianti = numImpianti;
-                    toreturn2 = p;
+                    mostLifts = p;
                 }
             }
-            var list2 = list.OrderBy(item => item.difficulty).ToList();
+            var byDifficulty = list.OrderBy(item => item.difficulty).ToList();
 
-            if (list2.Count == 0)
+            if (byDifficulty.Count == 0)
                 return null;
 
             switch (level)
             {
                 case DIFFICULTY_LEVEL.EASY:
-                    return list2[0].lp;
+                    return byDifficulty[0].lp;
                 case DIFFICULTY_LEVEL.MEDIUM:
-                    return list2[list2.Count / 2].lp;
+                    return byDifficulty[byDifficulty.Count / 2].lp;
                 case DIFFICULTY_LEVEL.HARD:
-                    return list2[list2.Count - 1].lp;
+                    return byDifficulty[byDifficulty.Count - 1].lp;
                 case DIFFICULTY_LEVEL.RELAX:
-                    return toreturn2;
+                    return mostLifts;
                 default:
                     return null;
 
