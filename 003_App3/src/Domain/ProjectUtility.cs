@@ -368,13 +368,13 @@ namespace App3.Domain
 				// A side point with elevation exactly 0 is skipped, so samples that return 0 never
 				// count toward the maximum.
 				if (sidepointelevation == 0) continue;
-				double meters = (double)(Math.Sqrt((lnglat.Latitude - sidepoint.Latitude) * (lnglat.Latitude - sidepoint.Latitude) +
-							 (lnglat.Longitude - sidepoint.Longitude) * (lnglat.Longitude - sidepoint.Longitude)) * 111000);
+				double meters = Math.Sqrt((lnglat.Latitude - sidepoint.Latitude) * (lnglat.Latitude - sidepoint.Latitude) +
+							 (lnglat.Longitude - sidepoint.Longitude) * (lnglat.Longitude - sidepoint.Longitude)) * 111000;
 				// The distance used is the 3D one, horizontal and vertical together. For example,
 				// 15 m across and a 15 m drop give about 21.2 m and a grade of about 70.7 %.
 				meters = Math.Sqrt(meters * meters + (initElevation - sidepointelevation) * (initElevation - sidepointelevation));
 				double dislev = (initElevation - sidepointelevation);
-				var curpend = Math.Abs((float)(((float)(dislev / meters) * 100)));
+				var curpend = Math.Abs((float)(dislev / meters) * 100);
 				if (curpend > maxpend)
 					maxpend = curpend;
 			}
@@ -389,8 +389,8 @@ namespace App3.Domain
 			float[] slopes = new float[Map.ActualMap.Width * Map.ActualMap.Height];
 			for (int y = 0; y < Map.ActualMap.Height; y++) {
 				for (int x = 0; x < Map.ActualMap.Width; x++) {
-					float lng = (float)(((float)x) / Map.ActualMap.Width);
-					float lat = (float)(((float)y) / Map.ActualMap.Height);
+					float lng = ((float)x) / Map.ActualMap.Width;
+					float lat = ((float)y) / Map.ActualMap.Height;
 					float maxslopelocal = (float)GetMaximumPendenza360(Map.ActualMap.GetLngLat(new PointF(lng, lat)));
 					slopes[x + (y * Map.ActualMap.Width)] = maxslopelocal;
 					if (maxslopelocal > maxslope)
@@ -412,8 +412,8 @@ namespace App3.Domain
 			double[] slopes = new double[newwidth * newheight];
 			for (int y = 0; y < newheight; y++) {
 				for (int x = 0; x < newwidth; x++) {
-					float lng = (float)(((float)x) / newwidth);
-					float lat = (float)(((float)y) / newheight);
+					float lng = ((float)x) / newwidth;
+					float lat = ((float)y) / newheight;
 					double maxslopelocal = GetMaximumPendenza360(Map.ActualMap.GetLngLat(new PointF(lng, lat)));
 					slopes[x + (y * newwidth)] = maxslopelocal;
 					if (maxslopelocal > maxslope)
@@ -545,8 +545,8 @@ namespace App3.Domain
 				var osa = Map.ActualMap.GetElevationFromLngLat(start);
 				var osb = Map.ActualMap.GetElevationFromLngLat(end);
 
-				double meters = (double)(Math.Sqrt((end.Latitude - start.Latitude) * (end.Latitude - start.Latitude) +
-							 (start.Longitude - end.Longitude) * (start.Longitude - end.Longitude)) * 111000);
+				double meters = Math.Sqrt((end.Latitude - start.Latitude) * (end.Latitude - start.Latitude) +
+							 (start.Longitude - end.Longitude) * (start.Longitude - end.Longitude)) * 111000;
 				meters = Math.Sqrt(meters * meters + (osa - osb) * (osa - osb));
 				// Steps shorter than 15 m are skipped without moving start, so the next step is
 				// measured from the same anchor and spans a longer distance.
@@ -555,7 +555,7 @@ namespace App3.Domain
 
 				double dislev = (osa - osb);
 				cnt = i + 1;
-				float curslope = Math.Abs((float)(((float)(dislev / meters) * 100)));
+				float curslope = Math.Abs((float)(dislev / meters) * 100);
 				// After the first step each slope is averaged with the previous one to smooth the
 				// profile. For example, 10 then 20 gives 15.
 				if (i > 0)
@@ -636,8 +636,8 @@ namespace App3.Domain
 				double osa = speeds[cnt].altitude;
 				double osb = speeds[i + 1].altitude;
 
-				double meters = (double)(Math.Sqrt((end.Latitude - start.Latitude) * (end.Latitude - start.Latitude) +
-							 (start.Longitude - end.Longitude) * (start.Longitude - end.Longitude)) * 111000);
+				double meters = Math.Sqrt((end.Latitude - start.Latitude) * (end.Latitude - start.Latitude) +
+							 (start.Longitude - end.Longitude) * (start.Longitude - end.Longitude)) * 111000;
 				meters = Math.Sqrt(meters * meters + (osa - osb) * (osa - osb));
 				if (meters < 2)
 					continue;
@@ -645,7 +645,7 @@ namespace App3.Domain
 				double dislev = (osa - osb);
 				cnt = i + 1;
 				// The sign is kept here and only removed when output is filled.
-				float curslope = (float)(((float)(dislev / meters) * 100));
+				float curslope = (float)(dislev / meters) * 100;
 				slopes.Add(curslope);
 			}
 			if (slopes.Count <= 2)
@@ -734,9 +734,9 @@ namespace App3.Domain
 		/// </summary>
 		public static bool GetConfigBool(string key, bool valuedefault = false)
 		{
-			var val = DBConfigWrapper.Instance.GetBool(key);
-			if (val == null) return valuedefault;
-			return val.Value;
+			var stored = DBConfigWrapper.Instance.GetBool(key);
+			if (stored == null) return valuedefault;
+			return stored.Value;
 		}
 
 		public static void SetConfigActualMap(int idMap)
