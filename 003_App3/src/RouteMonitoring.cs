@@ -142,8 +142,8 @@ namespace App3
         private void LocManager_LocationUpdated(object sender, LocationUpdatedEventArgs e)
         {
            var Altitude = Map.ActualMap.GetElevationFromLngLat(new LngLat(e.Location.Longitude, e.Location.Latitude));
-           var speedAndPos = new SpeedAndPosition(e.Location.Longitude, e.Location.Latitude, (float)e.Speed * 3.6f, DateTime.Now, Altitude);
-           timeWorkingDetector.AddSample((float)e.Speed * 3.6f);
+           var speedAndPos = new SpeedAndPosition(e.Location.Longitude, e.Location.Latitude, e.Speed * 3.6f, DateTime.Now, Altitude);
+           timeWorkingDetector.AddSample(e.Speed * 3.6f);
 
 
             actualRecordedPath.AddSpeedAndPos(speedAndPos);
