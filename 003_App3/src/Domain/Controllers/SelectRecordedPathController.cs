@@ -24,13 +24,13 @@ namespace App3.Domain.Controllers
                 DateTime stop = DBUtility.checkDateTime(dt.Rows[i][DBRecordedPathHelper.COLUMN_NAME_DATETIME_STOP]);
                 // Only hours, minutes and seconds are shown, so a run of one day or more loses its
                 // days.
-                TimeSpan d = stop - start;
+                TimeSpan duration = stop - start;
                 itemsource[i].Text = start.ToString("dd/MM/yy HH:mm:ss");
                 // All rows share one icon, that of the current map's country, cached for Dispose.
                 if (!dictimages.ContainsKey((COUNTRY)Map.ActualMap.CountryIndex))
                     dictimages[(COUNTRY)Map.ActualMap.CountryIndex] = CountryManager.GetBitmapResourceFromIndex((COUNTRY)Map.ActualMap.CountryIndex);
                 itemsource[i].ImageFile = dictimages[(COUNTRY)Map.ActualMap.CountryIndex];
-                itemsource[i].Subtext = string.Format("{0}h:{1}':{2}''", d.Hours, d.Minutes, d.Seconds);
+                itemsource[i].Subtext = string.Format("{0}h:{1}':{2}''", duration.Hours, duration.Minutes, duration.Seconds);
                 itemsource[i].ID = DBUtility.checkInt(dt.Rows[i][DBbaseHelper._ID]);
             }
             return itemsource;
