@@ -10,31 +10,29 @@ namespace App3
         private const string CryptSaltNaCl = "YOUR_SALT";
         private const string CryptIV = "YOUR_IV_16_CHARS";
 
-        private static ICryptoTransform e = null;
-        private static ICryptoTransform d = null;
+        private static ICryptoTransform encryptor = null;
+        private static ICryptoTransform decryptor = null;
 
         public string EncryptString(string raw)
         {
             byte[] rawbytes = Encoding.UTF8.GetBytes(raw);
-            var val = Convert.ToBase64String(Encrypt(rawbytes));
-            return val;
+            return Convert.ToBase64String(Encrypt(rawbytes));
         }
 
         public string DecryptString(string encrypted)
         {
             byte[] encryptedbytes = (Convert.FromBase64String(encrypted));
-            var val = Encoding.UTF8.GetString(Decrypt(encryptedbytes));
-            return val;
+            return Encoding.UTF8.GetString(Decrypt(encryptedbytes));
         }
 
         public byte[] Encrypt(byte[] raw)
         {
             using (AesManaged csp = new AesManaged())
             {
-                if (e == null)
-                    e = GetCryptoTransform(csp, true);
+                if (encryptor == null)
+                    encryptor = GetCryptoTransform(csp, true);
 
-                var res = e.TransformFinalBlock(raw, 0, raw.Length);
+                var res = encryptor.TransformFinalBlock(raw, 0, raw.Length);
                 return res;
             }
         }
@@ -43,10 +41,10 @@ namespace App3
         {
             using (AesManaged csp = new AesManaged())
             {
-                if (d == null)
-                    d = GetCryptoTransform(csp, false);
+                if (decryptor == null)
+                    decryptor = GetCryptoTransform(csp, false);
 
-                var res = d.TransformFinalBlock(encrypted, 0, encrypted.Length);
+                var res = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
 
                 return res;
             }

@@ -29,15 +29,15 @@ namespace App3.Domain
         public byte[] Decrypt(byte[] encrypted)
         {
             // Decipher encrypted data
-            BCEngine b = new BCEngine(new AesEngine(), this._encoding, this._padding);
-            return b.Decrypt(encrypted, _key, Encoding.UTF8.GetBytes(iv));
+            BCEngine engine = new BCEngine(new AesEngine(), this._encoding, this._padding);
+            return engine.Decrypt(encrypted, _key, Encoding.UTF8.GetBytes(iv));
         }
 
         public byte[] Encrypt(byte[] raw)
         {
             //encrypt the bytes with BouncyCastle
-            BCEngine b = new BCEngine(new AesEngine(), this._encoding, this._padding);
-            return b.Encrypt(raw, _key, Encoding.UTF8.GetBytes(iv));
+            BCEngine engine = new BCEngine(new AesEngine(), this._encoding, this._padding);
+            return engine.Encrypt(raw, _key, Encoding.UTF8.GetBytes(iv));
         }
 
         public string EncryptString(string raw)
