@@ -153,8 +153,7 @@ namespace App3.JsonCommunication
                 var config = ProjectUtility.GetConfigString(UserInfo);
                 if (config != null)
                 {
-                    var jsonuser = config.ToString();
-                    return JsonConvert.DeserializeObject<UserInfoViewModel>(jsonuser);
+                    return JsonConvert.DeserializeObject<UserInfoViewModel>(config);
                 }
 
                 return new UserInfoViewModel();
@@ -188,8 +187,7 @@ namespace App3.JsonCommunication
                 dataStream.CopyTo(ms);
                 response.Close();
 
-                var toret = ms.ToArray();
-                return toret;
+                return ms.ToArray();
             }
             catch (WebException ex)
             {
@@ -233,8 +231,7 @@ namespace App3.JsonCommunication
                 dataStream.CopyTo(ms);
                 response.Close();
 
-                var toret = ms.ToArray();
-                return toret;
+                return ms.ToArray();
             }
             catch (WebException ex)
             {
