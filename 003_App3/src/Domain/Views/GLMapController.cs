@@ -746,7 +746,7 @@ namespace App3.Domain.Views
                 multirender.AddBaseRender(glexttext);
 
 
-                glexttext.Type_generic = 3;
+                glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
 
                 GLTransparent glFuni = new GLTransparent(multirender);
@@ -760,7 +760,7 @@ namespace App3.Domain.Views
                 glFuni.SetBitmatAndTexture(batracc, true, null);
                 multirender.AddBaseRender(glFuni);
 
-                glFuni.Type_generic = 2;
+                glFuni.Type_generic = (int)TypeGLBase.Racc;
 
 
                 listSelectable.Add(racc);
@@ -816,7 +816,7 @@ namespace App3.Domain.Views
             {
                 GLPath glpath;
                 IVector3[] pointsl = AddGLPathToRender(path, out glpath); 
-                glpath.Type_generic = 1;
+                glpath.Type_generic = (int)TypeGLBase.Path;
                 _listGLPaths.Add(glpath);
 
                 IVector3 rep = OTK.CreateVector3(0.0f, 0.0f, 0.0f);
@@ -842,7 +842,7 @@ namespace App3.Domain.Views
 
                     glFuni.SetBitmatAndTexture(batfuntext, false, null);
                     multirender.AddBaseRender(glFuni);
-                    glFuni.Type_generic = 6;
+                    glFuni.Type_generic = (int)TypeGLBase.Cube;
 
                 }
                 color = ColorFactory.FromColor(System.Drawing.Color.DarkGreen);
@@ -870,7 +870,7 @@ namespace App3.Domain.Views
             glexttext.Visible = false;
             multirender.AddBaseRender(glexttext);
 
-            glexttext.Type_generic = 3;
+            glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
 
             path.GLTag = glexttext;
@@ -1907,9 +1907,9 @@ namespace App3.Domain.Views
             glflag.AddToMR();
 
 
-            glflag.glhorizontal.Type_generic = 5;
-            glflag.glhorizontalText.Type_generic = 5;
-            glflag.glvertical.Type_generic = 4;
+            glflag.glhorizontal.Type_generic = (int)TypeGLBase.FlagsHoriz;
+            glflag.glhorizontalText.Type_generic = (int)TypeGLBase.FlagsHoriz;
+            glflag.glvertical.Type_generic = (int)TypeGLBase.FlagsVert;
         }
 
         void InitializeButtonPath()
@@ -2435,7 +2435,7 @@ namespace App3.Domain.Views
 
                     result.GLTag = glexttext;
 
-                    glexttext.Type_generic = 3;
+                    glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
                     _listGLPOIS.Add(glexttext);
 
@@ -2450,7 +2450,7 @@ namespace App3.Domain.Views
                     glFuni.SetBitmatAndTexture(batrestaurant, true, null);
 
 
-                    glFuni.Type_generic = 2;
+                    glFuni.Type_generic = (int)TypeGLBase.Racc;
 
                     _listGLPOIS.Add(glFuni);
                 }
@@ -2713,7 +2713,7 @@ namespace App3.Domain.Views
                 return;
 
             foreach (GLBase gb in multirender.ListGLBases)
-                if (gb.Type_generic == 6 || gb.Type_generic == 2 || gb.Type_generic == 1 || gb.Type_generic == 3)
+                if (gb.Type_generic == (int)TypeGLBase.Cube || gb.Type_generic == (int)TypeGLBase.Racc || gb.Type_generic == (int)TypeGLBase.Path || gb.Type_generic == (int)TypeGLBase.PathsTag)
                 {
                     objRemoved.Add(gb);
                 }
@@ -2861,7 +2861,7 @@ namespace App3.Domain.Views
             objRemoved.Clear();
 
             foreach (GLBase gb in multirender.ListGLBases)
-                if (gb.Type_generic == 6 || gb.Type_generic == 2 || gb.Type_generic == 1 || gb.Type_generic == 3)
+                if (gb.Type_generic == (int)TypeGLBase.Cube || gb.Type_generic == (int)TypeGLBase.Racc || gb.Type_generic == (int)TypeGLBase.Path || gb.Type_generic == (int)TypeGLBase.PathsTag)
                 {
                     objRemoved.Add(gb);
                 }
@@ -3367,12 +3367,12 @@ namespace App3.Domain.Views
         /// </summary>
         public void ModifyingModel(IGLBase gb, IMatrix4 Model)
         {
-            bool readytoapply = gb.Type_generic == 3;
-            bool readytoapplyraccordi = gb.Type_generic == 2;
-            bool animazionunifunivie = gb.Type_generic == 6;
+            bool readytoapply = gb.Type_generic == (int)TypeGLBase.PathsTag;
+            bool readytoapplyraccordi = gb.Type_generic == (int)TypeGLBase.Racc;
+            bool animazionunifunivie = gb.Type_generic == (int)TypeGLBase.Cube;
             bool isLocation = (object)gb == glLocation;
-            bool isflagv = gb.Type_generic == 4;
-            bool isflagh = gb.Type_generic == 5;
+            bool isflagv = gb.Type_generic == (int)TypeGLBase.FlagsVert;
+            bool isflagh = gb.Type_generic == (int)TypeGLBase.FlagsHoriz;
 
             bool scala = false;
 
