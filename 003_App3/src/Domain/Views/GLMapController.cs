@@ -477,14 +477,14 @@ namespace App3.Domain.Views
 
             glsliderplayer = new GLExtension.GLSliderPlayerEx(ProjectUtility.GetDarkGrayBackColor(), multirender);
             glsliderplayer.Setup(play, pause, horizbat, knob);
-            glsliderplayer.Initialize((int)(5), 5, 0);
+            glsliderplayer.Initialize(5, 5, 0);
             glsliderplayer.TouchPropagate = false;
             glsliderplayer.Destination = new RectangleF(gbRotateTranlate.Destination.Right, -1, slidewidth, slideseparation);
             glsliderplayer.ProgressChanged += Glsliderplayer_ProgressChanged;
 
             var knobsliderplayer = new BitmapAndTexture(ProjectUtility.LoadImageFromBundle("knob.png"), multirender, BitmapAndTexture.BATType.SHARED);
             glmarkerpositionflymode = new GL2DButton(multirender);
-            glmarkerpositionflymode.Initialize((int)knobsliderplayer.width, (int)knobsliderplayer.height, 0);
+            glmarkerpositionflymode.Initialize(knobsliderplayer.width, knobsliderplayer.height, 0);
         }
 
         private void Glsliderplayer_ProgressChanged(object sender, GLRendering.GLComponents.ProgressEventArgs e)
@@ -3253,7 +3253,7 @@ namespace App3.Domain.Views
 
             AfterMVPElaboration.Enqueue(new Action(() =>
             {
-                double distance = Math.Sqrt((double)(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z));
+                double distance = Math.Sqrt(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z);
                 float ratiofieldofview = (float)(distance / multirender._CameraView.EyeZ);
                 Console.WriteLine(string.Format("Ratiofieldofview: {0}", ratiofieldofview));
                 _ratiofieldofview = ratiofieldofview;
@@ -3293,7 +3293,7 @@ namespace App3.Domain.Views
 
             AfterMVPElaboration.Enqueue(new Action(() =>
             {
-                double distance = Math.Sqrt((double)(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z));
+                double distance = Math.Sqrt(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z);
                 float ratiofieldofview = (float)(distance / multirender._CameraView.EyeZ);
                 Console.WriteLine(string.Format("eye translated: x: {0} y: {1} z:{2}, actual distance from center: {3}", multirender._CameraView.EyeTranslated.X, multirender._CameraView.EyeTranslated.Y, multirender._CameraView.EyeTranslated.Z, distance));
                 _ratiofieldofview = ratiofieldofview;
@@ -3320,7 +3320,7 @@ namespace App3.Domain.Views
         public void ZoomWithScale(float scale, float initialfieldofview)
         {
 
-            this._ratiofieldofview = (float)multirender._CameraView.FieldOfView / initialfieldofview;
+            this._ratiofieldofview = multirender._CameraView.FieldOfView / initialfieldofview;
 
             // Squaring here makes the scale change faster than the field-of-view change.
             this._ratiofieldofview *= this._ratiofieldofview;
