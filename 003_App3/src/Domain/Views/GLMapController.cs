@@ -1012,7 +1012,7 @@ namespace App3.Domain.Views
 
 
 
-        public void PathSelector_PathSelected1(Path pathSelected)
+        public void PathSelector_PathSelectedToFly(Path pathSelected)
         {
             if (!bsearchpath)
                 return;
