@@ -673,7 +673,7 @@ namespace App3.Domain.Views
             if (Map.ActualMap.Treepoints != null)
             {
                 float ndim = 0.01f;
-                Random rreun = new Random();
+                Random random = new Random();
                 RectangleF[] litrees = new RectangleF[Map.ActualMap.Treepoints.Count];
                 float[] base_arrtreeCylString = new float[Map.ActualMap.Treepoints.Count];
                 float[] height_arrtreeCylString = new float[Map.ActualMap.Treepoints.Count];
@@ -685,7 +685,7 @@ namespace App3.Domain.Views
                     System.Drawing.Point p = Map.ActualMap.Treepoints[i];
 
                     base_arrtreeCylString[i] = (float)Map.ActualMap.GetScreenElevation((float)p.X / (float)Map.ActualMap.Width, (float)p.Y / (float)Map.ActualMap.Height);
-                    float cov = ((rreun.Next() % 3) / 100.0f);
+                    float cov = ((random.Next() % 3) / 100.0f);
 
                     height_arrtreeCylString[i] = base_arrtreeCylString[i] + (0.02f + cov) / exag;
 
@@ -720,12 +720,12 @@ namespace App3.Domain.Views
             foreach (Raccordo racc in listracc)
             {
 
-                GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+                GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
+                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
 
                 GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(racc.GetLngLat());
 
-                BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+                BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
                 float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
 
@@ -848,12 +848,12 @@ namespace App3.Domain.Views
                 color = ColorFactory.FromColor(System.Drawing.Color.DarkGreen);
             }
 
-            GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+            GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
+            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
 
             PointF mediumpoint = path.GetMediumScreenPoint();
 
-            BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+            BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
             float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
             // The label sits at the path's middle screen point. It is lifted 0.01 above the
@@ -2168,10 +2168,10 @@ namespace App3.Domain.Views
                 double maxb = max + (max - min) / 4;
 
 
-                ValuesPacket bha3 = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Altitude", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "m", "m", ProjectUtility.GetBlueGraphColor(), vhp, ProjectUtility.ArrayToList(width), null, maxb, hp.Min());
-                ValuesPacket bha4 = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Slope", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "%", "m", ProjectUtility.GetGreenGraphColor(), ProjectUtility.ArrayToList(hpendenzep), ProjectUtility.ArrayToList(width), null, 100, 0);
-                glgraph.AddPlot(bha3);
-                glgraph.AddPlot(bha4);
+                ValuesPacket altitudePacket = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Altitude", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "m", "m", ProjectUtility.GetBlueGraphColor(), vhp, ProjectUtility.ArrayToList(width), null, maxb, hp.Min());
+                ValuesPacket slopePacket = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Slope", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "%", "m", ProjectUtility.GetGreenGraphColor(), ProjectUtility.ArrayToList(hpendenzep), ProjectUtility.ArrayToList(width), null, 100, 0);
+                glgraph.AddPlot(altitudePacket);
+                glgraph.AddPlot(slopePacket);
 
 
 
@@ -2408,16 +2408,16 @@ namespace App3.Domain.Views
                 var lisr = _MapView.PlacesRootObjectHotels.results.Concat(_MapView.PlacesRootObjectRestaurants.results);
                 foreach (Result result in lisr)
                 {
-                    GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
+                    GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
 
                     // Names longer than 12 characters are cut to 12 and followed by "...".
                     string restname = result.name.Length < 12 ? result.name : result.name.Substring(0, 12) + "...";
 
 
-                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
                     GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(new LngLat(result.geometry.location.lng, result.geometry.location.lat));
 
-                    BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+                    BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
                     float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
 
@@ -2978,8 +2978,8 @@ namespace App3.Domain.Views
             this.lastrecpath = recpath;
             glgraph.ClearGraph();
 
-            var vba3 = recpath.GetTotalAltitudes().ToArray();
-            var vbr3 = recpath.GetTotalSpeeds().ToArray();
+            var altitudes = recpath.GetTotalAltitudes().ToArray();
+            var speeds = recpath.GetTotalSpeeds().ToArray();
 
             double[] hpendenza = ProjectUtility.GetPendenzeFromElevations(recpath.GetTotalSpeedsAndPos());
             double max = recpath.GetTotalMaxAltitude();
@@ -2991,15 +2991,15 @@ namespace App3.Domain.Views
 
 
             // Speed axis top is 1.5 × the recorded maximum, so the curve does not touch the frame.
-            var bba3 = new ValuesPacket(Translate("Altitude",10000), "", "m", "m", ProjectUtility.GetBlueGraphColor(), new List<double>(vba3), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, maxb, recpath.GetTotalMinAltitude());
-            var bbr3 = new ValuesPacket(Translate("Speed",10000), "", "km/h", "m", ProjectUtility.GetRedGraphColor(), new List<double>(vbr3), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, recpath.GetTotalMaxSpeed() * 3f / 2f, recpath.GetTotalMinSpeed());
+            var altitudePacket = new ValuesPacket(Translate("Altitude",10000), "", "m", "m", ProjectUtility.GetBlueGraphColor(), new List<double>(altitudes), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, maxb, recpath.GetTotalMinAltitude());
+            var speedPacket = new ValuesPacket(Translate("Speed",10000), "", "km/h", "m", ProjectUtility.GetRedGraphColor(), new List<double>(speeds), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, recpath.GetTotalMaxSpeed() * 3f / 2f, recpath.GetTotalMinSpeed());
 
-            var bbr4 = new ValuesPacket(Translate("Slope",10000), "", "%", "m", ProjectUtility.GetGreenGraphColor(), vhendenza, new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, 100, 0);
+            var slopePacket = new ValuesPacket(Translate("Slope",10000), "", "%", "m", ProjectUtility.GetGreenGraphColor(), vhendenza, new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, 100, 0);
 
 
-            glgraph.AddPlot(bba3);
-            glgraph.AddPlot(bbr3);
-            glgraph.AddPlot(bbr4);
+            glgraph.AddPlot(altitudePacket);
+            glgraph.AddPlot(speedPacket);
+            glgraph.AddPlot(slopePacket);
 
             if (recpath != null)
                 glreviewText.SetRecordedPath(recpath);
@@ -3245,8 +3245,8 @@ namespace App3.Domain.Views
             IVector4 veceye11scaled = OTK.CreateVector4(veceye1scaled, 1.0f);
             if (veceye1 != null && veceye1scaled != null)
             {
-                float xstep = -veceye11scaled.Z + veceye11.Z;
-                multirender._CameraView.TranslationView = multirender._CameraView.TranslationView.Sum(ProjectUtility.OTK.CreateVector3(0.0f, 0.0f, xstep));
+                float zstep = -veceye11scaled.Z + veceye11.Z;
+                multirender._CameraView.TranslationView = multirender._CameraView.TranslationView.Sum(ProjectUtility.OTK.CreateVector3(0.0f, 0.0f, zstep));
             }
 
 
