@@ -159,10 +159,8 @@ namespace App3.Domain.GLExtension
         protected override void ResizeChilds()
         {
             base.ResizeChilds();
-            // The names are swapped: hhalfbutton holds half the width and hfullbutton holds half
-            // the height.
-            float hhalfbutton = wbutton / 2;
-            float hfullbutton = hbutton / 2;
+            float halfwbutton = wbutton / 2;
+            float halfhbutton = hbutton / 2;
 
             // With hoffset 0.2 and htext 0.33 the labels start at 1.2, 1.73 and 2.26, and each is
             // indented by 0.07.
@@ -175,7 +173,7 @@ namespace App3.Domain.GLExtension
 
             glLevels.Destination = new RectangleF(0.90f, 1, 0.1f, background.Destination.Height / 2);
 
-            this.playbutton.Destination = new RectangleF(glLevels.Destination.Left - hhalfbutton, 1, hhalfbutton, hfullbutton);
+            this.playbutton.Destination = new RectangleF(glLevels.Destination.Left - halfwbutton, 1, halfwbutton, halfhbutton);
             foreach (GL2DButton glg in glgraphButtons)
                 glg.Destination = new RectangleF(0, speedText.InitialDestination.Bottom, wtext, htext * 3);
         }
