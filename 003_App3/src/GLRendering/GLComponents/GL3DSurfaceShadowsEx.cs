@@ -667,10 +667,10 @@ namespace GLRendering.GLComponents
                 while (true)
                 {
 
-                    var vvv = GetElevFromPoint(x, y, out xp, out yp, out slope, true);
+                    var elevation = GetElevFromPoint(x, y, out xp, out yp, out slope, true);
 
 
-                    actualrow.Add(new PixelInfo() { ISInside = this._isinside, Position = GLBase.OTK.CreateVector3(x, y, vvv), XText = xp, YText = yp, Slope = slope });
+                    actualrow.Add(new PixelInfo() { ISInside = this._isinside, Position = GLBase.OTK.CreateVector3(x, y, elevation), XText = xp, YText = yp, Slope = slope });
 
                     // The x step is clamped so the row always ends exactly on Destination.Right;
                     // the equality test that ends the loop depends on this clamp.
@@ -886,7 +886,7 @@ namespace GLRendering.GLComponents
 
 
             int incr = 0;
-            bool pointout = false;
+            bool previnside = false;
 
             for (int i = 0; i < actualrow.Count; i++)
             {
@@ -901,14 +901,14 @@ namespace GLRendering.GLComponents
                 // previous column was inside and the next column is inside (the last column counts
                 // as inside); otherwise 0, so the first and last inside columns of each row render
                 // as outside.
-                float f = (actualrow[i].ISInside > 0 && lastrowOrdered[i].ISInside > 0 && (pointout && pin)) ? actualrow[i].ISInside : 0;
+                float inside = (actualrow[i].ISInside > 0 && lastrowOrdered[i].ISInside > 0 && (previnside && pin)) ? actualrow[i].ISInside : 0;
 
 
 
                 // Each column adds its previous-row point first and its current-row point second,
                 // matching the strip order that AllocateBuffers and SetNormalBuffer assume: two
                 // vertices per column.
-                AddCouplePoints(lastrowOrdered[i], actualrow[i], f);
+                AddCouplePoints(lastrowOrdered[i], actualrow[i], inside);
 
 
 
@@ -920,7 +920,7 @@ namespace GLRendering.GLComponents
                 incr += 2;
 
 
-                pointout = actualrow[i].ISInside > 0;
+                previnside = actualrow[i].ISInside > 0;
 
 
             }
