@@ -45,8 +45,8 @@ namespace App3.Domain.GLExtension
                 // With three lines: the usable height is 0.9, each slot is 0.3, and each text is
                 // 0.25 high. Line 0 starts at y 0.65 and line 2 at y 0.05.
                 float margin = 0.05f;
-                float pwidth = 1 - 2 * margin;
-                float texthei = pwidth / texts.Length;
+                float pheight = 1 - 2 * margin;
+                float texthei = pheight / texts.Length;
                 float height = texthei - (0.05f);
                 // The font size is measured once from a sample string and reused after that, so
                 // later size changes do not rescale the text.
