@@ -48,10 +48,10 @@ namespace App3.Domain.Views
         private App3.Domain.Views.interfaces.IMainView Mainview;
         GLRotoTranslationAnimation.MyGLAnim ButtonViewModeAnim;
         private Task relaunchAnimationTask;
-        public GLMainController(App3.Domain.Views.interfaces.IMainView maincontroller,IMultiRender multirender) : base(multirender)
+        public GLMainController(App3.Domain.Views.interfaces.IMainView mainview,IMultiRender multirender) : base(multirender)
         {
             ButtonDisabled = false;
-            Mainview = maincontroller;
+            Mainview = mainview;
         }
 
         public void DidLoad()

@@ -23,9 +23,9 @@ namespace App3.Domain.Views
         public const string VERSIONMAPTABLE = "Version";
         private ISelectMapView SelectMapView;
         private ILocationManager LocationManager;
-        public SelectMapController(ISelectMapView SelectMapController)
+        public SelectMapController(ISelectMapView SelectMapView)
         {
-            this.SelectMapView = SelectMapController;
+            this.SelectMapView = SelectMapView;
             this.LocationManager = Mvx.IoCProvider.Resolve<ILocationManager>();
         }
         public void OnCreate()
