@@ -163,16 +163,16 @@ namespace App3.Domain.Views
             GLComponents.Interfaces.IColor colorwhiteBlue2 = ColorFactory.FromRGBA(66, 128, 223, 255);
             GLComponents.Interfaces.IColor ColorGreen = ColorFactory.FromRGBA(67, 245, 147, 255);
             GLComponents.Interfaces.IColor ColorZero = ColorFactory.FromRGBA(0, 0, 0, 0);
-            float v1 = 1.4f;
+            float width = 1.4f;
             float descalev = 0.075f;
             float vy = 0.6f;
 
             glback = new GL2DButton(MultiRender);
             glLogo = new GL2DButton(MultiRender);
-            glSelectedMap = new GLText2D((int)multirender.WFromPerc(v1), (int)multirender.HFromPerc(descalev), FontType.LIGHT, colorWhite, colorwhiteBlue, MultiRender, colorwhiteBlue);
+            glSelectedMap = new GLText2D((int)multirender.WFromPerc(width), (int)multirender.HFromPerc(descalev), FontType.LIGHT, colorWhite, colorwhiteBlue, MultiRender, colorwhiteBlue);
             glSelectedMap.PositionAfterDraw = PositionAfterDraw.JUSTAFTERIMAGE;
-            glSelectedMap.InitialDestination = new RectangleF(-0.7f, -0.7f, v1, descalev);
-            glUserInfo = new GLText2DWithImage((int)multirender.WFromPerc(v1), (int)multirender.HFromPerc(descalev), FontType.REGULAR, colorWhite, colorwhiteBlue, MultiRender, 3, 70);
+            glSelectedMap.InitialDestination = new RectangleF(-0.7f, -0.7f, width, descalev);
+            glUserInfo = new GLText2DWithImage((int)multirender.WFromPerc(width), (int)multirender.HFromPerc(descalev), FontType.REGULAR, colorWhite, colorwhiteBlue, MultiRender, 3, 70);
             glUserInfo.InitialDestination = new RectangleF(-0.9f, -0.9f, 1.8f, descalev);
             glUserInfo.PaddingFactor = 0.7f;
             glUserInfo.TouchClick += GlUserInfo_TouchClick;
@@ -208,14 +208,14 @@ namespace App3.Domain.Views
             float heightbutton = descalev * 1.4f;
             //--------------------------------------------
             // init button
-            int widthbutton = (int)multirender.WFromPerc(v1);
+            int widthbutton = (int)multirender.WFromPerc(width);
             int heightbuttonimage = (int)multirender.HFromPerc(descalev);
             var borblue = UtilityDomain.GetFilledImageWithBord(new Size(widthbutton, heightbuttonimage), colorwhiteBlue, colorwhiteBlue2, 4);
             var imborderblue = new BitmapAndTexture(borblue, MultiRender, BitmapAndTexture.BATType.RECTANGULAR);
             var fontsize = UtilityDomain.GetLabelFontSize(widthbutton, heightbuttonimage, "xxxxxxxxxxxxxxxxxxxx", 0, FontType.LIGHT, heightbuttonimage);
             for (int k = 0; k < vectbutton.Length; k++) //creo i pulsanti posizionandoli
             {
-                var r = new RectangleF(-0.7f, vy, v1, descalev);
+                var r = new RectangleF(-0.7f, vy, width, descalev);
                 vectbutton[k] = new GLText2D(widthbutton, heightbuttonimage, FontType.LIGHT, colorWhite, ColorFactory.FromColor(System.Drawing.Color.Transparent), MultiRender, colorBlue);
                 vectbutton[k].InitialDestination = r;
                 vectbutton[k].TouchedColor = ColorGreen;
@@ -225,7 +225,7 @@ namespace App3.Domain.Views
                 vectbutton[k].TouchUp += UIMainRendering_TouchUp;
                 vectbutton[k].Alpha = 0f;
                 var gl2db = new GL2DButton(MultiRender);
-                gl2db.Initialize((int)multirender.WFromPerc(v1), (int)multirender.HFromPerc(descalev), 0f);
+                gl2db.Initialize((int)multirender.WFromPerc(width), (int)multirender.HFromPerc(descalev), 0f);
                 // The border image is 1.4 times as tall as the text button and centred on it
                 // vertically.
                 gl2db.Destination = new RectangleF(r.Left, r.Top - (heightbutton - r.Height) / 2, r.Width, heightbutton);
@@ -266,12 +266,12 @@ namespace App3.Domain.Views
             // The free map button is twice a row tall, and its width comes from the image's aspect
             // ratio.
             descalev*=2;
-            v1 = descalev * imBefreemap.width / imBefreemap.height / multirender.WidthHeightRatio;
+            width = descalev * imBefreemap.width / imBefreemap.height / multirender.WidthHeightRatio;
             glFreeMapButton = new GL2DButton(multirender);
-            glFreeMapButton.Initialize((int)multirender.WFromPerc(v1), (int)multirender.HFromPerc(descalev), 0f);
+            glFreeMapButton.Initialize((int)multirender.WFromPerc(width), (int)multirender.HFromPerc(descalev), 0f);
             // Centred horizontally and placed halfway in the gap between the selected map label
             // and the Terms of Use button.
-            glFreeMapButton.Destination =  new System.Drawing.RectangleF(-v1 / 2, glSelectedMap.InitialDestination.Bottom + 0.5f * (GlTermsOfUse.Destination.Top - glSelectedMap.InitialDestination.Bottom - descalev), v1, descalev);
+            glFreeMapButton.Destination =  new System.Drawing.RectangleF(-width / 2, glSelectedMap.InitialDestination.Bottom + 0.5f * (GlTermsOfUse.Destination.Top - glSelectedMap.InitialDestination.Bottom - descalev), width, descalev);
             glFreeMapButton.SetBitmatAndTexture(imBefreemap, true);
             multirender.AddBaseRender(glFreeMapButton);
             glFreeMapButton.TouchClick += GlFreeMapButton_TouchClick;
