@@ -165,12 +165,12 @@ namespace App3.Domain.GLExtension
             y = Destination.Top + (ypos2 / Height * Destination.Height);
             listBuffer.Add(OTK.CreateVector3(x, y, zpos2));
 
-            float tx = (float)((float)xpos1 * XXScaleFactor);
+            float tx = xpos1 * XXScaleFactor;
             // Texture V is flipped so that grid row 0 maps to the top of the texture.
-            float ty = 1.0f - (float)((float)ypos1 * YYScaleFactor);
+            float ty = 1.0f - ypos1 * YYScaleFactor;
             listBufferT.Add(OTK.CreateVector2(tx, ty));
-            tx = (float)((float)xpos2 * XXScaleFactor);
-            ty = 1.0f - (float)((float)ypos2 * YYScaleFactor);
+            tx = xpos2 * XXScaleFactor;
+            ty = 1.0f - ypos2 * YYScaleFactor;
             listBufferT.Add(OTK.CreateVector2(tx, ty));
         }
 
