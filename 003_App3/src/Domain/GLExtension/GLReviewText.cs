@@ -318,19 +318,19 @@ namespace App3.Domain.GLExtension
         /// </summary>
         private float WPerc( float val)
         {
-            return val / (float)Width;
+            return val / Width;
         }
         private float HPerc(float val)
         {
-            return val / (float)Height;
+            return val / Height;
         }
         private float WFromPerc(float perc)
         {
-            return perc * (float)Width;
+            return perc * Width;
         }
         private float HFromPerc(float perc)
         {
-            return perc * (float)Height;
+            return perc * Height;
         }
 
         /// <summary>
@@ -346,14 +346,14 @@ namespace App3.Domain.GLExtension
             // in the loop below, from zero for each run.
             max = 0;
             mean = 0;
-            double[] vals = ProjectUtility.GetPendenzeFromElevations(speeds); performance = ProjectUtility.GetPerformanceFromRecordedPath(rp);
-            foreach (double d in vals)
+            double[] slopes = ProjectUtility.GetPendenzeFromElevations(speeds); performance = ProjectUtility.GetPerformanceFromRecordedPath(rp);
+            foreach (double d in slopes)
             {
                 if (d > max)
                     max = d;
                 mean += d;
             }
-            mean /= vals.Length;
+            mean /= slopes.Length;
             start = rp.GetAt(0).StartTime;
             // Duration runs from the first segment's start to the last segment's end, so pauses
             // between segments are included.
