@@ -184,13 +184,13 @@ namespace App3.Domain.GLExtension{
 
 				for(int i = 0; i < gltexts.Length; i++)
 				{
-					int scitile=i;
+					int row=i;
 					xleft = leftoffset;
 					// Indices 0-2 go in the left column and 3-5 in the right column at x = 0.5 +
 					// leftoffset. Rows sit at y = 0.06, 0.29 and 0.52.
 					if(i > 2)
 					{
-						scitile -= 3;
+						row -= 3;
 						xleft = 0.5f+leftoffset;
 					}
 					// A later set replaces the labels of the one before.
@@ -206,7 +206,7 @@ namespace App3.Domain.GLExtension{
 					gltexts[i].ForceFontSize(size);
 					gltexts[i].PositionAfterDraw = POSITIONREMAINWITHOUTSCALING;
 					AddChild(gltexts[i]);
-					gltexts[i].InitialDestination = new RectangleF(new PointF(xleft, topoffset+(htext+hinter) * (scitile)),
+					gltexts[i].InitialDestination = new RectangleF(new PointF(xleft, topoffset+(htext+hinter) * (row)),
 					                                new SizeF(wperc,hperc));
 
 				}
