@@ -684,7 +684,7 @@ namespace App3.Domain.Views
                 {
                     System.Drawing.Point p = Map.ActualMap.Treepoints[i];
 
-                    base_arrtreeCylString[i] = (float)Map.ActualMap.GetScreenElevation((float)p.X / (float)Map.ActualMap.Width, (float)p.Y / (float)Map.ActualMap.Height);
+                    base_arrtreeCylString[i] = Map.ActualMap.GetScreenElevation((float)p.X / (float)Map.ActualMap.Width, (float)p.Y / (float)Map.ActualMap.Height);
                     float cov = ((random.Next() % 3) / 100.0f);
 
                     height_arrtreeCylString[i] = base_arrtreeCylString[i] + (0.02f + cov) / exag;
