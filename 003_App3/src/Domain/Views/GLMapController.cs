@@ -48,7 +48,7 @@ namespace App3.Domain.Views
         GLRotoTranslationAnimation RotationAnimationViewMode;
         GLRotoTranslationAnimation PanelAnimation;
 
-        GLAlphaAnimation MakeVisibleAnim3, MakeInvisibleAnim3, MakeInvisibleGLPathButtons, MakeVisibleGLPathButtons;
+        GLAlphaAnimation MakeVisibleWeather, MakeInvisibleWeather, MakeInvisibleGLPathButtons, MakeVisibleGLPathButtons;
 
         AlphaAnimationToggle AlphaAnimationToggleWeather;
         AlphaAnimationToggle AlphaAnimationTogglePathButtons;
@@ -314,12 +314,12 @@ namespace App3.Domain.Views
 
             _listGLPaths = new List<IGLBase>();
 
-            MakeVisibleAnim3 = new GLAlphaAnimation(25, 0.03f);
-            MakeInvisibleAnim3 = new GLAlphaAnimation(25, 0.03f);
+            MakeVisibleWeather = new GLAlphaAnimation(25, 0.03f);
+            MakeInvisibleWeather = new GLAlphaAnimation(25, 0.03f);
 
-            MakeVisibleAnim3.StartAlpha = 0.0f; MakeVisibleAnim3.FinalAlpha = 1.0f;
-            MakeInvisibleAnim3.FinalAlpha = 0.0f; MakeInvisibleAnim3.StartAlpha = 1.0f;
-            AlphaAnimationToggleWeather = new AlphaAnimationToggle(MakeVisibleAnim3, MakeInvisibleAnim3, 9000);
+            MakeVisibleWeather.StartAlpha = 0.0f; MakeVisibleWeather.FinalAlpha = 1.0f;
+            MakeInvisibleWeather.FinalAlpha = 0.0f; MakeInvisibleWeather.StartAlpha = 1.0f;
+            AlphaAnimationToggleWeather = new AlphaAnimationToggle(MakeVisibleWeather, MakeInvisibleWeather, 9000);
 
             PanelAnimation = new GLRotoTranslationAnimation(10, 0.03f);
             CubeAnimation = new GLRotoTranslationAnimation(10, 0.001f);
@@ -2230,8 +2230,8 @@ namespace App3.Domain.Views
                 // Times are formatted with the 12-hour "hh" pattern and a fixed AM/PM suffix.
                 weatherinfo.SetIconAndSunRise(batsonrise, wm.sys.Sunrise.ToString("hh:mm") + " AM");
                 weatherinfo.SetIconAndSunSet(batsunset, wm.sys.Sunset.ToString("hh:mm") + " PM");
-                MakeVisibleAnim3.AddGLBase(weatherinfo);
-                MakeInvisibleAnim3.AddGLBase(weatherinfo);
+                MakeVisibleWeather.AddGLBase(weatherinfo);
+                MakeInvisibleWeather.AddGLBase(weatherinfo);
                 weatherinfo.Visible = false;
                 multirender.AddBaseRender(weatherinfo);
 
