@@ -48,7 +48,7 @@ namespace App3.Domain.Views
         GLRotoTranslationAnimation RotationAnimationViewMode;
         GLRotoTranslationAnimation PanelAnimation;
 
-        GLAlphaAnimation MakeVisibleAnim3, MakeInvisibleAnim3, MakeInvisibleGLPathButtons, MakeVisibleGLPathButtons;
+        GLAlphaAnimation MakeVisibleWeather, MakeInvisibleWeather, MakeInvisibleGLPathButtons, MakeVisibleGLPathButtons;
 
         AlphaAnimationToggle AlphaAnimationToggleWeather;
         AlphaAnimationToggle AlphaAnimationTogglePathButtons;
@@ -314,12 +314,12 @@ namespace App3.Domain.Views
 
             _listGLPaths = new List<IGLBase>();
 
-            MakeVisibleAnim3 = new GLAlphaAnimation(25, 0.03f);
-            MakeInvisibleAnim3 = new GLAlphaAnimation(25, 0.03f);
+            MakeVisibleWeather = new GLAlphaAnimation(25, 0.03f);
+            MakeInvisibleWeather = new GLAlphaAnimation(25, 0.03f);
 
-            MakeVisibleAnim3.StartAlpha = 0.0f; MakeVisibleAnim3.FinalAlpha = 1.0f;
-            MakeInvisibleAnim3.FinalAlpha = 0.0f; MakeInvisibleAnim3.StartAlpha = 1.0f;
-            AlphaAnimationToggleWeather = new AlphaAnimationToggle(MakeVisibleAnim3, MakeInvisibleAnim3, 9000);
+            MakeVisibleWeather.StartAlpha = 0.0f; MakeVisibleWeather.FinalAlpha = 1.0f;
+            MakeInvisibleWeather.FinalAlpha = 0.0f; MakeInvisibleWeather.StartAlpha = 1.0f;
+            AlphaAnimationToggleWeather = new AlphaAnimationToggle(MakeVisibleWeather, MakeInvisibleWeather, 9000);
 
             PanelAnimation = new GLRotoTranslationAnimation(10, 0.03f);
             CubeAnimation = new GLRotoTranslationAnimation(10, 0.001f);
@@ -477,14 +477,14 @@ namespace App3.Domain.Views
 
             glsliderplayer = new GLExtension.GLSliderPlayerEx(ProjectUtility.GetDarkGrayBackColor(), multirender);
             glsliderplayer.Setup(play, pause, horizbat, knob);
-            glsliderplayer.Initialize((int)(5), 5, 0);
+            glsliderplayer.Initialize(5, 5, 0);
             glsliderplayer.TouchPropagate = false;
             glsliderplayer.Destination = new RectangleF(gbRotateTranlate.Destination.Right, -1, slidewidth, slideseparation);
             glsliderplayer.ProgressChanged += Glsliderplayer_ProgressChanged;
 
             var knobsliderplayer = new BitmapAndTexture(ProjectUtility.LoadImageFromBundle("knob.png"), multirender, BitmapAndTexture.BATType.SHARED);
             glmarkerpositionflymode = new GL2DButton(multirender);
-            glmarkerpositionflymode.Initialize((int)knobsliderplayer.width, (int)knobsliderplayer.height, 0);
+            glmarkerpositionflymode.Initialize(knobsliderplayer.width, knobsliderplayer.height, 0);
         }
 
         private void Glsliderplayer_ProgressChanged(object sender, GLRendering.GLComponents.ProgressEventArgs e)
@@ -673,7 +673,7 @@ namespace App3.Domain.Views
             if (Map.ActualMap.Treepoints != null)
             {
                 float ndim = 0.01f;
-                Random rreun = new Random();
+                Random random = new Random();
                 RectangleF[] litrees = new RectangleF[Map.ActualMap.Treepoints.Count];
                 float[] base_arrtreeCylString = new float[Map.ActualMap.Treepoints.Count];
                 float[] height_arrtreeCylString = new float[Map.ActualMap.Treepoints.Count];
@@ -684,8 +684,8 @@ namespace App3.Domain.Views
                 {
                     System.Drawing.Point p = Map.ActualMap.Treepoints[i];
 
-                    base_arrtreeCylString[i] = (float)Map.ActualMap.GetScreenElevation((float)p.X / (float)Map.ActualMap.Width, (float)p.Y / (float)Map.ActualMap.Height);
-                    float cov = ((rreun.Next() % 3) / 100.0f);
+                    base_arrtreeCylString[i] = Map.ActualMap.GetScreenElevation((float)p.X / (float)Map.ActualMap.Width, (float)p.Y / (float)Map.ActualMap.Height);
+                    float cov = ((random.Next() % 3) / 100.0f);
 
                     height_arrtreeCylString[i] = base_arrtreeCylString[i] + (0.02f + cov) / exag;
 
@@ -720,12 +720,12 @@ namespace App3.Domain.Views
             foreach (Raccordo racc in listracc)
             {
 
-                GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+                GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
+                UtilityDomain.GenerateStrokedLabels(racc.Name, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
 
                 GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(racc.GetLngLat());
 
-                BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+                BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
                 float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
 
@@ -746,7 +746,7 @@ namespace App3.Domain.Views
                 multirender.AddBaseRender(glexttext);
 
 
-                glexttext.Type_generic = 3;
+                glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
 
                 GLTransparent glFuni = new GLTransparent(multirender);
@@ -760,7 +760,7 @@ namespace App3.Domain.Views
                 glFuni.SetBitmatAndTexture(batracc, true, null);
                 multirender.AddBaseRender(glFuni);
 
-                glFuni.Type_generic = 2;
+                glFuni.Type_generic = (int)TypeGLBase.Racc;
 
 
                 listSelectable.Add(racc);
@@ -816,7 +816,7 @@ namespace App3.Domain.Views
             {
                 GLPath glpath;
                 IVector3[] pointsl = AddGLPathToRender(path, out glpath); 
-                glpath.Type_generic = 1;
+                glpath.Type_generic = (int)TypeGLBase.Path;
                 _listGLPaths.Add(glpath);
 
                 IVector3 rep = OTK.CreateVector3(0.0f, 0.0f, 0.0f);
@@ -842,18 +842,18 @@ namespace App3.Domain.Views
 
                     glFuni.SetBitmatAndTexture(batfuntext, false, null);
                     multirender.AddBaseRender(glFuni);
-                    glFuni.Type_generic = 6;
+                    glFuni.Type_generic = (int)TypeGLBase.Cube;
 
                 }
                 color = ColorFactory.FromColor(System.Drawing.Color.DarkGreen);
             }
 
-            GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
-            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+            GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
+            UtilityDomain.GenerateStrokedLabels(path.PathNameShort, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, color, ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
 
             PointF mediumpoint = path.GetMediumScreenPoint();
 
-            BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+            BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
             float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
             // The label sits at the path's middle screen point. It is lifted 0.01 above the
@@ -870,7 +870,7 @@ namespace App3.Domain.Views
             glexttext.Visible = false;
             multirender.AddBaseRender(glexttext);
 
-            glexttext.Type_generic = 3;
+            glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
 
             path.GLTag = glexttext;
@@ -1012,7 +1012,7 @@ namespace App3.Domain.Views
 
 
 
-        public void PathSelector_PathSelected1(Path pathSelected)
+        public void PathSelector_PathSelectedToFly(Path pathSelected)
         {
             if (!bsearchpath)
                 return;
@@ -1907,9 +1907,9 @@ namespace App3.Domain.Views
             glflag.AddToMR();
 
 
-            glflag.glhorizontal.Type_generic = 5;
-            glflag.glhorizontalText.Type_generic = 5;
-            glflag.glvertical.Type_generic = 4;
+            glflag.glhorizontal.Type_generic = (int)TypeGLBase.FlagsHoriz;
+            glflag.glhorizontalText.Type_generic = (int)TypeGLBase.FlagsHoriz;
+            glflag.glvertical.Type_generic = (int)TypeGLBase.FlagsVert;
         }
 
         void InitializeButtonPath()
@@ -2168,10 +2168,10 @@ namespace App3.Domain.Views
                 double maxb = max + (max - min) / 4;
 
 
-                ValuesPacket bha3 = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Altitude", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "m", "m", ProjectUtility.GetBlueGraphColor(), vhp, ProjectUtility.ArrayToList(width), null, maxb, hp.Min());
-                ValuesPacket bha4 = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Slope", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "%", "m", ProjectUtility.GetGreenGraphColor(), ProjectUtility.ArrayToList(hpendenzep), ProjectUtility.ArrayToList(width), null, 100, 0);
-                glgraph.AddPlot(bha3);
-                glgraph.AddPlot(bha4);
+                ValuesPacket altitudePacket = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Altitude", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "m", "m", ProjectUtility.GetBlueGraphColor(), vhp, ProjectUtility.ArrayToList(width), null, maxb, hp.Min());
+                ValuesPacket slopePacket = new ValuesPacket(string.Format("{2}: {1}, {0}", Translate("Slope", 10000), _selectedPath.GetNameComplete(), Translate("Track", 10000)), " ", "%", "m", ProjectUtility.GetGreenGraphColor(), ProjectUtility.ArrayToList(hpendenzep), ProjectUtility.ArrayToList(width), null, 100, 0);
+                glgraph.AddPlot(altitudePacket);
+                glgraph.AddPlot(slopePacket);
 
 
 
@@ -2230,8 +2230,8 @@ namespace App3.Domain.Views
                 // Times are formatted with the 12-hour "hh" pattern and a fixed AM/PM suffix.
                 weatherinfo.SetIconAndSunRise(batsonrise, wm.sys.Sunrise.ToString("hh:mm") + " AM");
                 weatherinfo.SetIconAndSunSet(batsunset, wm.sys.Sunset.ToString("hh:mm") + " PM");
-                MakeVisibleAnim3.AddGLBase(weatherinfo);
-                MakeInvisibleAnim3.AddGLBase(weatherinfo);
+                MakeVisibleWeather.AddGLBase(weatherinfo);
+                MakeInvisibleWeather.AddGLBase(weatherinfo);
                 weatherinfo.Visible = false;
                 multirender.AddBaseRender(weatherinfo);
 
@@ -2408,16 +2408,16 @@ namespace App3.Domain.Views
                 var lisr = _MapView.PlacesRootObjectHotels.results.Concat(_MapView.PlacesRootObjectRestaurants.results);
                 foreach (Result result in lisr)
                 {
-                    GLRendering.GLComponents.Interfaces.ILabel bb = null, cc = null;
+                    GLRendering.GLComponents.Interfaces.ILabel normalLabel = null, strokedLabel = null;
 
                     // Names longer than 12 characters are cut to 12 and followed by "...".
                     string restname = result.name.Length < 12 ? result.name : result.name.Substring(0, 12) + "...";
 
 
-                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out bb, out cc);
+                    UtilityDomain.GenerateStrokedLabels(restname, 0, GLRendering.GLComponents.Interfaces.FontType.MEDIUM, 18f, true, 3f, ColorFactory.FromRGBA(82, 42, 114, 255), ColorFactory.FromColor(System.Drawing.Color.White), ColorFactory.FromArgb(0, 0, 0, 0), out normalLabel, out strokedLabel);
                     GLComponents.Models.IVector3 posflag = Map.ActualMap.GetScreenPointFromLngLat(new LngLat(result.geometry.location.lng, result.geometry.location.lat));
 
-                    BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(bb, cc), multirender, BitmapAndTexture.BATType.SHARED);
+                    BitmapAndTexture bmpR = new BitmapAndTexture(UtilityDomain.GetImageFromLabels(normalLabel, strokedLabel), multirender, BitmapAndTexture.BATType.SHARED);
 
                     float labelwidth = hlabel / bmpR.UIBmp.Size.Height * bmpR.UIBmp.Size.Width;
 
@@ -2435,7 +2435,7 @@ namespace App3.Domain.Views
 
                     result.GLTag = glexttext;
 
-                    glexttext.Type_generic = 3;
+                    glexttext.Type_generic = (int)TypeGLBase.PathsTag;
 
                     _listGLPOIS.Add(glexttext);
 
@@ -2450,7 +2450,7 @@ namespace App3.Domain.Views
                     glFuni.SetBitmatAndTexture(batrestaurant, true, null);
 
 
-                    glFuni.Type_generic = 2;
+                    glFuni.Type_generic = (int)TypeGLBase.Racc;
 
                     _listGLPOIS.Add(glFuni);
                 }
@@ -2713,7 +2713,7 @@ namespace App3.Domain.Views
                 return;
 
             foreach (GLBase gb in multirender.ListGLBases)
-                if (gb.Type_generic == 6 || gb.Type_generic == 2 || gb.Type_generic == 1 || gb.Type_generic == 3)
+                if (gb.Type_generic == (int)TypeGLBase.Cube || gb.Type_generic == (int)TypeGLBase.Racc || gb.Type_generic == (int)TypeGLBase.Path || gb.Type_generic == (int)TypeGLBase.PathsTag)
                 {
                     objRemoved.Add(gb);
                 }
@@ -2861,7 +2861,7 @@ namespace App3.Domain.Views
             objRemoved.Clear();
 
             foreach (GLBase gb in multirender.ListGLBases)
-                if (gb.Type_generic == 6 || gb.Type_generic == 2 || gb.Type_generic == 1 || gb.Type_generic == 3)
+                if (gb.Type_generic == (int)TypeGLBase.Cube || gb.Type_generic == (int)TypeGLBase.Racc || gb.Type_generic == (int)TypeGLBase.Path || gb.Type_generic == (int)TypeGLBase.PathsTag)
                 {
                     objRemoved.Add(gb);
                 }
@@ -2978,8 +2978,8 @@ namespace App3.Domain.Views
             this.lastrecpath = recpath;
             glgraph.ClearGraph();
 
-            var vba3 = recpath.GetTotalAltitudes().ToArray();
-            var vbr3 = recpath.GetTotalSpeeds().ToArray();
+            var altitudes = recpath.GetTotalAltitudes().ToArray();
+            var speeds = recpath.GetTotalSpeeds().ToArray();
 
             double[] hpendenza = ProjectUtility.GetPendenzeFromElevations(recpath.GetTotalSpeedsAndPos());
             double max = recpath.GetTotalMaxAltitude();
@@ -2991,15 +2991,15 @@ namespace App3.Domain.Views
 
 
             // Speed axis top is 1.5 × the recorded maximum, so the curve does not touch the frame.
-            var bba3 = new ValuesPacket(Translate("Altitude",10000), "", "m", "m", ProjectUtility.GetBlueGraphColor(), new List<double>(vba3), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, maxb, recpath.GetTotalMinAltitude());
-            var bbr3 = new ValuesPacket(Translate("Speed",10000), "", "km/h", "m", ProjectUtility.GetRedGraphColor(), new List<double>(vbr3), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, recpath.GetTotalMaxSpeed() * 3f / 2f, recpath.GetTotalMinSpeed());
+            var altitudePacket = new ValuesPacket(Translate("Altitude",10000), "", "m", "m", ProjectUtility.GetBlueGraphColor(), new List<double>(altitudes), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, maxb, recpath.GetTotalMinAltitude());
+            var speedPacket = new ValuesPacket(Translate("Speed",10000), "", "km/h", "m", ProjectUtility.GetRedGraphColor(), new List<double>(speeds), new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, recpath.GetTotalMaxSpeed() * 3f / 2f, recpath.GetTotalMinSpeed());
 
-            var bbr4 = new ValuesPacket(Translate("Slope",10000), "", "%", "m", ProjectUtility.GetGreenGraphColor(), vhendenza, new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, 100, 0);
+            var slopePacket = new ValuesPacket(Translate("Slope",10000), "", "%", "m", ProjectUtility.GetGreenGraphColor(), vhendenza, new List<double>(new double[] { 0, recpath.GetDistanceTraveled() }), null, 100, 0);
 
 
-            glgraph.AddPlot(bba3);
-            glgraph.AddPlot(bbr3);
-            glgraph.AddPlot(bbr4);
+            glgraph.AddPlot(altitudePacket);
+            glgraph.AddPlot(speedPacket);
+            glgraph.AddPlot(slopePacket);
 
             if (recpath != null)
                 glreviewText.SetRecordedPath(recpath);
@@ -3245,15 +3245,15 @@ namespace App3.Domain.Views
             IVector4 veceye11scaled = OTK.CreateVector4(veceye1scaled, 1.0f);
             if (veceye1 != null && veceye1scaled != null)
             {
-                float xstep = -veceye11scaled.Z + veceye11.Z;
-                multirender._CameraView.TranslationView = multirender._CameraView.TranslationView.Sum(ProjectUtility.OTK.CreateVector3(0.0f, 0.0f, xstep));
+                float zstep = -veceye11scaled.Z + veceye11.Z;
+                multirender._CameraView.TranslationView = multirender._CameraView.TranslationView.Sum(ProjectUtility.OTK.CreateVector3(0.0f, 0.0f, zstep));
             }
 
 
 
             AfterMVPElaboration.Enqueue(new Action(() =>
             {
-                double distance = Math.Sqrt((double)(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z));
+                double distance = Math.Sqrt(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z);
                 float ratiofieldofview = (float)(distance / multirender._CameraView.EyeZ);
                 Console.WriteLine(string.Format("Ratiofieldofview: {0}", ratiofieldofview));
                 _ratiofieldofview = ratiofieldofview;
@@ -3293,7 +3293,7 @@ namespace App3.Domain.Views
 
             AfterMVPElaboration.Enqueue(new Action(() =>
             {
-                double distance = Math.Sqrt((double)(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z));
+                double distance = Math.Sqrt(multirender._CameraView.EyeTranslated.X * multirender._CameraView.EyeTranslated.X + multirender._CameraView.EyeTranslated.Y * multirender._CameraView.EyeTranslated.Y + multirender._CameraView.EyeTranslated.Z * multirender._CameraView.EyeTranslated.Z);
                 float ratiofieldofview = (float)(distance / multirender._CameraView.EyeZ);
                 Console.WriteLine(string.Format("eye translated: x: {0} y: {1} z:{2}, actual distance from center: {3}", multirender._CameraView.EyeTranslated.X, multirender._CameraView.EyeTranslated.Y, multirender._CameraView.EyeTranslated.Z, distance));
                 _ratiofieldofview = ratiofieldofview;
@@ -3320,7 +3320,7 @@ namespace App3.Domain.Views
         public void ZoomWithScale(float scale, float initialfieldofview)
         {
 
-            this._ratiofieldofview = (float)multirender._CameraView.FieldOfView / initialfieldofview;
+            this._ratiofieldofview = multirender._CameraView.FieldOfView / initialfieldofview;
 
             // Squaring here makes the scale change faster than the field-of-view change.
             this._ratiofieldofview *= this._ratiofieldofview;
@@ -3367,12 +3367,12 @@ namespace App3.Domain.Views
         /// </summary>
         public void ModifyingModel(IGLBase gb, IMatrix4 Model)
         {
-            bool readytoapply = gb.Type_generic == 3;
-            bool readytoapplyraccordi = gb.Type_generic == 2;
-            bool animazionunifunivie = gb.Type_generic == 6;
+            bool readytoapply = gb.Type_generic == (int)TypeGLBase.PathsTag;
+            bool readytoapplyraccordi = gb.Type_generic == (int)TypeGLBase.Racc;
+            bool animazionunifunivie = gb.Type_generic == (int)TypeGLBase.Cube;
             bool isLocation = (object)gb == glLocation;
-            bool isflagv = gb.Type_generic == 4;
-            bool isflagh = gb.Type_generic == 5;
+            bool isflagv = gb.Type_generic == (int)TypeGLBase.FlagsVert;
+            bool isflagh = gb.Type_generic == (int)TypeGLBase.FlagsHoriz;
 
             bool scala = false;
 
