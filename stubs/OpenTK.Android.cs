@@ -1,6 +1,6 @@
 // Stand-in for Xamarin's OpenTK-1.0 on Android: OpenTK.Platform.Android.AndroidGameView (a View whose GL surface is
-// an OpenTK 2.0 GameWindow, an X window under Xvfb) and AndroidGraphicsMode, plus the names OpenTK 2.0 lacks:
-// OpenTK.Graphics.GLVersion and OpenTK.Graphics.ES20.ExtOes.
+// an OpenTK 2.0 GameWindow, an X window under Xvfb) and AndroidGraphicsMode, plus the name OpenTK 2.0 lacks:
+// OpenTK.Graphics.GLVersion.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -16,11 +16,6 @@ using Stubs;
 namespace OpenTK.Graphics
 {
     public enum GLVersion { ES2 = 2 }
-}
-
-namespace OpenTK.Graphics.ES20
-{
-    public enum ExtOes { Linear = 0x2601, Repeat = 0x2901, ClampToEdge = 0x812F }
 }
 
 namespace OpenTK.Platform.Android
