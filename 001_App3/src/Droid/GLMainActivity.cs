@@ -87,9 +87,9 @@ namespace App3.Droid
 			// Reading the error code clears any pending GL error so earlier failures are not
 			// attributed to this upload.
 			GL.GetError();
-            GL.GenTextures(1, out int ib);
+            GL.GenTextures(1, out int textureId);
             GL.GetError();
-            GL.BindTexture(TextureTarget.Texture2D, ib);
+            GL.BindTexture(TextureTarget.Texture2D, textureId);
             GL.GetError();
 
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.Repeat);
@@ -121,14 +121,14 @@ namespace App3.Droid
 			GL.GenerateMipmap(TextureTarget.Texture2D);
 			GL.GetError();
 
-			return ib;
+			return textureId;
         }
 
         static int LoadT32(IImage image) {
             GL.GetError();
-            GL.GenTextures(1, out int ib);
+            GL.GenTextures(1, out int textureId);
             GL.GetError();
-            GL.BindTexture(TextureTarget.Texture2D, ib);
+            GL.BindTexture(TextureTarget.Texture2D, textureId);
             GL.GetError();
 
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.Repeat);
@@ -149,7 +149,7 @@ namespace App3.Droid
             // after the upload.
             flipped.Dispose();
 
-            return ib;
+            return textureId;
         }
 
         static Bitmap flipY(Bitmap src) {
