@@ -127,7 +127,6 @@ namespace App3.Droid.GLViews
             _CameraView = new GLMapCameraView();
             sizereceiver = context;
             actualStatus = Status.STATUS_FREE;
-            DisplayMetrics displayMetrics = new DisplayMetrics();
             density = ((Activity)Context).ApplicationContext.Resources.DisplayMetrics.Density;
         }
 
@@ -187,7 +186,7 @@ namespace App3.Droid.GLViews
                     ShadowMapDirty = true;
                     br.ShadowMappingEnableChanged += Br_ShadowMappingEnableChanged;
                     list.Add(br);
-                    ((IGLBase)br).FireAddedToMultirender(new EventArgs());
+                    br.FireAddedToMultirender(new EventArgs());
                     SetOnTopPriorityObjects();
                 }
             });
@@ -207,7 +206,7 @@ namespace App3.Droid.GLViews
                     ShadowMapDirty = true;
                     br.ShadowMappingEnableChanged += Br_ShadowMappingEnableChanged;
                     list.Insert(position, br);
-                    ((IGLBase)br).FireAddedToMultirender(new EventArgs());
+                    br.FireAddedToMultirender(new EventArgs());
                 }
             });
         }
@@ -246,9 +245,6 @@ namespace App3.Droid.GLViews
             //come applicarle in modo che ti mostri anche l'altro cubo.
 
             SetupPerspective();
-
-            var test = Looper.MyLooper();
-            var main = Looper.MainLooper;
 
             PreLoadShaders();
             SetBuffers();
@@ -297,7 +293,6 @@ namespace App3.Droid.GLViews
         /// </summary>
         protected virtual void BeforeDrawing()
         {
-            int count = ActionBeforeDrawing.Count;
             while (ActionBeforeDrawing.Count > 0)
             {
                 if (ActionBeforeDrawing.TryDequeue(out var action))
@@ -317,7 +312,7 @@ namespace App3.Droid.GLViews
         /// </summary>
         private void TransformAndRenderGBList(List<IGLBase> list, Matrix4 Projection, Matrix4 View, ObjectToRender Render)
         {
-            var Error = GL.GetError();
+            GL.GetError();
             if (list != null)
             {
                 for (int i = 0; i < list.Count; i++)
@@ -371,7 +366,7 @@ namespace App3.Droid.GLViews
         private void SetupPerspective()
         {
             _Projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(_CameraView.FieldOfView),
-                ScreenWidth / (float)ScreenHeight, _CameraView.Near, _CameraView.Far
+                ScreenWidth / ScreenHeight, _CameraView.Near, _CameraView.Far
             );
             float eyex = _CameraView.EyeX;
             float eyey = _CameraView.EyeY;
@@ -387,7 +382,7 @@ namespace App3.Droid.GLViews
             var lightPos = DroidOTK.FromIVector3(lightPos1);
             // The light uses a field of view 1.2 times the camera's, so a 62° camera gives 74.4°.
             _ProjectionLight = Matrix4.CreatePerspectiveFieldOfView(MathHelper.DegreesToRadians(_CameraView.FieldOfView * 1.2f),
-                ScreenWidth / (float)ScreenHeight, _CameraView.Near, _CameraView.Far
+                ScreenWidth / ScreenHeight, _CameraView.Near, _CameraView.Far
             );
             _ViewLight = Matrix4.LookAt(lightPos, new Vector3(0, 0, 0), Vector3.UnitY);
             _lightPos = lightPos;
@@ -436,9 +431,6 @@ namespace App3.Droid.GLViews
         /// </summary>
         private void generateShadowFBO()
         {
-            var exten = GL.GetString(StringName.Extensions);
-            var since = GL.GetString(StringName.ShadingLanguageVersion);
-
             if (fboId == null)
             {
                 fboId = new int[1];
@@ -477,7 +469,7 @@ namespace App3.Droid.GLViews
             GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, FramebufferSlot.DepthAttachment, TextureTarget.Texture2D, renderTextureId[0], 0);
 
             //check for completeness
-            var counter = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
+            GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
         }
 
         /// <summary>
@@ -796,8 +788,8 @@ namespace App3.Droid.GLViews
                         // The drag in pixels is divided by density and then by 4. A 40 px drag on
                         // a density-2 screen gives 5, and translation then scales that by 0.03 to
                         // 0.15 units.
-                        float scaleX = (float)(x - previousX) / density / 4f;
-                        float scaleY = (float)(y - previousY) / density / 4f;
+                        float scaleX = (x - previousX) / density / 4f;
+                        float scaleY = (y - previousY) / density / 4f;
                         if (actualPanMode == PanMode.Translation && actualStatus != Status.STATUS_NEW)
                         {
                             Translate(DroidOTK.FromIVector3(_CameraView.TranslationView), new Vector4(scaleX * 0.03f, -scaleY * 0.03f, 0, 0));
@@ -1023,8 +1015,8 @@ namespace App3.Droid.GLViews
             List<GLBaseAndTouchPoint> selectedGB = new List<GLBaseAndTouchPoint>();
             // This converts pixels to normalized device coordinates. x = 0 maps to -1 and x =
             // width maps to 1, and y is flipped so that the top of the screen is +1.
-            float normalizedX = 2.0f * (float)x / (float)ScreenWidth - 1.0f;
-            float normalizedY = 1.0f - 2.0f * (float)y / (float)screenHeight;
+            float normalizedX = 2.0f * x / ScreenWidth - 1.0f;
+            float normalizedY = 1.0f - 2.0f * y / screenHeight;
 
             Console.WriteLine(string.Format("Click x: {0} y: {1} ", normalizedX, normalizedY));
 
@@ -1108,8 +1100,8 @@ namespace App3.Droid.GLViews
                     //Here we have to find the intersection with the the normal of the tToucheable mesh of the object, which case by case is the z
                     if (gb.PointIsInside(new PointF(result.X, result.Y), ref x, ref y, true))
                     {
-                        x = (float)result.X;
-                        y = (float)result.Y;
+                        x = result.X;
+                        y = result.Y;
                         selectedGB.Add(new GLBaseAndTouchPoint()
                         {
                             glb = gb,
