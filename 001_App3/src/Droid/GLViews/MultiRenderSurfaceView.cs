@@ -1056,9 +1056,9 @@ namespace App3.Droid.GLViews
             }
 
             Vector4 ray_clip = new Vector4(normalizedX, normalizedY, -1.0f, 1.0f);
-            var tmpinv = Matrix4.Invert(_Projection);
-            var tmpinv1 = Matrix4.Invert(_CameraView.FinalView.ToMatrix4());
-            Vector4 ray_eye = Vector4.Transform(ray_clip, tmpinv);
+            var inverseProjection = Matrix4.Invert(_Projection);
+            var inverseView = Matrix4.Invert(_CameraView.FinalView.ToMatrix4());
+            Vector4 ray_eye = Vector4.Transform(ray_clip, inverseProjection);
             // z = -1 with w = 0 makes this a direction in eye space, not a point.
             ray_eye = new Vector4(ray_eye.X, ray_eye.Y, -1.0f, 0.0f);
             Vector4 result;
@@ -1080,7 +1080,7 @@ namespace App3.Droid.GLViews
                         continue;
                     }
                     Matrix4 invertedmodel = Matrix4.Invert(ModelM);
-                    Vector4 ray_worldbApp4 = Vector4.Transform(ray_eye, tmpinv1);
+                    Vector4 ray_worldbApp4 = Vector4.Transform(ray_eye, inverseView);
                     ray_worldbApp4 = Vector4.Transform(ray_worldbApp4, invertedmodel);
                     Vector3 ray_worldbApp = new Vector3(ray_worldbApp4.X, ray_worldbApp4.Y, ray_worldbApp4.Z);
 
@@ -1125,8 +1125,8 @@ namespace App3.Droid.GLViews
         {
             var ModelM = (gb.ModelM as DroidMatrix4).Value;
 
-            Matrix4 tmp = Matrix4.Mult(ModelM, Matrix4.Mult(_CameraView.FinalView.ToMatrix4(), _Projection));
-            Vector4 pos2d = Vector4.Transform((pos as DroidVector4).Value, tmp);
+            Matrix4 mvp = Matrix4.Mult(ModelM, Matrix4.Mult(_CameraView.FinalView.ToMatrix4(), _Projection));
+            Vector4 pos2d = Vector4.Transform((pos as DroidVector4).Value, mvp);
             pos2d.X /= pos2d.W;
             pos2d.Y /= pos2d.W;
 
@@ -1142,11 +1142,11 @@ namespace App3.Droid.GLViews
         {
             float normalizedX = p.X;
             float normalizedY = p.Y;
-            var tmpinv = Matrix4.Invert(_Projection);
-            var tmpinv1 = Matrix4.Invert(_CameraView.FinalView.ToMatrix4());
+            var inverseProjection = Matrix4.Invert(_Projection);
+            var inverseView = Matrix4.Invert(_CameraView.FinalView.ToMatrix4());
             Vector4 ray_clip = new Vector4(p.X, p.Y, -1.0f, 1.0f);
 
-            Vector4 ray_eye = Vector4.Transform(ray_clip, tmpinv);
+            Vector4 ray_eye = Vector4.Transform(ray_clip, inverseProjection);
             ray_eye = new Vector4(ray_eye.X, ray_eye.Y, -1.0f, 0.0f);
             Vector4 result;
             result = new Vector4();
@@ -1165,7 +1165,7 @@ namespace App3.Droid.GLViews
                         return null;
                     }
                     Matrix4 invertedmodel = Matrix4.Invert(ModelM);
-                    Vector4 ray_worldbApp4 = Vector4.Transform(ray_eye, tmpinv1);
+                    Vector4 ray_worldbApp4 = Vector4.Transform(ray_eye, inverseView);
                     ray_worldbApp4 = Vector4.Transform(ray_worldbApp4, invertedmodel);
                     Vector3 ray_worldbApp = new Vector3(ray_worldbApp4.X, ray_worldbApp4.Y, ray_worldbApp4.Z);
 
@@ -1438,7 +1438,7 @@ namespace App3.Droid.GLViews
         /// </summary>
         private void AddFPSInfoOnScreen()
         {
-            var elapstedms = (DateTime.Now - time).TotalMilliseconds / 1000d;
+            var elapsedSeconds = (DateTime.Now - time).TotalMilliseconds / 1000d;
             time = DateTime.Now;
 
             if (gltext2D == null)
@@ -1451,7 +1451,7 @@ namespace App3.Droid.GLViews
             }
             if ((DateTime.Now - timedrawFPS).TotalSeconds > 2)
             {
-                gltext2D.Text = String.Format("Elapsed: {0:0.00},FPS: {1:0.00}", elapstedms * 1000d, 1 / elapstedms);
+                gltext2D.Text = String.Format("Elapsed: {0:0.00},FPS: {1:0.00}", elapsedSeconds * 1000d, 1 / elapsedSeconds);
                 timedrawFPS = DateTime.Now;
             }
         }
