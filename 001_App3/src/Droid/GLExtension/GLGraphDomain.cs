@@ -120,16 +120,16 @@ namespace App3.Droid.GLExtension
             Android.Graphics.Path path = new Android.Graphics.Path();
             // Android y grows downward, so the X axis is drawn at Height - bottomoffset.
             path.MoveTo((float)leftoffset, (float)(sizegraph.Height - bottomoffset));
-            path.LineTo((float)sizegraph.Width - (float)leftoffset, (float)sizegraph.Height - (float)bottomoffset);
+            path.LineTo(sizegraph.Width - (float)leftoffset, sizegraph.Height - (float)bottomoffset);
 
 
             path.MoveTo((float)leftoffset, (float)bottomoffset);
-            path.LineTo((float)leftoffset, (float)sizegraph.Height - (float)bottomoffset);
+            path.LineTo((float)leftoffset, sizegraph.Height - (float)bottomoffset);
 
             // The axis length between the offsets is split into 4 parts; ticks go at i = 1..4, so
             // there is no tick at the origin. With width 400 and offset 20 that is every 90 px,
             // from x = 110 to x = 380.
-            float sizelineX = ((float)sizegraph.Width - (float)leftoffset * 2) / 4;
+            float sizelineX = (sizegraph.Width - (float)leftoffset * 2) / 4;
 
             for (int i = 1; i < 5; i++)
             {
@@ -140,7 +140,7 @@ namespace App3.Droid.GLExtension
 
             // Y ticks use i = 0..3 from bottomoffset downward in canvas coordinates, with 4 equal
             // steps over Height - 2 * bottomoffset.
-            float sizelineY = ((float)sizegraph.Height - (float)bottomoffset * 2) / 4;
+            float sizelineY = (sizegraph.Height - (float)bottomoffset * 2) / 4;
 
             for (int i = 0; i < 4; i++)
             {
