@@ -83,7 +83,7 @@ namespace App3.Droid.Background
                 MockingTask = new Task(() => {
 
 
-                    float i = 0f;
+                    float speed = 0f;
 
 
 
@@ -103,7 +103,7 @@ namespace App3.Droid.Background
                     pths.Add(pth.FirstOrDefault(item => item.GetTipoPercorso() == Percorso.Risalitanonagonistica));
                     pths.Add(pth.FirstOrDefault(item => item.GetTipoPercorso() == Percorso.Avvistamento));
 
-                    IEnumerable<LngLat> ugo = null;
+                    IEnumerable<LngLat> coordinates = null;
 
 
 
@@ -111,36 +111,36 @@ namespace App3.Droid.Background
                     {
                         if (item != null)
                         {
-                            if (ugo == null)
-                                ugo = item.getPathCoord().AsEnumerable();
+                            if (coordinates == null)
+                                coordinates = item.getPathCoord().AsEnumerable();
                             else
-                                ugo = ugo.Concat(item.getPathCoord());
+                                coordinates = coordinates.Concat(item.getPathCoord());
 
                         }
 
                     }
-                    // If none of the five kinds exists, ugo stays null and ToArray throws inside
+                    // If none of the five kinds exists, coordinates stays null and ToArray throws inside
                     // the task.
-                    LngLat[] lngLat = ugo.ToArray();
+                    LngLat[] lngLat = coordinates.ToArray();
 
 
-                    int l = 0;
+                    int pointIndex = 0;
 
                     while (true)
                     {
                         // The loop ends when bstop is set or real updates take over (IsMocking
                         // false).
                         if (bstop || IsMocking == false) break;
-                        i++;
+                        speed++;
                         // The speed value cycles from 1 to 9 and then 0.
-                        if (i == 10)
-                            i = 0;
+                        if (speed == 10)
+                            speed = 0;
 
                         // Steps through the points one at a time and wraps to the start. The first
                         // point sent is index 1, not 0.
-                        if (++l > lngLat.Length - 1)
-                            l = 0;
-                        LocationUpdated?.Invoke(this, new LocationUpdatedEventArgs(StartTime, lngLat[l], i));
+                        if (++pointIndex > lngLat.Length - 1)
+                            pointIndex = 0;
+                        LocationUpdated?.Invoke(this, new LocationUpdatedEventArgs(StartTime, lngLat[pointIndex], speed));
                         // About 600 ms per simulated fix.
                         System.Threading.Thread.Sleep(600);
                     }
