@@ -285,7 +285,7 @@ namespace App3.Droid.Background
 
             // Azimuth in radians from -π to π becomes degrees from 0 to 360, e.g. -90° becomes
             // 270°.
-            float heading = (float)(MathHelper.RadiansToDegrees(orientationAngles[0]) + 360) % 360;
+            float heading = (MathHelper.RadiansToDegrees(orientationAngles[0]) + 360) % 360;
             HeadingUpdated?.Invoke(this, new HeadingUpdatedEventArgs(heading));
         }
 
