@@ -145,7 +145,7 @@ namespace App3
 				return 4;
 			}
 			int state = 1;
-			float currentFontWidth = 0;
+			float currentFontSize = 0;
 			Android.Text.TextPaint paint = new Android.Text.TextPaint();
 			var _typeFace = Android.Graphics.Typeface.CreateFromAsset(Android.App.Application.Context.Assets, GetFontName(FontType));
 			paint.SetTypeface(_typeFace);
@@ -153,14 +153,14 @@ namespace App3
 			{
 				if (state == 1)
 				{
-					currentFontWidth = currentFontWidth + 10f;
+					currentFontSize = currentFontSize + 10f;
 				}
 				else if (state == 2)
 				{
-					currentFontWidth = currentFontWidth - 1f;
+					currentFontSize = currentFontSize - 1f;
 				}
 
-				paint.TextSize = currentFontWidth;
+				paint.TextSize = currentFontSize;
 				paint.GetTextBounds(text, 0, text.Length, textBounds);
 				//convert from local to global
 				textBounds.OffsetTo(textContainer.Left, textContainer.Top);
@@ -186,7 +186,7 @@ namespace App3
 			}
 			// Sizes are measured in pixels but returned in dp, because the label builders convert
 			// back with dpToPx.
-			return pxToDp(currentFontWidth);
+			return pxToDp(currentFontSize);
 		}
 
 		public IImage GetImageFromLabel(ILabel label)
@@ -371,9 +371,9 @@ namespace App3
 					text = text + "--";
 				}
 			}
-			var tb = new Android.Graphics.Rect();
-			var tr = new Android.Graphics.Rect(0, 0, (int)Width, (int)Height);
-			return (calculateFontSize(FontType, tb, tr, text));
+			var textBounds = new Android.Graphics.Rect();
+			var textContainer = new Android.Graphics.Rect(0, 0, (int)Width, (int)Height);
+			return (calculateFontSize(FontType, textBounds, textContainer, text));
 		}
 		public ILabel GetLabelWithFontSize(string text, int nspacetoadd, FontType FontType, float FontSize, IColor foregroundColor, IColor backgroundColor, bool spaceinqueue = false)
 		{
