@@ -21,8 +21,8 @@ namespace App3
 		public static string GetTempExternalFile(string urlfiletodownload)
 		{
 			// The local name is the last segment of the URL path, and the query string is dropped.
-			var lastindexslash = System.Linq.Enumerable.Last(Android.Net.Uri.Parse(urlfiletodownload).Path.Split('/'));
-			return System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath, lastindexslash);
+			var fileName = System.Linq.Enumerable.Last(Android.Net.Uri.Parse(urlfiletodownload).Path.Split('/'));
+			return System.IO.Path.Combine(Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath, fileName);
 		}
 
 
@@ -95,9 +95,9 @@ namespace App3
 			{
 				// The drawable is looked up by its file name without the extension. Any failure,
 				// including an unknown name, is caught below and yields null.
-				var el = Application.Context.Resources.GetDrawable(Application.Context.Resources.GetIdentifier(System.IO.Path.GetFileNameWithoutExtension(filename), "drawable", Application.Context.PackageName));
-				var bitmap = DrawableToBitmap(el);
-				el.Dispose();
+				var drawable = Application.Context.Resources.GetDrawable(Application.Context.Resources.GetIdentifier(System.IO.Path.GetFileNameWithoutExtension(filename), "drawable", Application.Context.PackageName));
+				var bitmap = DrawableToBitmap(drawable);
+				drawable.Dispose();
 				return new GLModels.DroidImage { Image = bitmap };
 			}
 			catch (Exception) { }
@@ -153,7 +153,6 @@ namespace App3
 			// Any previous copy is removed so that the asset is always copied fresh from the
 			// package.
 			System.IO.File.Delete(externalfile);
-			var assets = Android.App.Application.Context.Assets;
 			using (Stream input = Android.App.Application.Context.Assets.Open(filename))
 			{
 				using (FileStream output = System.IO.File.Create(externalfile))
@@ -236,7 +235,6 @@ namespace App3
 			if (!System.IO.File.Exists(filename))
 			{
 				System.IO.File.Delete(filename);
-				var assets = Android.App.Application.Context.Assets;
 				using (Stream input = Android.App.Application.Context.Assets.Open("Translation.db"))
 				{
 					using (FileStream output = System.IO.File.Create(filename))
@@ -472,12 +470,12 @@ namespace App3
 		{
 			// The returned bytes are read as Width*Height Int32 values. Each value is used
 			// directly as an ARGB pixel for CreateBitmap.
-			byte[] retval = ProjectUtility.GetSlopesMap(Map.ActualMap.Width, Map.ActualMap.Height);
+			byte[] slopesMap = ProjectUtility.GetSlopesMap(Map.ActualMap.Width, Map.ActualMap.Height);
 			var width = Map.ActualMap.Width;
 			var height = Map.ActualMap.Height;
 			int[] pixelcolor = new int[height * width];
 
-			using (BinaryReader reader = new BinaryReader(new MemoryStream(retval)))
+			using (BinaryReader reader = new BinaryReader(new MemoryStream(slopesMap)))
 			{
 				for (int i = 0; i < pixelcolor.Length; i++)
 				{
@@ -658,10 +656,10 @@ namespace App3
 				return CreateAltitudeTexture(filepath);
 			}
 
-			BinaryReader bw = new BinaryReader(System.IO.File.OpenRead(filepath));
+			BinaryReader reader = new BinaryReader(System.IO.File.OpenRead(filepath));
 			byte[] bytes = new byte[map.Width * map.Height * 4];
-			bw.Read(bytes, 0, bytes.Length);
-			bw.Close();
+			reader.Read(bytes, 0, bytes.Length);
+			reader.Close();
 			return bytes;
 		}
 
