@@ -23,9 +23,9 @@ namespace App3.Droid.Activities
         {
             this.context = context;
             this.items = items.ToList();
-            var u = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>();
+            var fonts = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>();
             var assets = Android.App.Application.Context.Assets;
-            plain = Android.Graphics.Typeface.CreateFromAsset(assets, u.FontToUseRegular);
+            plain = Android.Graphics.Typeface.CreateFromAsset(assets, fonts.FontToUseRegular);
         }
 
         public override long GetItemId(int position)

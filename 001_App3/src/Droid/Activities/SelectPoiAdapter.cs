@@ -26,14 +26,14 @@ namespace App3.Droid.Activities
         public SelectPOIAdapter(Activity context, Result[] items)
         {
             this.listdistResultOrdered = new List<DistanceAndResult>();
-            var locations = Mvx.IoCProvider.Resolve<Domain.Intefaces.ILocationManager>().GetLastKnowLocation();
+            var lastLocation = Mvx.IoCProvider.Resolve<Domain.Intefaces.ILocationManager>().GetLastKnowLocation();
             foreach (var item in items)
             {
                 var posResult = new LngLat(item.geometry.location.lng, item.geometry.location.lat);
                 float d = 0;
-                if (locations != null)
+                if (lastLocation != null)
                 {
-                    var m = locations.position;
+                    var m = lastLocation.position;
                     d = ProjectUtility.GetDistance(posResult, m);
                 }
                 this.listdistResultOrdered.Add(new DistanceAndResult()
@@ -46,9 +46,9 @@ namespace App3.Droid.Activities
 
             this.context = context;
             this.Items = this.listdistResultOrdered.Select(item => item.result).ToList();
-            var u = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>();
+            var fonts = Mvx.IoCProvider.Resolve<GLRendering.GLComponents.Interfaces.IUtilityDomain>();
             var assets = Android.App.Application.Context.Assets;
-            this.plain = Android.Graphics.Typeface.CreateFromAsset(assets, u.FontToUseRegular);
+            this.plain = Android.Graphics.Typeface.CreateFromAsset(assets, fonts.FontToUseRegular);
         }
 
         public override long GetItemId(int position)
@@ -86,10 +86,10 @@ namespace App3.Droid.Activities
                 view.FindViewById<ImageView>(Resource.Id.star4),
                 view.FindViewById<ImageView>(Resource.Id.star5),
             };
-            var i = (int)(Items[position].rating ?? 0);
+            var stars = (int)(Items[position].rating ?? 0);
             for (var j = 0; j < 5; j++)
             {
-                arrstars[j].Visibility = i >= (j + 1) ? ViewStates.Visible : ViewStates.Gone;
+                arrstars[j].Visibility = stars >= (j + 1) ? ViewStates.Visible : ViewStates.Gone;
             }
             DroidUtilityStatic.OverrideFonts(Android.App.Application.Context, view, plain);
             return view;
