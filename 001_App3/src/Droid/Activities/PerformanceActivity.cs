@@ -43,8 +43,6 @@ namespace App3.Droid.Activities
         public override bool OnKeyDown(
             [GeneratedEnum] Keycode keyCode, KeyEvent e)
         {
-            bool flag = true;
-
             if (e.Action == KeyEventActions.Down)
             {
                 // Back steps through the page history first and closes the screen only when there
@@ -55,7 +53,7 @@ namespace App3.Droid.Activities
                     else Finish();
 
                 // Every key-down is reported handled, so keys other than Back do nothing here.
-                return (flag);
+                return true;
             }
 
             return (base.OnKeyDown(keyCode, e));
