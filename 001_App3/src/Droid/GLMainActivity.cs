@@ -87,19 +87,19 @@ namespace App3.Droid
 			// Reading the error code clears any pending GL error so earlier failures are not
 			// attributed to this upload.
 			GL.GetError();
-            GL.GenTextures(1, out int ib);
+            GL.GenTextures(1, out int textureId);
             GL.GetError();
-            GL.BindTexture(TextureTarget.Texture2D, ib);
+            GL.BindTexture(TextureTarget.Texture2D, textureId);
             GL.GetError();
 
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.Repeat);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.Repeat);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)ExtOes.Linear);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)ExtOes.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.Repeat);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.Repeat);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)All.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)All.Linear);
             // The ClampToEdge calls overwrite the Repeat wrap set two lines above, so the texture
             // always ends up clamped; change these lines, not the Repeat ones, to alter wrapping.
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.ClampToEdge);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.ClampToEdge);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.ClampToEdge);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.ClampToEdge);
 			GL.GetError();
 
 
@@ -121,22 +121,22 @@ namespace App3.Droid
 			GL.GenerateMipmap(TextureTarget.Texture2D);
 			GL.GetError();
 
-			return ib;
+			return textureId;
         }
 
         static int LoadT32(IImage image) {
             GL.GetError();
-            GL.GenTextures(1, out int ib);
+            GL.GenTextures(1, out int textureId);
             GL.GetError();
-            GL.BindTexture(TextureTarget.Texture2D, ib);
+            GL.BindTexture(TextureTarget.Texture2D, textureId);
             GL.GetError();
 
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.Repeat);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.Repeat);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)ExtOes.Linear);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)ExtOes.Linear);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)ExtOes.ClampToEdge);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)ExtOes.ClampToEdge);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.Repeat);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.Repeat);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)All.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)All.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.ClampToEdge);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.ClampToEdge);
             GL.GetError();
 
             // Android bitmaps store the top row first while GL texture coordinates start at the
@@ -149,7 +149,7 @@ namespace App3.Droid
             // after the upload.
             flipped.Dispose();
 
-            return ib;
+            return textureId;
         }
 
         static Bitmap flipY(Bitmap src) {
