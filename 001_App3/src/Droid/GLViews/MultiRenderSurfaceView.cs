@@ -11,7 +11,6 @@ using OpenTK.Platform.Android;
 using OpenTK.Graphics;
 using Android.Content.PM;
 using OpenTK.Graphics.ES20;
-using Android.OS;
 using GLRendering.GLComponents;
 using App3.Domain.GLExtension;
 using System.Drawing;

@@ -266,8 +266,7 @@ namespace App3.Domain.GLExtension
             valuepacket.interpoletedValues = Utility.Interpolation(valuepacket.ListVvalues.ToArray(), 90);
             double range = valuepacket.MaxValue == valuepacket.MinValue ? 1 : valuepacket.MaxValue - valuepacket.MinValue;
             valuepacket.interpoletedValues[0] = (valuepacket.interpoletedValues[0] - valuepacket.MinValue) / range;
-            double h = valuepacket.interpoletedValues[0] * size.Height;
-            double y = h;
+            double y = valuepacket.interpoletedValues[0] * size.Height;
             listpoints.Add(new PointF(0, (float)y));
             for (int i = 1; i < valuepacket.interpoletedValues.Length; i++)
             {
